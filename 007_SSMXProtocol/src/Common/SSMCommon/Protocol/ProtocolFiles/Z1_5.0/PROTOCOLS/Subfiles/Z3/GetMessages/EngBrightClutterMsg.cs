@@ -1,0 +1,18 @@
+using Wx.libProtocol;
+
+namespace SSMXProtocol
+{
+    public class EngBrightClutterMsg : SSXMsg
+    {
+        public EngBrightClutterMsg()
+            : base(Protocol.Z3)
+        {
+            // Assign Request Packet Specific Parameters
+            this.RequestPacket.Payload.MsgID = 230;
+            this.RequestPacket.Payload.MsgSubID = (uint)0;
+            this.RequestPacket.Payload.Access = AccessType.read;
+
+            AddedTimeout = 200;
+        }
+    }
+}
