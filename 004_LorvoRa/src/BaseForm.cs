@@ -82,6 +82,7 @@ namespace LorvoRa
         protected uint SHFS_HIDESTARTICON;
 
         protected BaseLabelCollection Labels;
+        protected BaseLabelCollection _labels { get { return Labels; } } // the name the forms use
 
         private PopupForm _popupForm;
         //---------------------------------------------------------------------

@@ -14,7 +14,7 @@ namespace LorvoRa
   {
     private Rectangle[] _rectsArr;
     private string[] _headingsArr;
-    private CALDAVIOBaseLabel[] _labels;
+    private SSMBaseLabel[] _labels;
 
     //==============================================================================
     public BaseGroupForm(ref Form parent, Point pos,
@@ -68,13 +68,13 @@ namespace LorvoRa
       set
       {
         _headingsArr = value;
-        _labels = new CALDAVIOBaseLabel[value.Length];
+        _labels = new SSMBaseLabel[value.Length];
         for (int i = 0; i < _headingsArr.Length; i++)
         {
-          _labels[i] = new CALDAVIOBaseLabel();
+          _labels[i] = new SSMBaseLabel();
           _labels[i].Text = _headingsArr[i];
           _labels[i].TextColor = Color.Black;
-          _labels[i].TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
+          _labels[i].TextAlign = SSMBaseLabel.Alignment.CenterCenter;
           _labels[i].ShowRect = true;
           AddLabel(_labels[i]);
         }

@@ -23,7 +23,7 @@ namespace LorvoRa
     private bool _show;
     private Rectangle _rect;
     private Control _owner;
-    private CALDAVIOBaseLabel _clickedLabel;
+    private SSMBaseLabel _clickedLabel;
 
     public delegate void UpdateDelegate();
     public UpdateDelegate _updateDelegate;
@@ -73,7 +73,7 @@ namespace LorvoRa
     }
 
     //==============================================================================
-    public int Add(CALDAVIOBaseLabel label)
+    public int Add(SSMBaseLabel label)
     //==============================================================================
     {
       return _labels.Add(label);
@@ -100,7 +100,7 @@ namespace LorvoRa
     {
       for (int i = 0; i < _labels.Count; i++)
       {
-        CALDAVIOBaseLabel label = (CALDAVIOBaseLabel)_labels[i];
+        SSMBaseLabel label = (SSMBaseLabel)_labels[i];
         if (label.UID == uID)
         {
           Rectangle rect = BaseGlobals.MultiAdjust(label.TextRect, true, true, label.UsedRefPt);
@@ -133,7 +133,7 @@ namespace LorvoRa
     public void ShowLabel()
     //==============================================================================
     {
-      CALDAVIOBaseLabel label = _clickedLabel;
+      SSMBaseLabel label = _clickedLabel;
       _clickedLabel = null;
 
       if (label != null)

@@ -19,6 +19,7 @@ namespace LorvoRa
     public const UInt32 HKEY_CLASSES_ROOT = 0x80000000;
     public const UInt32 HKEY_CURRENT_CONFIG = 0x80000005;
     public const UInt32 HKEY_CURRENT_USER = 0x80000001;
+    public const UInt32 CurrentUser = HKEY_CURRENT_USER; // the name callers use
     public const UInt32 HKEY_DYN_DATA = 0x80000006;
     public const UInt32 HKEY_LOCAL_MACHINE = 0x80000002;
     public const UInt32 HKEY_PERFORMANCE_DATA = 0x80000004;

@@ -134,7 +134,7 @@ namespace LorvoRa
         public BackgroundImageType BackgroundImageEnabled { get; set; }
         public BackgroundImageType BackgroundImageDisabled { get; set; }
         public BackgroundImageType BackgroundImageMouseDown { get; set; }
-        public CALDAVIOBaseImage CustomBackground { get; set; }
+        public SSMBaseImage CustomBackground { get; set; }
         public bool ShowBackgroundImage { get; set; }
 
         public Color BackgroundFillEnabled { get; set; }
@@ -144,13 +144,13 @@ namespace LorvoRa
         public ArrayList Strings { get { return _strings; } set { if (value != null) _strings = value; } }
         public ArrayList Images { get { return _images; } set { if (value != null) _images = value; } }
 
-        public CALDAVIOBaseLabel[] BaseLabels
+        public SSMBaseLabel[] BaseLabels
         {
             get
             {
                 if (_strings != null && _strings.Count > 0)
                 {
-                    CALDAVIOBaseLabel[] temp = new CALDAVIOBaseLabel[_strings.Count];
+                    SSMBaseLabel[] temp = new SSMBaseLabel[_strings.Count];
 
                     for (int i = 0; i < temp.Length; i++)
                         temp[i] = ((StringPanelItem)_strings[i]).Label;

@@ -12,9 +12,9 @@ namespace LorvoRa
 	/// <summary>
 	/// Summary description for CALDAVIOBaseRadioButton.
 	/// </summary>
-	public class CALDAVIOBaseRadioButton : Control
+	public class SSMBaseRadioButton : Control
 	{
-		public CALDAVIOBaseRadioButton(int uID)
+		public SSMBaseRadioButton(int uID)
 		{
 			BackColor = SystemColors.Window;
 			ForeColor = SystemColors.ControlText;
@@ -23,8 +23,8 @@ namespace LorvoRa
 			EnabledChanged += new EventHandler(CALDAVIOBaseRadioButtonEnabledChanged);
 
 			// create a label for drawing the text
-			_label = new CALDAVIOBaseLabel();
-			_label.TextAlign = CALDAVIOBaseLabel.Alignment.TopLeft;
+			_label = new SSMBaseLabel();
+			_label.TextAlign = SSMBaseLabel.Alignment.TopLeft;
 			_label.UID = uID;
 
 		}
@@ -89,7 +89,7 @@ namespace LorvoRa
 			set{ _label.TextRect = new Rectangle (13, 1, value.Width -13, value.Height-2) ; _label.XAdjust = value.X; _label.YAdjust = value.Y; }
 		}
 
-		public CALDAVIOBaseLabel Label
+		public SSMBaseLabel Label
 		{
 			get{return _label;}
 		}
@@ -328,6 +328,6 @@ namespace LorvoRa
 
 		Bitmap _bitmap = null;
 		bool _checked = false;
-		CALDAVIOBaseLabel _label;
+		SSMBaseLabel _label;
 	}
 }

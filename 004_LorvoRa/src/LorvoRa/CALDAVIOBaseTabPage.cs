@@ -52,7 +52,7 @@ namespace LorvoRa
 
 		// setup methods to allow access to base collection
 
-		public void AddLabel(CALDAVIOBaseLabel label)
+		public void AddLabel(SSMBaseLabel label)
 		{
 			_labels.Add(label);
 		}
@@ -74,4 +74,7 @@ namespace LorvoRa
 
 		protected BaseLabelCollection _labels;
 	}
+
+	// callers use the SSMBase name for the same tab page
+	public class SSMBaseTabPage : CALDAVIOBaseTabPage { }
 }

@@ -118,4 +118,7 @@ namespace LorvoRa
 		bool _displaySIP; // use this for optional sip dilaplay
 		bool _readOnly; // use this as a flag for readonly decisions
 	}
+
+	// callers use the SSMBase name for the same text box
+	public class SSMBaseTextBox : CALDAVIOBaseTextBox { }
 }

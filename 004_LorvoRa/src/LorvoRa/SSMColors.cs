@@ -113,4 +113,7 @@ namespace LorvoRa
         public static readonly Color _HomepageZoomControlUnselectedFill = System.Drawing.Color.Black;
         public static readonly Color _HomepageZoomControlUnselectedBorder = _Obdelin20Gray;
     }
+
+    // older callers use the CALDAVIO name for the same palette
+    public class CALDAVIOColors : SSMColors { }
 }

@@ -28,7 +28,7 @@ namespace LorvoRa
     protected string[] _titlesArr;
     protected int _titleWidth;
     protected Rectangle _parentActualBounds;
-    protected CALDAVIOBaseLabel _selectorLbl;
+    protected SSMBaseLabel _selectorLbl;
 
     public SideBarCtrl(int numWindows, string[] titlesArr)
     {
@@ -77,9 +77,9 @@ namespace LorvoRa
       TestStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("LorvoRa.graphics.rightSidebarArrows.ico");
       _rightArrowsIcon = new Icon(TestStream, 12, 10);
 
-      _selectorLbl = new CALDAVIOBaseLabel();
+      _selectorLbl = new SSMBaseLabel();
       _selectorLbl.TextColor = Color.Black;
-      _selectorLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
+      _selectorLbl.TextAlign = SSMBaseLabel.Alignment.CenterCenter;
       _selectorLbl.ShowDots = false;
     }
 

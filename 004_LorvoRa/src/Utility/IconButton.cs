@@ -59,7 +59,7 @@ namespace LorvoRa
 
 
 	#region Constructor
-		public IconButton(Icon[] icons, string[] strings)
+		public IconButton(Icon[] icons, string[] strings = null)
 		{
 			this.TabStop = false;
 

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Collections;
+using Wx.libProtocol;
 
 namespace WxCommunication.NetworkComm
 {

@@ -154,4 +154,7 @@ namespace LorvoRa
         
         #endregion
     }
+
+    // callers use the SSMBase name for the same button
+    public class SSMBaseButton : CALDAVIOBaseButton { }
 }

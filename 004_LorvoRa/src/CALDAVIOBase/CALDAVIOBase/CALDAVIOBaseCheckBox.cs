@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace LorvoRa
 {
-    public class CALDAVIOBaseCheckBox : Control
+    public class SSMBaseCheckBox : Control
     {
         #region CHECK BOX EVENTS
 
@@ -22,7 +22,7 @@ namespace LorvoRa
 
         private bool _checked;
         private Bitmap _bitmap;
-        private CALDAVIOBaseLabel _label;
+        private SSMBaseLabel _label;
 
         #endregion
 
@@ -106,7 +106,7 @@ namespace LorvoRa
             }
         }
 
-        public CALDAVIOBaseLabel Label
+        public SSMBaseLabel Label
         {
             get
             {
@@ -141,12 +141,12 @@ namespace LorvoRa
 
         #region METHODS
 
-        public CALDAVIOBaseCheckBox(int uID)
+        public SSMBaseCheckBox(int uID = 0)
         {
             this.BackColor = SystemColors.Window;
             this.ForeColor = SystemColors.ControlText;
             _bitmap = new Bitmap(13,13);
-            _label = new CALDAVIOBaseLabel();
+            _label = new SSMBaseLabel();
             _label.UID = uID;
         }
 
@@ -249,7 +249,7 @@ namespace LorvoRa
             
             _label.TextFont = this.Font;
             _label.TextColor = this.ForeColor;
-            _label.TextAlign = CALDAVIOBaseLabel.Alignment.BottomLeft;
+            _label.TextAlign = SSMBaseLabel.Alignment.BottomLeft;
             _label.OnDraw(graphics, false);
 
             e.Graphics.DrawImage(_bitmap, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, System.Drawing.GraphicsUnit.Pixel);

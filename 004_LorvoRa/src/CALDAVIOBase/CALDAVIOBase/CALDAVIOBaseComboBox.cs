@@ -5,17 +5,17 @@ using System.Runtime.InteropServices;
 
 namespace LorvoRa
 {
-    public class CALDAVIOBaseComboBox : Control
+    public class SSMBaseComboBox : Control
     {
         #region CALDAVIO COMBO EVENTS
 
         [DllImport("coredll.dll")]
         protected static extern bool SipShowIM(int dwFlag);
 
-        public delegate void CALDAVIOBaseComboEvent(object sender, System.EventArgs e);
-        public event CALDAVIOBaseComboEvent SelectedIndexChanged;
-        public event CALDAVIOBaseComboEvent DisplayedTextChanged;
-        public event CALDAVIOBaseComboEvent ComboBoxFocused;
+        public delegate void SSMBaseComboEvent(object sender, System.EventArgs e);
+        public event SSMBaseComboEvent SelectedIndexChanged;
+        public event SSMBaseComboEvent DisplayedTextChanged;
+        public event SSMBaseComboEvent ComboBoxFocused;
 
         #endregion
 
@@ -113,7 +113,7 @@ namespace LorvoRa
 
         #region METHODS
 
-        public CALDAVIOBaseComboBox()
+        public SSMBaseComboBox()
         {
             _comboBox = new ComboBox();
             _comboBox.SelectedIndexChanged += new System.EventHandler(this.MySelectedIndexChanged);

@@ -40,7 +40,7 @@ namespace LorvoRa
 
 		// Internal variable to store the file extension to filter the list
 		private string				_filter;
-		private CALDAVIOBaseComboBox 	_folderCombo;
+		private SSMBaseComboBox 	_folderCombo;
 		private CALDAVIOBaseTextBox  	_fileName;
 		private CALDAVIOBaseTextBox  	_newFolder;
 		private BaseDlgBox			_newFolderDlg;
@@ -54,8 +54,8 @@ namespace LorvoRa
 		private bool				_reset;
 		private bool				_folderSelection;
 		private string				_lastFileName;
-		private CALDAVIOBaseLabel		_lookInLbl;
-		private CALDAVIOBaseLabel		_fileLbl;
+		private SSMBaseLabel		_lookInLbl;
+		private SSMBaseLabel		_fileLbl;
 		private bool				_loaded;
 		
 		[DllImport("msvcrt.dll", EntryPoint="_spawnl")] private static extern int SpawnApp(int mode, string cmdname, string app, string arg1, string none);
@@ -227,29 +227,29 @@ namespace LorvoRa
 
 			Font lblFont = new Font("Tahoma", 8, FontStyle.Regular);;
 
-			_lookInLbl = new CALDAVIOBaseLabel(new Rectangle(4, 4, 180, 14));
+			_lookInLbl = new SSMBaseLabel(new Rectangle(4, 4, 180, 14));
 			_lookInLbl.TextFont = lblFont;
 			_lookInLbl.TextColor = Color.White;
 			_lookInLbl.Text = BaseStrings.STR("Look in:");
-			_lookInLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.ComboBox;
-			_lookInLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;
+			_lookInLbl.LabelForOjbect = SSMBaseLabel.LabelFor.ComboBox;
+			_lookInLbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;
 			AddLabel(_lookInLbl);
 
-			_fileLbl = new CALDAVIOBaseLabel(new Rectangle(7, 41, 218, 14));
+			_fileLbl = new SSMBaseLabel(new Rectangle(7, 41, 218, 14));
 			_fileLbl.TextFont = lblFont;
 			_fileLbl.TextColor = Color.White;
 			_fileLbl.Text = BaseStrings.STR("File name:");
-			_fileLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.TextBox;
-			_fileLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;
+			_fileLbl.LabelForOjbect = SSMBaseLabel.LabelFor.TextBox;
+			_fileLbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;
 			AddLabel(_fileLbl);
 
 			// Create the location combobox
-			_folderCombo = new CALDAVIOBaseComboBox();
+			_folderCombo = new SSMBaseComboBox();
 			_folderCombo.Font = cboFont;
 			_folderCombo.Location = BaseGlobals.MultiAdjust(9, 18, true, true, true);
 			_folderCombo.Width = BaseGlobals.MultiAdjust(220, true, true);
-			_folderCombo.DisplayedTextChanged += new CALDAVIOBaseComboBox.CALDAVIOBaseComboEvent(FolderTextChanged);
-			_folderCombo.SelectedIndexChanged += new CALDAVIOBaseComboBox.CALDAVIOBaseComboEvent(FolderSelectedIndexChanged);
+			_folderCombo.DisplayedTextChanged += new SSMBaseComboBox.SSMBaseComboEvent(FolderTextChanged);
+			_folderCombo.SelectedIndexChanged += new SSMBaseComboBox.SSMBaseComboEvent(FolderSelectedIndexChanged);
 
 			// Fill location combo with drive letters
 			FillDriveCombo();

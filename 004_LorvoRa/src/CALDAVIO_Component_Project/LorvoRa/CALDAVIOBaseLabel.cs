@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace LorvoRa
 {
-	public class CALDAVIOBaseLabel : Control
+	public class SSMBaseLabel : Control
 	{
 		public enum Alignment
 		{
@@ -20,20 +20,20 @@ namespace LorvoRa
 			BottomRight,	//= 8
 		}
 
-		public CALDAVIOBaseLabel()
+		public SSMBaseLabel()
 		{
 			//	Text alignment is set to the base by default
 			_font = new Font("Tahoma", 8.0F, FontStyle.Bold);
 		}
 
-		public CALDAVIOBaseLabel(Rectangle rect)
+		public SSMBaseLabel(Rectangle rect)
 		{
 			//	Text alignment is set to the base by default
 			_rect = rect;
 			_font = new Font("Tahoma", 8.0F, FontStyle.Bold);
 		}
 
-		public CALDAVIOBaseLabel(Rectangle rect, bool wrap)
+		public SSMBaseLabel(Rectangle rect, bool wrap)
 		{
 			//	Text alignment is set to the base by default
 			_wrap = wrap;
@@ -43,7 +43,7 @@ namespace LorvoRa
 			_font = new Font("Tahoma", 8.0F, FontStyle.Bold);
 		}
 
-		public CALDAVIOBaseLabel(Point location)
+		public SSMBaseLabel(Point location)
 		{
 			//	Text alignment is set to the base by default
 			_location = location;
@@ -287,7 +287,7 @@ namespace LorvoRa
 
 		#endregion
 
-		public void OnDraw(Graphics g, bool useRefPt)
+		public void OnDraw(Graphics g, bool useRefPt = false)
 		{
 			Rectangle drwRect = _rect;
 			_usedRefPt = useRefPt;
@@ -1004,6 +1004,14 @@ namespace LorvoRa
 					y = (int)(_rect.Bottom - size.Height + 0.5);
 
 			return new Point(x, y);
+		}
+	}
+
+	// older callers use the CALDAVIO name for the same label
+	public class CALDAVIOBaseLabel : SSMBaseLabel
+	{
+		public CALDAVIOBaseLabel(Rectangle rect, bool wrap) : base(rect, wrap)
+		{
 		}
 	}
 }

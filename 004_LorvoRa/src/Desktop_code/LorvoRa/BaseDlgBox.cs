@@ -16,9 +16,13 @@ namespace LorvoRa
         public delegate void DlgBoxEvent(object sender, DlgBoxResult result);
         public delegate void DlgBoxMouseEvent(object sender, int x, int y);
         
-        public enum DlgBoxResult { xClick, yesClick, noClick, close };
+        public enum DlgBoxResult { xClick, yesClick, noClick, close,
+            NoResult, Delete, // no result yet, the delete button
+            ok = yesClick, OK = yesClick, Ok = yesClick, DLG_OK = yesClick, BUTTON_OK = yesClick, Yes = yesClick,
+            Cancel = noClick, CANCEL = noClick, Close = close, Closed = close };
         public enum DragState { enabled, disabled, overridden };
         public enum DlgBorderStyle { standard, single };
+        public class DlgButtons : MessageDlgButtons { } // the message box styles
 
         public event DlgBoxEvent DlgBoxEventNotice;
         public event DlgBoxMouseEvent DragDlg;
@@ -293,7 +297,7 @@ namespace LorvoRa
             }
             base.OnMouseDown(e);
             //labels
-            _labels.LabelMouseDown(e, BaseLabelCollection.MouseActionOrigin.normal);
+            _labels.LabelMouseDown(e, 0);
         }
         protected override void OnMouseMove(MouseEventArgs e)
         {
@@ -370,7 +374,7 @@ namespace LorvoRa
             
             base.OnMouseUp(e);
             //label events 
-            _labels.LabelMouseUp(e, BaseLabelCollection.MouseActionOrigin.normal);
+            _labels.LabelMouseUp(e, 0);
         }
         #endregion
         #region misc
@@ -392,7 +396,7 @@ namespace LorvoRa
             Hide();
         }
 
-        protected void AddLabel(CALDAVIOBaseLabel label)
+        protected void AddLabel(SSMBaseLabel label)
         {
             _labels.Add(label);
         }

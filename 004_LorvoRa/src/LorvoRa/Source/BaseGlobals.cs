@@ -549,7 +549,7 @@ namespace LorvoRa
 		#region Drawing functions
 		#region Drawing images and icons
 
-		public static void DrawIcon(Graphics g, Icon icon, int ix, int iy, bool useRefPt)
+		public static void DrawIcon(Graphics g, Icon icon, int ix, int iy, bool useRefPt = false)
 		{
 			int x = ix;
 			int y = iy;
@@ -579,7 +579,7 @@ namespace LorvoRa
 			b.Dispose();
 		}
 		
-		public static void DrawImage(Graphics g, Image image, int ix, int iy, bool useRefPt)
+		public static void DrawImage(Graphics g, Image image, int ix, int iy, bool useRefPt = false)
 		{
 			int x = ix;
 			int y = iy;
@@ -607,7 +607,7 @@ namespace LorvoRa
 		#endregion
 
 		#region Drawing rectagules, ellipses, and polygons
-		public static void DrawRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, bool useRefPt)
+		public static void DrawRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, bool useRefPt = false)
 		{	
 			int x1 = rx;
 			int y1 = ry;
@@ -624,7 +624,7 @@ namespace LorvoRa
 			DrawLine(g,color,x1,y2,x2,y2,useRefPt);//Bottom
 		}
 
-		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, bool useRefPt)
+		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, bool useRefPt = false)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -667,7 +667,7 @@ namespace LorvoRa
 			DrawEllipse(g,color,x,y,w,h,useRefPt);
 		}
 
-		public static void DrawPolygon(Graphics g, Color color, FPoint[] points, bool useRefPt)
+		public static void DrawPolygon(Graphics g, Color color, FPoint[] points, bool useRefPt = false)
 		{
 			Point[] p = new Point[points.Length];
 			Pen pen;
@@ -692,7 +692,7 @@ namespace LorvoRa
 			pen.Dispose();
 		}
 
-		public static void FillRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, bool useRefPt)
+		public static void FillRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, bool useRefPt = false)
 		{
 			int x = rx;
 			int y = ry;
@@ -715,7 +715,7 @@ namespace LorvoRa
 			b.Dispose();
 		}
 
-		public static void FillRectangle(Graphics g, Color color, Rectangle rect, bool useRefPt)
+		public static void FillRectangle(Graphics g, Color color, Rectangle rect, bool useRefPt = false)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -725,7 +725,7 @@ namespace LorvoRa
 			FillRectangle(g,color,x,y,w,h,useRefPt);
 		}
 
-		public static void FillPolygon(Graphics g, Color color, FPoint[] points, bool useRefPt)
+		public static void FillPolygon(Graphics g, Color color, FPoint[] points, bool useRefPt = false)
 		{
 			Point[] p = new Point[points.Length];
 			Brush b;
@@ -754,7 +754,7 @@ namespace LorvoRa
 			b.Dispose();
 		}
 
-		public static void FillPolygon(Graphics g, Color color, Point[] points, bool useRefPt)
+		public static void FillPolygon(Graphics g, Color color, Point[] points, bool useRefPt = false)
 		{
 			Point[] p = new Point[points.Length];
 			Brush b;
@@ -817,14 +817,14 @@ namespace LorvoRa
 		#endregion
 
 		#region Drawing text
-		public static void DrawString(Graphics g, string str, float fontSz, Color color, int x, int y, bool useRefPt)
+		public static void DrawString(Graphics g, string str, float fontSz, Color color, int x, int y, bool useRefPt = false)
 		{
 			Font f = new Font("Tahoma",fontSz,FontStyle.Bold);
 			DrawString(g,str,f,color,x,y,useRefPt);
 			f.Dispose();
 		}
 
-		public static void DrawString(Graphics g, string str, Font font, Color color, int sx, int sy, bool useRefPt)
+		public static void DrawString(Graphics g, string str, Font font, Color color, int sx, int sy, bool useRefPt = false)
 		{
 			int x = sx;
 			int y = sy;
@@ -878,7 +878,7 @@ namespace LorvoRa
 		#endregion
 
 		#region Drawing lines
-		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, bool useRefPt)
+		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, bool useRefPt = false)
 		{
 			int x1 = lx1;
 			int y1 = ly1;
@@ -941,12 +941,12 @@ namespace LorvoRa
 
 		#region Versitile Multiadjust functions
 
-		public static Font MultiAdjust(string name, double size, FontStyle style, bool zoom, bool dpi)
+		public static Font MultiAdjust(string name, double size, FontStyle style, bool zoom = true, bool dpi = true)
 		{
 			return MultiAdjust(new Font(name,(float)size,style),zoom,dpi);
 		}
 		
-		public static Font MultiAdjust(Font f, bool zoom, bool dpi)
+		public static Font MultiAdjust(Font f, bool zoom = true, bool dpi = true)
 		{
 			Font font = new Font(f.Name,f.Size,f.Style);
 
@@ -956,19 +956,19 @@ namespace LorvoRa
 			return font;
 		}
 
-		public static int MultiAdjust(int val, bool zoom, bool dpi)
+		public static int MultiAdjust(int val, bool zoom = true, bool dpi = true)
 		{
 			if(zoom)val = Zoom(val);
 			return val;
 		}
 
-		public static double MultiAdjust(double val, bool zoom, bool dpi)
+		public static double MultiAdjust(double val, bool zoom = true, bool dpi = true)
 		{
 			if(zoom)val = Zoom(val);
 			return val;
 		}
 
-		public static FPoint MultiAdjust(FPoint pt, bool zoom, bool dpi, bool refpt)
+		public static FPoint MultiAdjust(FPoint pt, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			if(refpt)pt = RefPtAdjust(pt);
 			if(zoom)pt = Zoom(pt);
@@ -976,7 +976,7 @@ namespace LorvoRa
 			return pt;
 		}
 
-		public static Point MultiAdjust(Point pt, bool zoom, bool dpi, bool refpt)
+		public static Point MultiAdjust(Point pt, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			if(refpt)pt = RefPtAdjust(pt);
 			if(zoom)pt = Zoom(pt);
@@ -984,7 +984,7 @@ namespace LorvoRa
 			return pt;
 		}
 
-		public static Point MultiAdjust(int x, int y, bool zoom, bool dpi, bool refpt)
+		public static Point MultiAdjust(int x, int y, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			return MultiAdjust(new Point(x,y),zoom,dpi,refpt);
 		}
@@ -1001,12 +1001,12 @@ namespace LorvoRa
 			y = pt.Y;
 		}
 
-		public static Rectangle MultiAdjust(int x, int y, int w, int h, bool zoom, bool dpi, bool refpt)
+		public static Rectangle MultiAdjust(int x, int y, int w, int h, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			return MultiAdjust(new Rectangle(x,y,w,h),zoom,dpi,refpt);
 		}
 
-		public static Rectangle MultiAdjust(Rectangle rect, bool zoom, bool dpi, bool refpt)
+		public static Rectangle MultiAdjust(Rectangle rect, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			if(refpt)rect = RefPtAdjust(rect);
 			if(zoom)rect = Zoom(rect);
@@ -1019,7 +1019,7 @@ namespace LorvoRa
 			rect = MultiAdjust(rect,zoom,dpi,refpt);
 		}
 
-		public static Line MultiAdjust(Line line, bool zoom, bool dpi, bool refpt)
+		public static Line MultiAdjust(Line line, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			if(refpt)line = new Line(RefPtAdjust(line.PointA),RefPtAdjust(line.PointB));
 			if(zoom)line = Zoom(line);
@@ -1032,7 +1032,7 @@ namespace LorvoRa
 			line = MultiAdjust(line,zoom,dpi,refpt);
 		}
 
-		public static FPoint[] MultiAdjust(FPoint[] polygon, bool zoom, bool dpi, bool refpt)
+		public static FPoint[] MultiAdjust(FPoint[] polygon, bool zoom = true, bool dpi = true, bool refpt = false)
 		{
 			Polygon poly = new Polygon(polygon);
 			if(refpt)poly = RefPtAdjust(poly);

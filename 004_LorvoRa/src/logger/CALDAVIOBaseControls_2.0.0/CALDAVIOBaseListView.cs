@@ -3506,4 +3506,7 @@ namespace LorvoRa
 		private int _invalidRowValueIndex;
         private const int ENTER_KEY = (char)13;
     }
+
+	// callers use the SSMBase name for the same list view
+	public class SSMBaseListView : CALDAVIOBaseListView { }
 }

@@ -119,6 +119,7 @@ namespace LorvoRa
 			this.Text = "Message Window";
 			this.Activated += new EventHandler(MessageDlgActivated);
 		}
+		public class Buttons : MessageDlgButtons { } // the button styles
 		private Button _noBtn;
 		private MessageCtrl _control;
 		private Timer _timer;
