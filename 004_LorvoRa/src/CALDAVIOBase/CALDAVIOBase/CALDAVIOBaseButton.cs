@@ -14,7 +14,10 @@ namespace LorvoRa
 
         #region GROW ENUM
 
-        public enum Grow { none, left, right, center };
+        public enum Grow { none, left, right, center,
+            // other spellings callers use
+            Left = left, GrowLeft = left, ExtendLeft = left, Right = right, ExtendRight = right,
+            Centered = center, Both = center, GrowBothWays = center, All = center };
         
         #endregion
 

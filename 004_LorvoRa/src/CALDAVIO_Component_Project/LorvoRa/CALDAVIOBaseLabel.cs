@@ -18,6 +18,13 @@ namespace LorvoRa
 			BottomLeft,		//= 6
 			BottomCenter,	//= 7
 			BottomRight,	//= 8
+			//	other spellings callers use for the same alignments
+			MiddleCenter = CenterCenter, CENTER_CENTER = CenterCenter, Center = CenterCenter, CENTER = CenterCenter,
+			center = CenterCenter, AlignCenter = CenterCenter, CENTERED = CenterCenter, centered = CenterCenter, MidCenter = CenterCenter,
+			MiddleLeft = CenterLeft, CENTER_LEFT = CenterLeft, LEFT_CENTERED = CenterLeft, Left = CenterLeft,
+			MiddleRight = CenterRight, CENTER_RIGHT = CenterRight, Right = CenterRight,
+			uppercenter = TopCenter, UpperCenter = TopCenter, upperleft = TopLeft, UpperLeft = TopLeft, uppercenterleft = TopLeft,
+			lowercenter = BottomCenter, bottom_center = BottomCenter, lowerleft = BottomLeft,
 		}
 
 		public SSMBaseLabel()
@@ -72,7 +79,10 @@ namespace LorvoRa
 
 		public enum LabelFor 
 		{
-			General, TextBox, IncDecBox, ComboBox
+			General, TextBox, IncDecBox, ComboBox,
+			//	other spellings callers use
+			NONE = General, checkBox1 = General, textBox1 = TextBox, TEXTBOX = TextBox, textDisplayControl1 = TextBox,
+			INPUT_BOX = IncDecBox, comboBox1 = ComboBox
 		}
 
 		private LabelFor _lblFor = LabelFor.General;

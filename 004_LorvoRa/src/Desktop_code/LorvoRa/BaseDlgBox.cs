@@ -20,8 +20,15 @@ namespace LorvoRa
             NoResult, Delete, // no result yet, the delete button
             ok = yesClick, OK = yesClick, Ok = yesClick, DLG_OK = yesClick, BUTTON_OK = yesClick, Yes = yesClick,
             Cancel = noClick, CANCEL = noClick, Close = close, Closed = close };
-        public enum DragState { enabled, disabled, overridden };
-        public enum DlgBorderStyle { standard, single };
+        public enum DragState { enabled, disabled, overridden,
+            // other spellings callers use: no drag, the dialog moves itself, the host window moves
+            Disbale = disabled, NONE = disabled, DRAG_NONE = disabled, ForbidDrag = disabled,
+            On = enabled, FullDrag = enabled, dragAll = enabled, Both = enabled, OnlyThis = enabled, OnlyByFrame = enabled,
+            TitleBarOnly = enabled, HorizontalOnly = enabled, BottomRightOnly = enabled, DragLocationMax = enabled,
+            NoDragOutside = enabled, Viewport = enabled,
+            Dialog = overridden, DIALOG_DRAG_ONLY = overridden, FullScreen = overridden };
+        public enum DlgBorderStyle { standard, single, Cross, // Cross: the plain one-line border
+            Single = single };
         public class DlgButtons : MessageDlgButtons { } // the message box styles
 
         public event DlgBoxEvent DlgBoxEventNotice;

@@ -22,7 +22,15 @@ namespace LorvoRa
         /// <summary>
         /// A custom Image.
         /// </summary>
-        custom
+        custom,
+        /// <summary>
+        /// Kinds callers name that have no image of their own: the panel shows its fill colour.
+        /// </summary>
+        Normal, Center, Circle, BG5, All,
+        /// <summary>
+        /// Other spellings callers use: no image, only the fill colour; the vertical gradient.
+        /// </summary>
+        Disabled = none, HighlightOnly = none, FullColor = none, Gradient = darkTop
     }
 
     /// <summary>

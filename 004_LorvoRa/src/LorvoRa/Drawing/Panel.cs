@@ -4,6 +4,8 @@ using LorvoRa.Language;
 namespace LorvoRa
 {
     #region Enums
-    public enum PanelState { enabled, disabled, mousedown } 
+    public enum PanelState { enabled, disabled, mousedown,
+        // other spellings callers use
+        Enabled = enabled, MouseUp = enabled, Disabled = disabled, MouseDown = mousedown, STATE_SELECTED = mousedown } 
     #endregion
 }
