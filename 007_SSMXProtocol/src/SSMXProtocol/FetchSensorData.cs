@@ -6,7 +6,7 @@ namespace SSMXProtocol
 {
     public class FetchSensorData
     {
-        public enum FetchType { single, interval }
+        public enum FetchType { single, interval, InitialFetch = single, IndefiniteMonitoring = interval, Trackers = interval, NO_CHANGE = interval, BLINK_RACKCARDS = interval }
 
         private SSXMsg _msg;
         private Thread _dataThread = null;
@@ -29,7 +29,7 @@ namespace SSMXProtocol
         private readonly object _pauseLocker = new object();
         private readonly object _resultsLocker = new object();
 
-        public FetchSensorData(SSXMsg msg, FetchType type, int interval)
+        public FetchSensorData(SSXMsg msg, FetchType type = FetchType.single, int interval = 0)
         {
             _msg = msg;
             _fetchType = type;
@@ -49,7 +49,7 @@ namespace SSMXProtocol
             _dataThread = new Thread(FetchDataThread);
             _dataThread.Start();
         }
-        public FetchSensorData(SSXMsg msg, FetchType type, int interval, bool multiPart, int numPacketIndex)
+        public FetchSensorData(SSXMsg msg, FetchType type, int interval, bool multiPart, int numPacketIndex = 0)
         {
             _msg = msg;
             _fetchType = type;

@@ -501,12 +501,12 @@ namespace SSMXProtocol
 							{
 								Line nodePath = new Line(nodes[j].Location, nodes[j + 1].Location);
 								FPoint p = new FPoint();
-								if (index1 < 0 && nodePath.Intersection(startPerp, out p, true))
+								if (index1 < 0 && nodePath.Intersection(startPerp, ref p, true))
 								{
 									intersections.Add(p);
 									index1 = j;
 								}
-								if (index2 < 0 && nodePath.Intersection(endPerp, out p, true))
+								if (index2 < 0 && nodePath.Intersection(endPerp, ref p, true))
 								{
 									intersections.Add(p);
 									index2 = j;
@@ -632,7 +632,7 @@ namespace SSMXProtocol
 							Line line = new Line(t.Points[j+1], node.Location);
 							FPoint intersect = FindPointOnLine(line, 140);
 							FPoint[] points = new FPoint[0];
-							_beamPoly.Intersection(new Line(line.PointA, intersect), out points);
+							_beamPoly.Intersection(new Line(line.PointA, intersect), ref points);
 							if (points.Length > 0)
 							{
 								node.Location = points[0];
@@ -643,7 +643,7 @@ namespace SSMXProtocol
 							Line line = new Line(t.Points[j-1], node.Location);
 							FPoint intersect = FindPointOnLine(line, 140);
 							FPoint[] points = new FPoint[0];
-							_beamPoly.Intersection(new Line(line.PointA, intersect), out points);
+							_beamPoly.Intersection(new Line(line.PointA, intersect), ref points);
 							if (points.Length > 0)
 							{
 								node.Location = points[0];
@@ -830,7 +830,7 @@ namespace SSMXProtocol
 								{
 									Line trackerTest = new Line(trackerPoints[c], trackerPoints[c + 1]);
 									FPoint[] intersections = new FPoint[0];
-									if ((zonePoly.Intersection(trackerTest, out intersections) > 0) ||
+									if ((zonePoly.Intersection(trackerTest, ref intersections) > 0) ||
 										zonePoly.Contains(trackerTest))
 									{
 										zonePresent = true;
@@ -1455,7 +1455,7 @@ namespace SSMXProtocol
 			}
 			else
 			{
-				MessageBox.Show("Protocol message " + request.Payload.MsgID + " using unsupported protocol.");
+				Console.Out.WriteLine("Protocol message " + request.Payload.MsgID + " using unsupported protocol.");
 				return null;
 			}
 		}
@@ -1513,7 +1513,7 @@ namespace SSMXProtocol
                 case 0xE8: return GetHistMode(request);
 				default:
 					{
-						MessageBox.Show("Protocol message " + request.Payload.MsgID + " not implemented.");
+						Console.Out.WriteLine("Protocol message " + request.Payload.MsgID + " not implemented.");
 						return null;
 					}
 			}
@@ -1537,7 +1537,7 @@ namespace SSMXProtocol
 				case 0x05: return StartPush(request);
 				default:
 					{
-						MessageBox.Show("Protocol message " + request.Payload.MsgID + " not implemented.");
+						Console.Out.WriteLine("Protocol message " + request.Payload.MsgID + " not implemented.");
 						return null;
 					}
 			}
@@ -1745,10 +1745,10 @@ namespace SSMXProtocol
             versionMsg.RequestPacket.Payload.Data[0] = (byte)_versionMajor;
             versionMsg.RequestPacket.Payload.Data[1] = (byte)_versionSub;
             versionMsg.RequestPacket.Payload.Data[2] = (byte)_versionMinor;
-            versionMsg.RequestPacket.Payload.Data[3] = byte.Parse(_versionYear.Substring(0, 2));
-            versionMsg.RequestPacket.Payload.Data[4] = byte.Parse(_versionYear.Substring(2));
-            versionMsg.RequestPacket.Payload.Data[5] = byte.Parse(_versionMonth);
-            versionMsg.RequestPacket.Payload.Data[6] = byte.Parse(_versionDay);
+            versionMsg.RequestPacket.Payload.Data[3] = Convert.ToByte(_versionYear.Substring(0, 2), 16);
+            versionMsg.RequestPacket.Payload.Data[4] = Convert.ToByte(_versionYear.Substring(2), 16);
+            versionMsg.RequestPacket.Payload.Data[5] = Convert.ToByte(_versionMonth, 16);
+            versionMsg.RequestPacket.Payload.Data[6] = Convert.ToByte(_versionDay, 16);
             return versionMsg.RequestPacket;
         }
 
@@ -2073,7 +2073,7 @@ namespace SSMXProtocol
                 SelfTestRunMsg msg = new SelfTestRunMsg();
                 msg.RequestPacket = request;
                 msg.RequestPacket.Payload.Data = new byte[2];
-                this._selfTestResults = (byte)SelfTestResults.Running;
+                this._selfTestResults = (byte)SelfTestResultsMsg.SelfTestState.running;
 				return msg.RequestPacket;
             }
         }

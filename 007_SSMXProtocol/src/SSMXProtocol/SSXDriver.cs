@@ -40,6 +40,10 @@ namespace SSMXProtocol
         public const float _maxDetectionRangeFt = 140f;
         public const float _pixelsPerFoot = 1.4285715f;
         public const float _extendedRangeScaleFactor = 1.4f;
+        public const int TOP_STICKER = 0;       // sensor orientation (UIOrientation): sticker up, then clockwise
+        public const int RIGHT_STICKER = 1;
+        public const int BOTTOM_STICKER = 2;
+        public const int LEFT_STICKER = 3;
         private const string _ssmName = "SSMX";
         private const string _productModel = "SS225";
         private const string _configFileVersion = "V1.1.1";
@@ -531,6 +535,10 @@ namespace SSMXProtocol
             _commErrors.LastError = 0x191;
             if (TelreRio.CommunicationType == CommType.SIMULATION)
             {
+                if (_isOpen && !_simulator.IsRunning && (_sensorList.Count > 0))
+                {
+                    _simulator.Start();
+                }
                 Packet packet = _simulator.ProcessRequest(request, false);
                 _simulatorPacket = packet;
                 if (((packet != null) && (packet.Payload != null)) && ((packet.Payload.Data != null) && (packet.Payload.Access == AccessType.errorResult)) && (packet.Payload.Data.Length == 2))

@@ -8,7 +8,10 @@ namespace SSMXProtocol
         {
             unknown = 0,
             failed = 1,
-            success = 2
+            success = 2,
+            Unknown = unknown,
+            Failed = failed,
+            Success = success
         }
 
         public enum SelfTestState
@@ -17,7 +20,11 @@ namespace SSMXProtocol
             running = 1,
             finished = 2,
             notApplicable = 3,
-            unknown = 4   
+            unknown = 4,
+            NotYetRun = notYetRun,
+            Running = running,
+            Finished = finished,
+            NotApplicable = notApplicable
         }
 
         public SelfTestResultsMsg():base(Protocol.Z3)

@@ -8,7 +8,10 @@ namespace SSMXProtocol
         public enum ConfigMode 
         {
             config_only=0,
-            config_all_radar=1
+            config_all_radar=1,
+            AppRestart = config_only,
+            CfgSoftReset = config_only,
+            AppRestartAndClearQtms = config_all_radar
         }
         public AutoLaneConfigResetMsg( ConfigMode mode ) : 
             base( Protocol.Z3 )

@@ -25,7 +25,9 @@ namespace SSMXProtocol
         {
             NotInFailsafe = 0,
             InFailsafe,
-            Unknown
+            Unknown,
+            Failsafe = InFailsafe,
+            NotFailsafe = NotInFailsafe
         };
 
         public SensorFailsafeState FailsafeState

@@ -12,13 +12,26 @@ namespace SSMXProtocol
         {
             normal = 0,
             send,
-            recv
+            recv,
+            NORMAL_MODE = normal,
+            RESPONSE_EXPECTED = normal,
+            ReturnResponseMode = normal,
+            NO_RESPONSE = send,
+            Quiet = send,
+            SendOverPush = send,
+            customCommID = send
         }
 
         public enum SystemPulseWidthSubIds
         {
             MIN_PULSE_WIDTH = 0,
-            PULSED_CHANNEL_PULSE_WIDTH
+            PULSED_CHANNEL_PULSE_WIDTH,
+            MinPulse = MIN_PULSE_WIDTH
+        }
+
+        public enum PacketAddress
+        {
+            AnySensor = 0xFFFFFF    // broadcast: every sensor receives it (BroadcastAddress)
         }
         #endregion
         #region member variables

@@ -11,6 +11,19 @@ namespace SSMXProtocol
         disconnecting,
         noresponse,
         canceling,
-        undefined
+        undefined,
+        SEARCHING,
+        ConnectionCancelError,
+        CONNECTED = connected,
+        Connected = connected,
+        CONNECTING = connecting,
+        Connecting = connecting,
+        Opening = connecting,
+        DISCONNECTED = disconnected,
+        Disconnected = disconnected,
+        Closed = disconnected,
+        NoResponse = noresponse,
+        HEARTBEAT_FAILURE = noresponse,
+        ConnectionCanceling = canceling
     }
 }

@@ -8,6 +8,9 @@ namespace SSMXProtocol
         antenna,  //use the real antenna data (default mode)
         replay,   //use recorded data
         diagnostic,  //this mode generates strong detection for diagnostics of the detector board
-        undefined   //this value is NOT a valid data source, use only for error conditions
+        undefined,   //this value is NOT a valid data source, use only for error conditions
+        Antenna = antenna,
+        ReplayLog = replay,
+        Diagnostic = diagnostic
     }
 }

@@ -6,6 +6,7 @@ namespace SSMXProtocol
     public enum MeasurementUnits
     {
         Standard,
-        Metric
+        Metric,
+        US = Standard
     }
 }

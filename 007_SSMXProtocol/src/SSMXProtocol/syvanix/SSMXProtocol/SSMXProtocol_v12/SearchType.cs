@@ -8,6 +8,8 @@ namespace SSMXProtocol
     public enum SearchType
     {
         quick,
-        full
+        full,
+        Quick = quick,
+        Full = full
     }
 }

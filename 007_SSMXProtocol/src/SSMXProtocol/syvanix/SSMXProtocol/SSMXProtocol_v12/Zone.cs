@@ -10,7 +10,26 @@ namespace SSMXProtocol
         public enum ZoneState
         {
             DISABLED,
-            ENABLED         
+            ENABLED,
+            disabled = DISABLED,
+            UNASSIGNED = DISABLED,
+            // the names callers give the states
+            Deactivated = DISABLED,
+            NoCount = DISABLED,
+            unassigned = DISABLED,
+            Unconfigured = DISABLED,
+            NotConfigured = DISABLED,
+            Hidden = DISABLED,
+            Absent = DISABLED,
+            Disabled = DISABLED,
+            Nonexistent = DISABLED,
+            offOff = DISABLED,
+            CutOut = DISABLED,
+            ZS_DISABLED = DISABLED,
+            NotCounting = ENABLED,
+            Counting = ENABLED,
+            Normal = ENABLED,
+            onOff = ENABLED
         }
 
         private const int COUNTING_ZONE_WIDTH = 2;

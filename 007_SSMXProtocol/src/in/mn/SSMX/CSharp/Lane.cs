@@ -1133,7 +1133,51 @@ namespace SSMXProtocol
 			/// <summary>
 			/// Inactive - no vehicle right-of-way in this Lane.
 			/// </summary>
-			inactive
+			inactive,
+			undefined = off,
+			deleted = off,
+			detection = inactive,
+			// the names callers give the states
+			Free = off,
+			Noncount = off,
+			DISABLED = off,
+			Unconfigured = off,
+			Undefined = off,
+			Nonexistent = off,
+			invalid = off,
+			Through = activeThrough,
+			Primary = activeThrough,
+			Bidirectional = activeBidirectional,
+			OUTBOUND = activeBidirectional,
+			counting = activeBidirectional,
+			WrongWay = activeBidirectional,
+			Error = activeBidirectional,
+			SiteZero = activeBidirectional,
+			LaneInit = activeBidirectional,
+			Outbound = activeBidirectional,
+			Left = activeLeft,
+			DIAGONAL_N1 = activeLeft,
+			turnLeft = activeLeft,
+			Pedestrian = activeLeft,
+			Right = activeRight,
+			INBOUND = activeRight,
+			turnRight = activeRight,
+			LeftThrough = activeThroughLeft,
+			Passage = activeThroughLeft,
+			DIAGONAL_1 = activeThroughLeft,
+			leftThenRight = activeThroughLeft,
+			Followup = activeThroughLeft,
+			RightThrough = activeThroughRight,
+			Queue = activeThroughRight,
+			LANE = activeThroughRight,
+			rightThenLeft = activeThroughRight,
+			Bicycle = activeThroughRight,
+			ApproachType = inactive,
+			Disabled = inactive,
+			Restart = inactive,
+			LxLMMask = inactive,
+			falseLane = inactive,
+			LaneError = inactive
 		}
 
 		/// <summary>
@@ -1149,7 +1193,21 @@ namespace SSMXProtocol
 			/// <summary>
 			/// The state of the Stopbar is defined.
 			/// </summary>
-			defined
+			defined,
+			// the names callers give the states
+			None = undefined,
+			DoesntExist = undefined,
+			unset = undefined,
+			New = defined,
+			Exists = defined,
+			present = defined,
+			valid = defined,
+			EXT_NO_OVERRIDE = defined,
+			Displayed = defined,
+			Defined = defined,
+			Present = defined,
+			Set = defined,
+			on = defined
 		}
 
 		#endregion
