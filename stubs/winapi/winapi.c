@@ -13,6 +13,9 @@
  *   msvcrt.dll    _spawnl (TrackerLoggingForm: the log opened in Notepad)
  *   wininet.dll   InternetGetConnectedState (HomepageForm: crash reports)
  *
+ * With LD_PRELOAD it also stands in for a COM port's modem lines on a pty
+ * (see ioctl below), so that the serial link can run over socat.
+ *
  * The signatures follow the DllImport declarations of the project, not the
  * Windows headers (handles are 32-bit, unused pointers are passed as int).
  *
@@ -30,6 +33,7 @@
 
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <errno.h>
 #include <limits.h>
 #include <pthread.h>
 #include <pwd.h>
@@ -38,6 +42,8 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
 #include <sys/wait.h>
 #include <time.h>
 #include <unistd.h>
@@ -679,4 +685,32 @@ int InternetGetConnectedState(int *lpdwFlags, int dwReserved)
 {
 	*lpdwFlags = 0;
 	return 0;
+}
+
+/* ------------------------------------------------------------- COM port */
+
+/* A COM port here is a pty (socat) bridged to the sensor stand-in.  Mono's
+   SerialPort sets the DTR and RTS lines when it opens a port, which a pty
+   refuses; with this library in LD_PRELOAD a pty takes the modem-line calls
+   as a COM port without those lines would. */
+int ioctl(int fd, unsigned long request, ...)
+{
+	static int (*real_ioctl)(int, unsigned long, void *);
+	va_list ap;
+	void *arg;
+	int rc;
+
+	va_start(ap, request);
+	arg = va_arg(ap, void *);
+	va_end(ap);
+	if (real_ioctl == NULL)
+		real_ioctl = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
+	rc = real_ioctl(fd, request, arg);
+	if (rc < 0 && errno == ENOTTY && (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC))
+	{
+		if (request == TIOCMGET)
+			*(int *)arg = 0;
+		return 0;
+	}
+	return rc;
 }
