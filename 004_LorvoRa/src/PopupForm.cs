@@ -173,6 +173,7 @@ namespace LorvoRa
 
         private void ControlDisposed(object sender, EventArgs e)
         {
+            if (!Disposing) // Mono: closing the form disposes the dialog again, which would close it again
             this.Close();
         }
 

@@ -585,7 +585,7 @@ namespace TelreRio {
 			osd.FileName = importLocation; // Set initial directory
 			if (osd.ShowDialog() == DialogResult.OK) {
 				string fileName = osd.FileName;
-				int	indx = fileName.LastIndexOf(@"\")+1;
+				int	indx = fileName.LastIndexOf(Path.DirectorySeparatorChar)+1;
 				importLocation = fileName.Substring(0, indx);
 				int	len  = fileName.LastIndexOf(".") - indx;
 				fileName = fileName.Substring(indx, len);
@@ -693,7 +693,7 @@ namespace TelreRio {
 					sw.WriteLine(item.toString());
 				}
 				sw.Close();
-				importLocation = osd.FileName.Substring(0, osd.FileName.LastIndexOf(@"\"));
+				importLocation = osd.FileName.Substring(0, osd.FileName.LastIndexOf(Path.DirectorySeparatorChar));
 				reg.SetString(HKEY_CURRENT_USER, SSXDriver.RegistryBaseKeyName + @"AddressBooks", "LastExportLocation", importLocation);
 			}
 		}

@@ -503,6 +503,11 @@ namespace TelreRio {
                                 SSXDriver.SensorIndex = i;
                             }
                         }
+                        if (ConnectionType == wxInfo.CommType.virtual_sensor) { // the simulator plays the chosen file, in a sensor of its own
+                            SSXDriver._simulator.VirtualSensor = new SensorInfo (SSXDriver.CurrentSensor.VirtualFile);
+                            bool[] merge = new bool[4] { true, true, true, true };
+                            SSXDriver._simulator.VirtualSensor.LoadSensorConfig (SSXDriver.CurrentSensor.VirtualFile, ref merge, true);
+                        }
 
                         //send broadcast to change idIn
                         StopPushMsg stopPushMsg = new StopPushMsg ();
@@ -1257,6 +1262,7 @@ namespace TelreRio {
                 }
             } catch (UnauthorizedAccessException) {
                 valid = false;
+            } catch (PlatformNotSupportedException) { // Mono: no access control lists to read
             }
 
             if (!valid) {
@@ -1683,7 +1689,7 @@ namespace TelreRio {
                 tempSensor.Settings.Description = _newVirtualSensorDlg.FileName;
                 string serialNumber = SSXDriver.ProductModel + "V10" + tempSensor.ID;
                 tempSensor.SerialNumber = serialNumber;
-                tempSensor.VirtualFile = path + "\\" + _newVirtualSensorDlg.FileName + ".vsf";
+                tempSensor.VirtualFile = Path.Combine (path, _newVirtualSensorDlg.FileName + ".vsf");
                 tempSensor.Version = SSXDriver.SSMSystemVersion;
                 tempSensor.DspVersion = SSXDriver.SSMDspCodeVersion;
                 tempSensor.FpgaVersion = SSXDriver.SSMFpgaCodeVersion;

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 namespace LorvoRa
 {
+    public enum BaseCheckBoxOptions { CustomDrawChecked = 1 } // the check-box style ChannelDlg asks for; this box always draws its own check mark
     public class SSMBaseCheckBox : Control
     {
         #region CHECK BOX EVENTS
@@ -141,6 +142,7 @@ namespace LorvoRa
 
         #region METHODS
 
+        public SSMBaseCheckBox(uint options) : this() { } // BaseCheckBoxOptions: CustomDrawChecked is how this box always draws
         public SSMBaseCheckBox(int uID = 0)
         {
             this.BackColor = SystemColors.Window;

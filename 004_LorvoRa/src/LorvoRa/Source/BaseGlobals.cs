@@ -11,6 +11,7 @@ namespace LorvoRa
 	/// </summary>
 	public class BaseGlobals
 	{
+		public class FormButtons { public const int OKBUTTON = MessageDlgButtons.OK; } // the style name SensorInfoDlg uses
 		private static double _zoom;
 		private static Point _referencePt;
 		private static double _autoScaleFactor;

@@ -183,7 +183,7 @@ namespace TelreRio
 			
 			// warning - does file exist already?
 
-			string file = _path + "\\" + FileName + ".vsf";
+			string file = Path.Combine(_path, FileName + ".vsf");
 			if( File.Exists( file ) )
 			{
 				Rectangle	r = new Rectangle(((BaseForm)_parent).ActualLocation.X, 

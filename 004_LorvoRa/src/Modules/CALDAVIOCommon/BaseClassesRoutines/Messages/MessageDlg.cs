@@ -119,7 +119,9 @@ namespace LorvoRa
 			this.Text = "Message Window";
 			this.Activated += new EventHandler(MessageDlgActivated);
 		}
-		public class Buttons : MessageDlgButtons { } // the button styles
+		public class Buttons : MessageDlgButtons { private int _style; public static implicit operator Buttons(int style) { return new Buttons { _style = style }; } public static implicit operator int(Buttons buttons) { return buttons._style; } } // the button styles; SetupForm also keeps one in a variable of this type
+		public class ButtonTypes : MessageDlgButtons { } public class MessageDlgButtonsStyle : MessageDlgButtons { } // the style names SetupForm uses
+		public const int MB_OK = MessageDlgButtons.OK, MB_YES_NO = MessageDlgButtons.YesNo; // the style names NewVirtualSensorDlg uses
 		private Button _noBtn;
 		private MessageCtrl _control;
 		private Timer _timer;

@@ -127,7 +127,7 @@ namespace TelreRio
 			_approach.Bounds = BaseGlobals.MultiAdjust(72, 95, 112 + 1, 17, true, true, false);
 			this.Controls.Add(_approach);
 
-			_signalSwitch = new LorvoRa.OnOffSwitch(LorvoRa.BaseCheckBox.TextAlignment.Left);
+			_signalSwitch = new LorvoRa.OnOffSwitch(0);
 			_signalSwitch.SwitchedOn += new OnOffSwitch.SwitchEvent(SignalSwitchedOn);
 			_signalSwitch.SwitchedOff += new OnOffSwitch.SwitchEvent(SignalSwitchedOff);
 			_signalSwitch.Location = BaseGlobals.MultiAdjust(130, 227, true, true, false);
@@ -202,7 +202,7 @@ namespace TelreRio
 				_fileName.Bounds = BaseGlobals.MultiAdjust(18, 168, 162, 17, true, true, false);
 				this.Controls.Add(_fileName);
 
-				_useDefaultCheck = new SSMBaseCheckBox(SSMBaseCheckBox.CheckPattern.CIRCLE);
+				_useDefaultCheck = new SSMBaseCheckBox();
 				_useDefaultCheck.Font = new System.Drawing.Font("Tahoma", 8f, System.Drawing.FontStyle.Bold);
 				_useDefaultCheck.CheckStateChanged += new SSMBaseCheckBox.CheckBoxEvent(UseDefaultCheckStateChanged);
 				_useDefaultCheck.Bounds = BaseGlobals.MultiAdjust(38, 227, 140, 16, true, true, false);

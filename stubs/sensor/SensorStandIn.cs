@@ -1,0 +1,141 @@
+// Stands in for the SSMX traffic radar sensor (SS225, "Matrix") on its TCP link.
+// The real device answers SSM Matrix Rail over the network (default port 10001)
+// or over a serial line; this program listens on 127.0.0.1, reads the SSMX packets
+// the program sends (header 'Z' + version, IDs, sequence, payload size, CRC8; then
+// payload and CRC8) and answers each through the project's own SSMXSimulator,
+// which plays the sensor from a virtual sensor (.vsf) file, as the program's
+// "virtual sensor" does. The ASCII "B2\r"/"B3\r" that SSXDriver sends when it
+// opens and closes the port are read past. Serial can reach it through a pty (socat).
+//
+// usage: xvfb-run -a mono SensorStandIn.exe [port] [file.vsf]
+// (the simulator starts a WinForms timer, so it needs a display)
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using SSMXProtocol;
+
+namespace SensorStandIn
+{
+	public class Program
+	{
+		private const int HEADER_LENGTH = 10;	// 'Z', version, dest ID (3), source ID (3), sequence, payload size
+
+		public static int Main(string[] args)
+		{
+			int port = 10001;
+			if (args.Length > 0)
+			{
+				port = int.Parse(args[0]);
+			}
+			string virtualFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.vsf");
+			if (args.Length > 1)
+			{
+				virtualFile = Path.GetFullPath(args[1]);
+			}
+
+			// load the virtual sensor the way the program's virtual search does: the
+			// settings read from the file reach the simulator through its own messages
+			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
+			SensorInfo sensor = new SensorInfo(virtualFile);
+			SSXDriver._simulator.VirtualSensor = sensor;
+			bool[] merge = new bool[4] { true, true, true, true };
+			sensor.LoadSensorConfig(virtualFile, ref merge, true);
+			SSXDriver.AddSensor(sensor);
+			SSXDriver.OpenPort();
+
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			Console.Out.WriteLine("sensor " + sensor.SerialNumber + " (ID " + sensor.ID + ") listening on 127.0.0.1:" + port);
+			while (true)
+			{
+				TcpClient client = listener.AcceptTcpClient();
+				Thread thread = new Thread(Serve);
+				thread.IsBackground = true;
+				thread.Start(client);
+			}
+		}
+
+		private static void Serve(object state)
+		{
+			TcpClient client = (TcpClient)state;
+			using (NetworkStream stream = client.GetStream())
+			{
+				try
+				{
+					byte[] request;
+					while ((request = ReadPacket(stream)) != null)
+					{
+						Protocol proto = (Protocol)(request[1] - '0');
+						Packet reply;
+						lock (SSXDriver._commLock)
+						{
+							reply = SSXDriver._simulator.ProcessRequest(new Packet(proto, request), false);
+						}
+						if (reply != null)
+						{
+							stream.Write(reply.Buffer, 0, reply.Length);
+						}
+					}
+				}
+				catch (IOException)
+				{
+				}
+			}
+			client.Close();
+		}
+
+		/// <summary>
+		/// Reads one packet; bytes before a 'Z' and a protocol digit (such as "B2\r") are skipped.
+		/// Returns null when the connection closes.
+		/// </summary>
+		private static byte[] ReadPacket(NetworkStream stream)
+		{
+			int b = stream.ReadByte();
+			while (b >= 0)
+			{
+				if (b == 'Z')
+				{
+					b = stream.ReadByte();
+					if (b >= '1' && b <= '4')
+					{
+						byte[] header = new byte[HEADER_LENGTH + 1];
+						header[0] = (byte)'Z';
+						header[1] = (byte)b;
+						if (!ReadAll(stream, header, 2, header.Length - 2))
+						{
+							return null;
+						}
+						int payloadSz = header[HEADER_LENGTH - 1];
+						byte[] packet = new byte[header.Length + payloadSz + 1];
+						header.CopyTo(packet, 0);
+						if (!ReadAll(stream, packet, header.Length, payloadSz + 1))
+						{
+							return null;
+						}
+						return packet;
+					}
+					continue;
+				}
+				b = stream.ReadByte();
+			}
+			return null;
+		}
+
+		private static bool ReadAll(NetworkStream stream, byte[] buffer, int offset, int count)
+		{
+			while (count > 0)
+			{
+				int n = stream.Read(buffer, offset, count);
+				if (n <= 0)
+				{
+					return false;
+				}
+				offset += n;
+				count -= n;
+			}
+			return true;
+		}
+	}
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using LorvoRa;
+using SSMXProtocol;
+using TelreRio;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The connection part (005): the connect menu of CommJob searching a folder of virtual sensor
+	/// files, connecting to one, creating a new one; the address book's entries.
+	/// </summary>
+	public class ConnectionTests
+	{
+		private const uint HKEY_CURRENT_USER = 0x80000001;
+		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Connection");
+
+		static ConnectionTests()
+		{
+			// Windows sets these; the connect menu puts its protected virtual sensor folder under them
+			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
+			Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
+			BaseGlobals.InitBaseGlobals();
+		}
+
+		// Runs a test on its own STA thread, as the program's WinForms code expects
+		private static void RunOnUiThread(ThreadStart test)
+		{
+			Exception failure = null;
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					test();
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			Assert.True(thread.Join(120000), "the UI test did not end");
+			if (failure != null)
+				throw new Exception(failure.GetType().Name + ": " + failure.Message, failure);
+		}
+
+		// Runs the message loop until done() or 20 s
+		private static void Pump(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+		}
+
+		// The home page's connect job on a form, its menu searching a copy of tests/data/Connection
+		private static CommJob SearchVirtualFolder(out string dir)
+		{
+			dir = Path.Combine(Path.GetTempPath(), "ssm-connection-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			foreach (string file in Directory.GetFiles(_dataDir, "*.vsf"))
+				File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+
+			Form none = null;
+			Form form = new BaseForm(ref none, new Point(0, 0), false, false, false);
+			CommJob job = new CommJob(ref form);
+			form.Controls.Add(job._connectMenuPanel);
+			form.Controls.Add(job._connectPanel);
+			form.Show();
+
+			SSMXProtocol.TelreRio.VirtualFilePath = dir;
+			job._connectMenuPanel.LoadControls(WxCommunication.CommType.virtual_sensor);
+			Search(job._connectMenuPanel);
+			return job;
+		}
+
+		private static void Search(ConnectMenuPanel menu)
+		{
+			menu.SearchBtnClick(null, null);
+			Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected; });
+		}
+
+		private static List<string> SerialNumbers(ConnectMenuPanel menu)
+		{
+			List<string> numbers = new List<string>();
+			foreach (SensorInfo sensor in menu.Sensors)
+				numbers.Add(sensor.SerialNumber);
+			numbers.Sort();
+			return numbers;
+		}
+
+		[Fact]
+		public void VirtualSearchListsBothFilesAndConnectsToOne()
+		{
+			RunOnUiThread(delegate()
+			{
+				string dir;
+				CommJob job = SearchVirtualFolder(out dir);
+				ConnectMenuPanel menu = job._connectMenuPanel;
+				Assert.Equal(new List<string> { "SS225V101001", "SS225V101002" }, SerialNumbers(menu));
+
+				List<CommStatus> raised = new List<CommStatus>();
+				job.ConnectStatusChange += delegate(CommStatus status) { raised.Add(status); };
+				menu.DeviceRow = menu.Sensors.FindIndex(delegate(SensorInfo s) { return s.ID == 1002; });
+				menu.ConnectBtnClick(null, null);
+				try
+				{
+					Assert.Equal(CommStatus.connected, job.ConnectionInfo._status);
+					Assert.Equal(1002, SSXDriver.CurrentSensor.ID);
+					SerialNumberGetMsg serialNumber = new SerialNumberGetMsg();
+					Assert.True(serialNumber.Communicate(), "error " + SSXDriver.LastError);
+					Assert.Equal("SS225V101002", serialNumber.SerialNumber.TrimEnd((char)0));
+
+					// the heartbeat keeps the connection
+					Thread.Sleep(1000);
+					Assert.True(SSXDriver.HeartbeatResponse);
+				}
+				finally
+				{
+					menu.ConnectBtnClick(null, null);
+				}
+				Assert.Equal(CommStatus.disconnected, job.ConnectionInfo._status);
+				Assert.Equal(new List<CommStatus> { CommStatus.connected, CommStatus.disconnected }, raised);
+			});
+		}
+
+		[Fact]
+		public void NewVirtualSensorIsWrittenAndFoundByTheNextSearch()
+		{
+			RunOnUiThread(delegate()
+			{
+				string dir;
+				CommJob job = SearchVirtualFolder(out dir);
+				ConnectMenuPanel menu = job._connectMenuPanel;
+
+				// the "< new... >" row after the sensors opens the dialog
+				menu.DeviceRow = menu.Sensors.Count;
+				NewVirtualSensorDlg dlg = menu._newVirtualSensorDlg;
+				Assert.NotNull(dlg);
+				foreach (Control c in dlg.Controls)
+				{
+					if (c is SSMBaseTextBox)
+						c.Text = "Added";
+				}
+				foreach (Control c in dlg.Controls)
+				{
+					if (c is Button && c.Text == "OK")
+						((Button)c).PerformClick();
+				}
+				Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected && menu.Sensors.Count == 3; });
+
+				Assert.True(File.Exists(Path.Combine(dir, "Added.vsf")));
+				Assert.Equal(3, menu.Sensors.Count);
+				Assert.Contains(menu.Sensors, delegate(SensorInfo s) { return s.Settings.Location.TrimEnd((char)0) == "Added"; });
+			});
+		}
+
+		[Fact]
+		public void AddressBookEntryIsSavedAndLoadedThroughTheRegistry()
+		{
+			AddressBookItem item = new AddressBookItem();
+			item.IP_Address = "192.168.10.7";
+			item.IP_Port = "10001";
+			item.Location = "Main St";
+			item.Description = "north, pole 3";
+
+			// as AddressBookForm stores and retrieves its books
+			BaseRegistry reg = new BaseRegistry(BaseGlobals.FullFramework);
+			string key = SSXDriver.RegistryBaseKeyName + @"AddressBooks\ConnectionTests";
+			reg.SetString(HKEY_CURRENT_USER, key, "entry0", item.toString());
+			AddressBookItem read = new AddressBookItem(reg.GetString(HKEY_CURRENT_USER, key, "entry0"));
+			reg.DeleteKey(HKEY_CURRENT_USER, key);
+
+			Assert.Equal(item.Id_Tag, read.Id_Tag);
+			Assert.Equal("Internet", read.Type);
+			Assert.Equal("Main St", read.Location);
+			Assert.Equal("north, pole 3", read.Description);
+		}
+
+		[Fact]
+		public void AbfImportReadsTheGoodLinesOfABookWithABadLine()
+		{
+			// as AddressBookForm.ImportBook reads a book: only the lines of Matrix entries
+			List<AddressBookItem> items = new List<AddressBookItem>();
+			foreach (string line in File.ReadAllLines(Path.Combine(_dataDir, "Imported.abf")))
+			{
+				if (line.StartsWith("Matrix"))
+					items.Add(new AddressBookItem(line));
+			}
+
+			Assert.Equal(3, items.Count);
+			Assert.Equal("10.1.1.20-10001-0", items[0].Id_Tag);
+			Assert.Equal("Elm Ave", items[1].Location);
+			// the cut-off entry keeps what it has
+			Assert.Equal("10.1.1.22", items[2].IP_Address);
+			Assert.Equal("", items[2].Description);
+		}
+	}
+}
