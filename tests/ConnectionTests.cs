@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
@@ -185,23 +186,108 @@ namespace Tests
 			Assert.Equal("north, pole 3", read.Description);
 		}
 
-		[Fact]
-		public void AbfImportReadsTheGoodLinesOfABookWithABadLine()
+		// The address book form's icon at (x, y) of its 240x320 layout, clicked as the user does
+		private static void ClickIcon(AddressBookForm form, int x, int y)
 		{
-			// as AddressBookForm.ImportBook reads a book: only the lines of Matrix entries
-			List<AddressBookItem> items = new List<AddressBookItem>();
-			foreach (string line in File.ReadAllLines(Path.Combine(_dataDir, "Imported.abf")))
-			{
-				if (line.StartsWith("Matrix"))
-					items.Add(new AddressBookItem(line));
-			}
+			Point pt = BaseGlobals.MultiAdjust(x, y, true, true, true);
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { e });
+			typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { e });
+		}
 
-			Assert.Equal(3, items.Count);
-			Assert.Equal("10.1.1.20-10001-0", items[0].Id_Tag);
-			Assert.Equal("Elm Ave", items[1].Location);
-			// the cut-off entry keeps what it has
-			Assert.Equal("10.1.1.22", items[2].IP_Address);
-			Assert.Equal("", items[2].Description);
+		// Answers the next OpenSaveDialog as a user does: the folder (and file) set through its
+		// FileName, a file name typed into its text box if given, then its OK button pressed
+		private static System.Windows.Forms.Timer AnswerFileDialog(string fileName, string typed)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					OpenSaveDialog osd = open as OpenSaveDialog;
+					if (osd == null)
+						continue;
+					// its text box and buttons are added at its first paint
+					Button ok = null;
+					TextBox name = null;
+					foreach (Control c in osd.Controls)
+					{
+						if (c is Button && c.Text == "OK")
+							ok = (Button)c;
+						if (c is TextBox && name == null)
+							name = (TextBox)c;
+					}
+					if (ok == null)
+						return;
+					timer.Stop();
+					osd.FileName = fileName;
+					if (typed != null)
+						name.Text = typed;
+					ok.PerformClick();
+					return;
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+
+		[Fact]
+		public void AbfBookWithABadLineIsImportedAndExportedThroughTheFileDialog()
+		{
+			RunOnUiThread(delegate()
+			{
+				string dir = Path.Combine(Path.GetTempPath(), "ssm-addressbook-" + Guid.NewGuid().ToString("N"));
+				string outDir = Path.Combine(dir, "out");
+				Directory.CreateDirectory(outDir);
+				string book = "Imported" + Guid.NewGuid().ToString("N").Substring(0, 8);
+				File.Copy(Path.Combine(_dataDir, "Imported.abf"), Path.Combine(dir, book + ".abf"));
+
+				Form none = null;
+				AddressBookForm form = new AddressBookForm(ref none, new AddressBookItem(), new Point(0, 0), false, false, false);
+				ComboBox books = null;
+				DeviceView view = null;
+				foreach (Control c in form.Controls)
+				{
+					if (c is ComboBox)
+						books = (ComboBox)c;
+					if (c is DeviceView)
+						view = (DeviceView)c;
+				}
+				form.Show();
+				try
+				{
+					// the books are read from the registry on the form's first timer tick
+					Pump(delegate() { return books.Items.Count > 1; });
+
+					// import: the icon, then the dialog set to the .abf file and OK
+					AnswerFileDialog(Path.Combine(dir, book + ".abf"), null);
+					ClickIcon(form, 178, 18);
+					Assert.Equal(book, (string)books.SelectedItem);
+					List<string> ips = new List<string>();
+					foreach (string ip in view.Columns[0]._strings)
+						ips.Add(ip);
+					ips.Sort();
+					// only the Matrix lines; the cut-off entry keeps what it has
+					Assert.Equal(new List<string> { "10.1.1.20", "10.1.1.21", "10.1.1.22" }, ips);
+					Assert.Contains("Elm Ave", (IEnumerable<object>)view.Columns[2]._strings.ToArray());
+
+					// export: the icon, then the dialog set to a folder, the file name typed, OK
+					AnswerFileDialog(outDir, "Exported.abf");
+					ClickIcon(form, 198, 18);
+					string exported = Path.Combine(outDir, "Exported.abf");
+					Assert.True(File.Exists(exported), "no " + exported);
+					List<string> lines = new List<string>(File.ReadAllLines(exported));
+					Assert.Equal(3, lines.Count);
+					Assert.All(lines, delegate(string line) { Assert.StartsWith("Matrix,Internet,10.1.1.2", line); });
+				}
+				finally
+				{
+					// not closed, so the form does not store the imported book in the registry
+					form.Dispose();
+					Directory.Delete(dir, true);
+				}
+			});
 		}
 	}
 }

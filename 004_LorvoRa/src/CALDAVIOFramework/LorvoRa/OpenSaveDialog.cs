@@ -321,7 +321,7 @@ namespace LorvoRa
 				{
 					if (_fileName.Text.Trim() != "")
 					{
-						return(_folderCombo.Text + "\\" + _fileName.Text);
+						return(_folderCombo.Text + Path.DirectorySeparatorChar + _fileName.Text);
 					}
 					else
 					{
@@ -330,13 +330,13 @@ namespace LorvoRa
 				}
 				else if (_fileName.Text != "")
 				{
-					if (_folderCombo.Text.EndsWith("\\"))
+					if (_folderCombo.Text.EndsWith(Path.DirectorySeparatorChar.ToString()))
 					{
 						return (_folderCombo.Text + _fileName.Text);
 					}
 					else
 					{
-						return(_folderCombo.Text + "\\" + _fileName.Text);
+						return(_folderCombo.Text + Path.DirectorySeparatorChar + _fileName.Text);
 					}
 				}
 				else
@@ -351,9 +351,9 @@ namespace LorvoRa
 				{
 					_folderCombo.Text = value;
 				}
-				else if (tmp.IndexOf("\\") >= 0)
+				else if (tmp.IndexOf(Path.DirectorySeparatorChar) >= 0)
 				{
-					_folderCombo.Text = tmp.Substring(0,tmp.LastIndexOf("\\"));
+					_folderCombo.Text = tmp.Substring(0,tmp.LastIndexOf(Path.DirectorySeparatorChar));
 					
 					if (_folderCombo.Text.Length > 0)
 					{
@@ -364,7 +364,7 @@ namespace LorvoRa
 						}
 					}
 				
-					_fileName.Text = tmp.Substring(tmp.LastIndexOf("\\") + 1);
+					_fileName.Text = tmp.Substring(tmp.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 				}
 				else
 				{
@@ -724,7 +724,7 @@ namespace LorvoRa
 				}
 				case Navigation.child:
 				{
-					newFolder = currentFolder.Trim('\\') + "\\" + folder;
+					newFolder = Path.Combine(currentFolder, folder);
 					break;
 				}
 				case Navigation.current:
@@ -802,7 +802,7 @@ namespace LorvoRa
 				_fileView.Items.Clear();
 				for (int i = 0; i < tmpFolders.Length; i++)
 				{
-					string folderName = tmpFolders[i].Substring(tmpFolders[i].LastIndexOf(@"\") + 1);
+					string folderName = tmpFolders[i].Substring(tmpFolders[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
 					System.Windows.Forms.ListViewItem tmp = new System.Windows.Forms.ListViewItem(folderName);
 					tmp.ImageIndex = 0;
 					
@@ -826,7 +826,7 @@ namespace LorvoRa
 
 				for (int i = 0; i < files.Length; i++)
 				{
-					string file = files[i].Substring(files[i].LastIndexOf(@"\") + 1);
+					string file = files[i].Substring(files[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
 					System.Windows.Forms.ListViewItem tmp =	 new System.Windows.Forms.ListViewItem(file);
 					tmp.ImageIndex = 1;
 					_fileView.Items.Add(tmp);
@@ -852,7 +852,7 @@ namespace LorvoRa
 			//
 			// Only navigate when the typed path ends with a slash
 			//
-			if (_folderCombo.Text.EndsWith(@"\"))
+			if (_folderCombo.Text.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			{
 				Navigate(Navigation.current, _folderCombo.Text);
 				_fileView.AdjustScrollbars();
@@ -903,7 +903,7 @@ namespace LorvoRa
 						{
 							_fileName.Text = _fileName.Text + ext;
 						}
-                                                if (System.IO.File.Exists(_folderCombo.Text + "\\" + _fileName.Text))
+                                                if (System.IO.File.Exists(Path.Combine(_folderCombo.Text, _fileName.Text)))
                                                 {
                                                     this.DialogResult = DialogResult.OK;
                                                     this.Close();

@@ -283,7 +283,7 @@ namespace SSMXProtocol
 
 		public static string SerialPortName
         {
-			get { return _settingsStruct[SerialIndex]._portName.TrimStart('/').TrimStart('.').TrimStart('/').TrimEnd(';'); }
+			get { return (_settingsStruct[SerialIndex]._portName.StartsWith("//./") ? _settingsStruct[SerialIndex]._portName.Substring(4) : _settingsStruct[SerialIndex]._portName).TrimEnd(';'); }
 			set 
             {
 				_settingsStruct[SerialIndex]._portName = value;
