@@ -12,6 +12,7 @@ namespace VelroVan
 		public enum ListType
 		{
 			working,
+			edit = working, scratch = working,
 			saved,
 			auto
 		}

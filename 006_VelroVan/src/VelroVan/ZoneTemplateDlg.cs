@@ -181,7 +181,7 @@ namespace VelroVan
             {
                 if (TemplateChanged())
                 {
-                    MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Save changes to the zone template?"), MessageDlg.Button.YesNo, true, this.ParentForm.ActualBounds);
+                    MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Save changes to the zone template?"), MessageDlg.Buttons.YesNo, true, this.ParentForm.ActualBounds);
                     popup.Text = SSMMatrixStrings.STR("Save changes?");
                     if (popup.ShowDialog() == DialogResult.Yes)
                     {
@@ -246,7 +246,7 @@ namespace VelroVan
         {
             if (_zoneInfoList.Count == 0)
             {
-                MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Cannot save empty template."), MessageDlg.Button.OK, true, ParentForm.ActualBounds);
+                MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Cannot save empty template."), MessageDlg.Buttons.OK, true, ParentForm.ActualBounds);
                 popup.Text = SSMMatrixStrings.STR("Empty Template");
                 popup.ShowDialog();
                 return false;
@@ -267,7 +267,7 @@ namespace VelroVan
             if (overwrite && title != _orignalTitle)
             {
                 saveFileBool = false;
-                MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Overwrite existing file?"), MessageDlg.Button.YesNo, true, ParentForm.ActualBounds);
+                MessageDlg popup = new MessageDlg(SSMMatrixStrings.STR("Overwrite existing file?"), MessageDlg.Buttons.YesNo, true, ParentForm.ActualBounds);
                 popup.Text = SSMMatrixStrings.STR("Existing File");
                 if (popup.ShowDialog() == DialogResult.Yes)
                 {

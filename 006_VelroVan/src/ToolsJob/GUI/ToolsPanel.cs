@@ -10,6 +10,7 @@ using SSMXProtocol;
 
 namespace VelroVan
 {
+	using TelreRio = SSMXProtocol.TelreRio; // the static class, not the TelreRio namespace
 	public class ToolsPanel: TextImagePanel
 	{
 		CommStatus _connectionStatus;

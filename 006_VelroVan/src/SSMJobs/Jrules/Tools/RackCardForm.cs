@@ -16,6 +16,7 @@ using LorvoRa;
 
 namespace VelroVan
 {
+   using TelreRio = SSMXProtocol.TelreRio; // the static class, not the TelreRio namespace
    public class RackCardForm : BaseGroupForm
    {
       /// <summary>
@@ -201,6 +202,16 @@ namespace VelroVan
       /// The initial communication type
       /// </summary>
       private CommType _initialCommType;
+
+      /// <summary>
+      /// The program's own port settings, put back on close as the communication type is
+      /// </summary>
+      private string _initialPortName;
+      private SerialComm.Baud _initialBaud;
+      private int _initialSerialTimeout;
+      private string _initialIpAddress;
+      private int _initialIpPort;
+      private int _initialIpTimeout;
 
       /// <summary>
       /// Constructor
@@ -542,6 +553,12 @@ namespace VelroVan
 
          //remember what the communication type was
          _initialCommType = TelreRio.CommunicationType;
+         _initialPortName = TelreRio.SerialPortName;
+         _initialBaud = TelreRio.BaudRate;
+         _initialSerialTimeout = TelreRio.SerialTimeout;
+         _initialIpAddress = TelreRio.IpAddress;
+         _initialIpPort = TelreRio.IpPort;
+         _initialIpTimeout = TelreRio.IpTimeout;
 
          FetchPrefsFromRegistry(false);
 
@@ -1058,6 +1075,12 @@ namespace VelroVan
          }
          SavePrefsToRegistry();
          TelreRio.CommunicationType = _initialCommType;
+         TelreRio.SerialPortName = _initialPortName;
+         TelreRio.BaudRate = _initialBaud;
+         TelreRio.SerialTimeout = _initialSerialTimeout;
+         TelreRio.IpAddress = _initialIpAddress;
+         TelreRio.IpPort = _initialIpPort;
+         TelreRio.IpTimeout = _initialIpTimeout;
          base.OnClosing(e);
       }//OnClosing
 
