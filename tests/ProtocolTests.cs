@@ -93,7 +93,7 @@ namespace Tests
 					string line = standIn.StandardOutput.ReadLine();
 					Assert.Contains("listening", line);
 
-					ConnectOverNetwork(port, new SensorInfo(file).ID);
+					ConnectOverNetwork(port, 4242);	// the SensorID in ProtocolTest.vsf: the stand-in answers the sensor a packet is addressed to
 					try
 					{
 						SetThenGetHeight(31.5);

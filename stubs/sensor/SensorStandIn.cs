@@ -6,10 +6,14 @@
 // which plays the sensor from a virtual sensor (.vsf) file, as the program's
 // "virtual sensor" does. The ASCII "B2\r"/"B3\r" that SSXDriver sends when it
 // opens and closes the port are read past. Serial can reach it through a pty (socat).
+// Several .vsf files make it several sensors on one link (a serial bus, a port server):
+// one SSMXSimulator per sensor; a packet goes to the sensor whose ID it is addressed to;
+// a broadcast goes to all, and a broadcast ID request (search) is answered by each in turn.
 //
-// usage: xvfb-run -a mono SensorStandIn.exe [port] [file.vsf]
+// usage: xvfb-run -a mono SensorStandIn.exe [port] [file.vsf ...]
 // (the simulator starts a WinForms timer, so it needs a display)
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -22,6 +26,8 @@ namespace SensorStandIn
 	{
 		private const int HEADER_LENGTH = 10;	// 'Z', version, dest ID (3), source ID (3), sequence, payload size
 
+		private static List<SSMXSimulator> _sensors = new List<SSMXSimulator>();
+
 		public static int Main(string[] args)
 		{
 			int port = 10001;
@@ -29,25 +35,37 @@ namespace SensorStandIn
 			{
 				port = int.Parse(args[0]);
 			}
-			string virtualFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.vsf");
-			if (args.Length > 1)
+			List<string> virtualFiles = new List<string>();
+			for (int i = 1; i < args.Length; i++)
 			{
-				virtualFile = Path.GetFullPath(args[1]);
+				virtualFiles.Add(Path.GetFullPath(args[i]));
+			}
+			if (virtualFiles.Count == 0)
+			{
+				virtualFiles.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.vsf"));
 			}
 
-			// load the virtual sensor the way the program's virtual search does: the
-			// settings read from the file reach the simulator through its own messages
+			// load each virtual sensor the way the program's virtual search does: the
+			// settings read from the file reach its simulator through its own messages
 			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
-			SensorInfo sensor = new SensorInfo(virtualFile);
-			SSXDriver._simulator.VirtualSensor = sensor;
-			bool[] merge = new bool[4] { true, true, true, true };
-			sensor.LoadSensorConfig(virtualFile, ref merge, true);
-			SSXDriver.AddSensor(sensor);
-			SSXDriver.OpenPort();
+			string sensorNames = "";
+			foreach (string virtualFile in virtualFiles)
+			{
+				SensorInfo sensor = new SensorInfo(virtualFile);
+				SSXDriver._simulator = new SSMXSimulator(virtualFile);
+				SSXDriver._simulator.VirtualSensor = sensor;
+				SSXDriver.AddSensor(sensor);
+				SSXDriver.SensorIndex = _sensors.Count;
+				bool[] merge = new bool[4] { true, true, true, true };
+				sensor.LoadSensorConfig(virtualFile, ref merge, true);
+				SSXDriver.OpenPort();
+				_sensors.Add(SSXDriver._simulator);
+				sensorNames += "sensor " + sensor.SerialNumber + " (ID " + sensor.ID + "), ";
+			}
 
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
-			Console.Out.WriteLine("sensor " + sensor.SerialNumber + " (ID " + sensor.ID + ") listening on 127.0.0.1:" + port);
+			Console.Out.WriteLine(sensorNames + "listening on 127.0.0.1:" + port);
 			while (true)
 			{
 				TcpClient client = listener.AcceptTcpClient();
@@ -67,13 +85,7 @@ namespace SensorStandIn
 					byte[] request;
 					while ((request = ReadPacket(stream)) != null)
 					{
-						Protocol proto = (Protocol)(request[1] - '0');
-						Packet reply;
-						lock (SSXDriver._commLock)
-						{
-							reply = SSXDriver._simulator.ProcessRequest(new Packet(proto, request), false);
-						}
-						if (reply != null)
+						foreach (Packet reply in Answer(request))
 						{
 							stream.Write(reply.Buffer, 0, reply.Length);
 						}
@@ -84,6 +96,36 @@ namespace SensorStandIn
 				}
 			}
 			client.Close();
+		}
+
+		/// <summary>
+		/// The replies of the sensors a packet is addressed to: the one with its ID; for a
+		/// broadcast, every sensor takes it and the first answers, but a search's ID request
+		/// (dynamic or static time slot) is answered by every sensor, in its time slot.
+		/// </summary>
+		private static List<Packet> Answer(byte[] request)
+		{
+			Protocol proto = (Protocol)(request[1] - '0');
+			Packet packet = new Packet(proto, request);
+			bool broadcast = packet.Header.DestID == (int)SSXMsg.PacketAddress.AnySensor;
+			bool idRequest = proto == Protocol.Z3 && (packet.Payload.MsgID == 16 || packet.Payload.MsgID == 17);
+			List<Packet> replies = new List<Packet>();
+			lock (SSXDriver._commLock)
+			{
+				for (int i = 0; i < _sensors.Count; i++)
+				{
+					if (broadcast || packet.Header.DestID == _sensors[i].VirtualSensor.ID)
+					{
+						SSXDriver.SensorIndex = i;	// the tracker replies read the current sensor
+						Packet reply = _sensors[i].ProcessRequest(new Packet(proto, request), false);
+						if (reply != null && (replies.Count == 0 || idRequest))
+						{
+							replies.Add(reply);
+						}
+					}
+				}
+			}
+			return replies;
 		}
 
 		/// <summary>

@@ -49,6 +49,8 @@ namespace SSMXProtocol
 		private Polygon _beamPoly;
 
 		private byte _selfTestResults;
+		private int _rawDataSamples;
+		private bool _loadingDefaults;
 		private byte _lastRequest;
 		private Protocol _lastProto;
 		private int _currentMode;
@@ -454,7 +456,7 @@ namespace SSMXProtocol
 			catch (Exception e)
 			{
 				Console.Out.WriteLine(e.Message);
-				_trackersMutex.ReleaseMutex();
+				try { _trackersMutex.ReleaseMutex(); } catch (ApplicationException) { } // not held when the sensor went before the mutex was taken
 			}
 
 			_logReplayThreadKilled = true;
@@ -1478,6 +1480,9 @@ namespace SSMXProtocol
 				case 0x0C: return AutoLanes(request);
 				case 0x0D: return ChannelConfig(request);
 				case 0x0E: return ThresholdConfig(request);
+				case 0x10: return IDConfiguration(request);	// dynamic time slot ID request: the sensor answers with its ID
+				case 0x11: return IDConfiguration(request);	// static time slot ID request
+				case 0x12: return StaticTimeSlot(request);
 				case 0x14: return SerialNumber(request);
 				case 0x15: return UIOrientation(request);
 				case 0x16: return DataPort(request);
@@ -1488,8 +1493,8 @@ namespace SSMXProtocol
                 case 0x1B: return SelfTests(request);
                 case 0x1C: return SensorFailsafe(request);
                 case 0x1D: return SystemPulseWidths(request);
-				case 0x1F: return request;//edge reference
-				case 0x20: return request;//detection reference
+				case 0x1F: return (request.Payload.Access == AccessType.read) ? HardwareInformation(request) : request;//edge reference; read: DSP hardware information
+				case 0x20: return (request.Payload.Access == AccessType.read) ? HardwareInformation(request) : request;//detection reference; read: RF hardware information
 				case 0x21: return MeasurementUnits(request);
 				case 0x22: return WashoutTime(request);
 				case 0x24: return SnowAlgorithm(request);
@@ -1508,7 +1513,11 @@ namespace SSMXProtocol
 				case 0x61: return GetConstrainedTrackers(request);
 				case 0x62: return GetOutputStatePlusTrackers(request, multipart);
 				case 0x63: return GetOutputState(request);
+				case 0xCE: return EngineeringCount(request);	// error log: nothing logged
 				case 0xD0: return GetPga(request);
+				case 0xD2: return RawData(request);
+				case 0xD3: return EngineeringCount(request);	// missed pulses: none missed
+				case 0xD5: return GetAntennaCoefficients(request);
                 case 0xDB: return GetSensorThresholds(request);
                 case 0xE8: return GetHistMode(request);
 				default:
@@ -1562,9 +1571,12 @@ namespace SSMXProtocol
 
 		private Packet LoadFactoryDefaults(Packet request)
 		{
-			bool success = false;
-			if (this.VirtualSensor != null)
+			bool success = _loadingDefaults; // the virtual sensor's own defaults message, sent just below
+			if (this.VirtualSensor != null && !_loadingDefaults)
 			{
+				_loadingDefaults = true;
+				this.VirtualSensor.LoadDefaults(); // the sensor's settings, lanes, zones and channels back to the factory's
+				_loadingDefaults = false;
 				this.VirtualSensor.TrackerLogFile = SSMMatrixStrings.STR("< default >");
 				success = this.VirtualSensor.SaveConfigToFile(this.VirtualSensor.VirtualFile);
 			}
@@ -1581,6 +1593,14 @@ namespace SSMXProtocol
 		private Packet StopPush(Packet request)
         {
             StopPushMsg msg = new StopPushMsg();
+            msg.RequestPacket = request;
+            msg.RequestPacket.Payload.Data = new byte[2];
+            return msg.RequestPacket;
+        }
+
+        private Packet StaticTimeSlot(Packet request)
+        {
+            StaticTimeSlotSetMsg msg = new StaticTimeSlotSetMsg();
             msg.RequestPacket = request;
             msg.RequestPacket.Payload.Data = new byte[2];
             return msg.RequestPacket;
@@ -1739,6 +1759,16 @@ namespace SSMXProtocol
 
         private Packet VersionInformation(Packet request)
         {
+            if (this.VirtualSensor != null && (object)this.VirtualSensor.Version != null)
+            {
+                // the virtual sensor's firmware, as its file was loaded
+                _versionMajor = this.VirtualSensor.Version._major;
+                _versionSub = this.VirtualSensor.Version._minor;
+                _versionMinor = this.VirtualSensor.Version._build;
+                _versionYear = this.VirtualSensor.DspVersion.ToString("yyyy");
+                _versionMonth = this.VirtualSensor.DspVersion.ToString("MM");
+                _versionDay = this.VirtualSensor.DspVersion.ToString("dd");
+            }
             VersionInformationGetMsg versionMsg = new VersionInformationGetMsg();
             versionMsg.RequestPacket = request;
             versionMsg.RequestPacket.Payload.Data = new byte[7];
@@ -2060,6 +2090,8 @@ namespace SSMXProtocol
 				msg.RequestPacket = request;
 				msg.RequestPacket.Payload.Data = new byte[2];
                 msg.RequestPacket.Payload.Data[0] = this._selfTestResults;
+                if (this._selfTestResults == (byte)SelfTestResultsMsg.SelfTestState.running)
+                    this._selfTestResults = (byte)SelfTestResultsMsg.SelfTestState.finished; // the run's tests are over by the next poll
                 byte reserved = 0x00;
 				if (this._logReplayThreadKilled)
 				{
@@ -2872,6 +2904,74 @@ namespace SSMXProtocol
                 msg.RequestPacket.Payload.Data[i + 1] = (byte)iTemp;
             }
             return msg.RequestPacket;
+        }
+
+        /// <summary>
+        /// DSP or RF board information: built when the firmware was, the sensor's serial number, no expansion strings.
+        /// </summary>
+        private Packet HardwareInformation(Packet request)
+        {
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.Data = new byte[94];
+            response.Payload.Data[0] = Convert.ToByte(_versionYear.Substring(0, 2), 16);
+            response.Payload.Data[1] = Convert.ToByte(_versionYear.Substring(2), 16);
+            response.Payload.Data[2] = Convert.ToByte(_versionMonth, 16);
+            response.Payload.Data[3] = Convert.ToByte(_versionDay, 16);
+            string serial = (this.VirtualSensor != null && this.VirtualSensor.SerialNumber != null) ? this.VirtualSensor.SerialNumber : "";
+            for (int i = 0; i < serial.Length && i < 30; i++)
+            {
+                response.Payload.Data[4 + i] = (byte)serial[i];
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// An engineering count the simulator never has anything in: zero.
+        /// </summary>
+        private Packet EngineeringCount(Packet request)
+        {
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.Data = new byte[2];
+            return response;
+        }
+
+        /// <summary>
+        /// Raw radar samples (EngRawDataGetMsg): the number set is kept and read back; the samples are all zero.
+        /// </summary>
+        private Packet RawData(Packet request)
+        {
+            Packet response = new Packet(request.Proto, request.Buffer);
+            if (request.Payload.Access == AccessType.write)
+            {
+                _rawDataSamples = (request.Payload.Data[0] << 16) + (request.Payload.Data[1] << 8) + request.Payload.Data[2];
+                response.Payload.Data = new byte[2];
+            }
+            else if (request.Payload.MsgSubID == 0x00)
+            {
+                response.Payload.Data = new byte[] { (byte)(_rawDataSamples >> 16), (byte)(_rawDataSamples >> 8), (byte)_rawDataSamples };
+            }
+            else
+            {
+                response.Payload.Data = new byte[request.Payload.Data[0] * 2];
+            }
+            return response;
+        }
+
+        private Packet GetAntennaCoefficients(Packet request)
+        {
+            AntennaCoefficientsGetMsg msg = new AntennaCoefficientsGetMsg();
+            msg.ResponsePacket = request;
+            float[] coefficients = (this.VirtualSensor != null) ? this.VirtualSensor.AntennaCoefficients : new float[16];
+            msg.ResponsePacket.Payload.Data = new byte[coefficients.Length * 4];
+            for (int i = 0; i < coefficients.Length; i++)
+            {
+                byte[] bytes = BitConverter.GetBytes(coefficients[i]);
+                for (int j = 0; j < 4; j++)
+                {
+                    msg.ResponsePacket.Payload.Data[i * 4 + j] = bytes[3 - j]; // most significant byte first
+                }
+            }
+            return msg.ResponsePacket;
         }
 
         private Packet GetPga(Packet request)

@@ -147,7 +147,7 @@ namespace VelroVan
                     tempLocation = @"\My Documents";
                 }
                 tempLocation.TrimEnd('\\');
-                tempLocation = tempLocation + @"\Wavetronix\Zone Templates";
+                tempLocation = Path.Combine(tempLocation, "Wavetronix", "Zone Templates");
 
                 templateLocation = tempLocation;
             }
@@ -181,15 +181,15 @@ namespace VelroVan
             _zoneTemplateDropDown.Bounds = BaseGlobals.MultiAdjust(14, 98 + _addSize, 120, 20, true, true, false);
             
             FileNameItem item = new FileNameItem();
-            item.Value = templateLocation + @"\" + _newString;
+            item.Value = templateLocation + Path.DirectorySeparatorChar + _newString; // Path.Combine refuses "<" and ">" on Windows
             _zoneTemplateDropDown.Items.Add(item);
 
             item = new FileNameItem();
-            item.Value = templateLocation + @"\Default.znt";
+            item.Value = Path.Combine(templateLocation, "Default.znt");
             _zoneTemplateDropDown.Items.Add(item);
 
             item = new FileNameItem();
-            item.Value = templateLocation + @"\Clear.znt";
+            item.Value = Path.Combine(templateLocation, "Clear.znt");
             _zoneTemplateDropDown.Items.Add(item);
 
             _zoneTemplateDropDown.SelectedIndex = 0;
@@ -245,15 +245,15 @@ namespace VelroVan
                 _zoneTemplateDropDown.Items.Clear();
 
                 FileNameItem item = new FileNameItem();
-                item.Value = _zoneTemplateBrowseCtrl.FilePath + @"\" + _newString;
+                item.Value = _zoneTemplateBrowseCtrl.FilePath + Path.DirectorySeparatorChar + _newString; // Path.Combine refuses "<" and ">" on Windows
                 _zoneTemplateDropDown.Items.Add(item);
 
                 item = new FileNameItem();
-                item.Value = _zoneTemplateBrowseCtrl.FilePath + @"\Default.znt";
+                item.Value = Path.Combine(_zoneTemplateBrowseCtrl.FilePath, "Default.znt");
                 _zoneTemplateDropDown.Items.Add(item);
 
                 item = new FileNameItem();
-                item.Value = _zoneTemplateBrowseCtrl.FilePath + @"\Clear.znt";
+                item.Value = Path.Combine(_zoneTemplateBrowseCtrl.FilePath, "Clear.znt");
                 _zoneTemplateDropDown.Items.Add(item);
 
                 // Set 'new' as default in case the template directory has no znt files in it.
@@ -353,7 +353,7 @@ namespace VelroVan
         {
             get
             {
-                char[] spit = { '\\' };
+                char[] spit = { Path.DirectorySeparatorChar };
                 string[] parts = Value.Split(spit);
                 string text = parts[parts.Length - 1];
 

@@ -30,7 +30,7 @@ namespace SSMXProtocol
                         dayStr = ToHexString(this.ResponsePacket.Payload.Data, 3, 1);
                         retVal.year = Convert.ToInt32(yearStr);
                         retVal.month = Convert.ToInt32(monthStr);
-                        retVal.year = Convert.ToInt32(dayStr);
+                        retVal.day = Convert.ToInt32(dayStr);
                     }
                     catch { }
                 }

@@ -23,17 +23,20 @@ namespace VelroVan
 		private IconButton _button2;
 		private IconButton _button3;
 		private IconButton _button4;
+		private IconButton _button5;
 		private int _buttonPressed;
 
 		private Rectangle _button1Rect;
 		private Rectangle _button2Rect;
 		private Rectangle _button3Rect;
 		private Rectangle _button4Rect;
+		private Rectangle _button5Rect;
 
 		private CALDAVIOBaseLabel _button1Lbl;
 		private CALDAVIOBaseLabel _button2Lbl;
 		private CALDAVIOBaseLabel _button3Lbl;
 		private CALDAVIOBaseLabel _button4Lbl;
+		private CALDAVIOBaseLabel _button5Lbl;
 
 		/// <summary>
 		/// Customizes dialog with various options.
@@ -79,6 +82,12 @@ namespace VelroVan
 			_button4Lbl.Text		= "";
 			_button4Lbl.TextAlign	= CALDAVIOBaseLabel.Alignment.center;
 
+			_button5Lbl				= new CALDAVIOBaseLabel( new Rectangle(36, 110, 90, 14), false );
+			_button5Lbl.TextFont	= _font;
+			_button5Lbl.TextColor	= Color.Black;
+			_button5Lbl.Text		= "";
+			_button5Lbl.TextAlign	= CALDAVIOBaseLabel.Alignment.center;
+
 			SetupTextRectangles();
 
 
@@ -90,6 +99,7 @@ namespace VelroVan
 			Stream stream2					= assembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.undo.ico");
 			Stream stream3					= assembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.erase.ico");
 			Stream stream4					= assembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.reverseDirection.ico");
+			Stream stream5					= assembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.stoplight.ico");
 
 			if( mode == Mode.beam ) 
 			{
@@ -146,21 +156,28 @@ namespace VelroVan
 			_button4 						= new IconButton( icons, null );
 			_button4.Location				= new Point( 10, 82 );
 
+			icons							= new Icon[]{new Icon( stream5, 18, 18 ) };
+			_button5 						= new IconButton( icons, null );
+			_button5.Location				= new Point( 10, 106 );
+
 
 			_button1.Click					+= new EventHandler( OptionButtonClicked );
 			_button2.Click					+= new EventHandler( OptionButtonClicked  );
 			_button3.Click					+= new EventHandler( OptionButtonClicked  );
 			_button4.Click					+= new EventHandler( OptionButtonClicked  );
+			_button5.Click					+= new EventHandler( OptionButtonClicked  );
 
 			_button1.MouseDown				+= new MouseEventHandler( ButtonMouseDown  );
 			_button2.MouseDown				+= new MouseEventHandler( ButtonMouseDown  );
 			_button3.MouseDown				+= new MouseEventHandler( ButtonMouseDown  );
 			_button4.MouseDown				+= new MouseEventHandler( ButtonMouseDown  );
+			_button5.MouseDown				+= new MouseEventHandler( ButtonMouseDown  );
 
 			_button1.MouseUp				+= new MouseEventHandler( ButtonMouseUp  );
 			_button2.MouseUp				+= new MouseEventHandler( ButtonMouseUp  );
 			_button3.MouseUp				+= new MouseEventHandler( ButtonMouseUp  );
 			_button4.MouseUp				+= new MouseEventHandler( ButtonMouseUp  );
+			_button5.MouseUp				+= new MouseEventHandler( ButtonMouseUp  );
 
 			Controls.Add(_button1);
 			Controls.Add(_button2);
@@ -183,6 +200,9 @@ namespace VelroVan
 
 				if( SSXDriver.CurrentSensor.Supports.PhaseMap )
 				{
+					Controls.Add(_button5);
+					AddLabel( _button5Lbl );
+					Height					+= 24;
 				}
 			}
 
@@ -268,12 +288,14 @@ namespace VelroVan
 				_button4.Icons					= icons;
 
 				icons							= new Icon[]{new Icon( stream5, 18, 18 ) };
+				_button5.Icons					= icons;
 
 		
 				if( _mode == Mode.beam )
 				{
 					Controls.Add(_button3);
 					Controls.Remove(_button4);
+					Controls.Remove(_button5);
 				}
 				else if( _mode == Mode.editUniDirectionalLaneStopbarNotDefined || _mode == Mode.editUniDirectionalLaneStopbarDefined)
 				{
@@ -282,12 +304,14 @@ namespace VelroVan
 
 					if( SSXDriver.CurrentSensor.Supports.PhaseMap )
 					{
+						Controls.Add(_button5);
 					}
 				}
 				else
 				{
 					Controls.Remove(_button3);
 					Controls.Remove(_button4);
+					Controls.Remove(_button5);
 				}
 
 				Invalidate();
@@ -328,6 +352,12 @@ namespace VelroVan
 					g.FillRectangle( backBrush, _button4Rect );
 					break;
 				}
+
+				case 4:
+				{
+					g.FillRectangle( backBrush, _button5Rect );
+					break;
+				}
 			}
 
 			_button1Lbl.OnDraw( g, false );
@@ -340,6 +370,7 @@ namespace VelroVan
 
 				if( SSXDriver.CurrentSensor.Supports.PhaseMap )
 				{
+					_button5Lbl.OnDraw( g, false );
 				}
 			}
 
@@ -368,6 +399,10 @@ namespace VelroVan
 				else if( sender == _button4 )
 				{
 					_result		= 3;
+				}
+				else if( sender == _button5 )
+				{
+					_result		= 4;
 				}
 
 				ButtonClicked( sender, _result, _mode );
@@ -405,6 +440,7 @@ namespace VelroVan
 					_button2Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Insert Node" );
 					_button3Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Insert Stop Bar" );
 					_button4Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Reverse Lane" );
+					_button5Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Phase Mapping" );
 					break;
 				}
 
@@ -415,6 +451,7 @@ namespace VelroVan
 					_button2Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Insert Node" );
 					_button3Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Delete Stop Bar" );
 					_button4Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Reverse Lane" );
+					_button5Lbl.Text			=  CALDAVIOMatrixStrings.STR( "Phase Mapping" );
 					break;
 				}
 
@@ -430,6 +467,7 @@ namespace VelroVan
 			_button2Rect						= BaseGlobals.Zoom( _button2Lbl.TextRect );
 			_button3Rect						= BaseGlobals.Zoom( _button3Lbl.TextRect );
 			_button4Rect						= BaseGlobals.Zoom( _button4Lbl.TextRect );
+			_button5Rect						= BaseGlobals.Zoom( _button5Lbl.TextRect );
 
 			g.Dispose();
 		}
@@ -464,6 +502,10 @@ namespace VelroVan
 					else if( _button4Rect.Contains( e.X, e.Y ) )
 					{
 						ButtonMouseDown( _button4, null );
+					}
+					else if( _button5Rect.Contains( e.X, e.Y ) && SSXDriver.CurrentSensor.Supports.PhaseMap )
+					{
+						ButtonMouseDown( _button5, null );
 					}
 				}
 			}
@@ -514,6 +556,12 @@ namespace VelroVan
 						ButtonMouseUp( _button4, null );
 						break;
 					}
+
+					case 4:
+					{
+						ButtonMouseUp( _button5, null );
+						break;
+					}
 				}
 
 				if( _button1Rect.Contains( e.X, e.Y ) && buttonPressed == 0 )
@@ -531,6 +579,10 @@ namespace VelroVan
 				else if( _button4Rect.Contains( e.X, e.Y ) && buttonPressed == 3 )
 				{
 					OptionButtonClicked( _button4, null );
+				}
+				else if( _button5Rect.Contains( e.X, e.Y ) && buttonPressed == 4 )
+				{
+					OptionButtonClicked( _button5, null );
 				}
 			}
 
@@ -558,6 +610,11 @@ namespace VelroVan
 			{
 				_buttonPressed	= 3;
 				Invalidate( _button4Rect );
+			}
+			else if( sender == _button5 )
+			{
+				_buttonPressed	= 4;
+				Invalidate( _button5Rect );
 			}
 		}
 
@@ -590,6 +647,11 @@ namespace VelroVan
 				{
 					_buttonPressed	= 3;
 					Invalidate( _button4Rect );
+				}
+				else if( sender == _button5 )
+				{
+					_buttonPressed	= 4;
+					Invalidate( _button5Rect );
 				}
 			}
 		}

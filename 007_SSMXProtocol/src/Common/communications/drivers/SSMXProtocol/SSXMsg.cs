@@ -15,7 +15,7 @@ namespace SSMXProtocol
             recv,
             NORMAL_MODE = normal,
             RESPONSE_EXPECTED = normal,
-            ReturnResponseMode = normal,
+            ReturnResponseMode = recv,
             NO_RESPONSE = send,
             Quiet = send,
             SendOverPush = send,

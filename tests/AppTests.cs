@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using LorvoRa;
+using Matrix;
+using Matrix.ErrorReports;
+using SSMXProtocol;
+using TelreRio;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The program SSM Matrix Rail (002): its home page on the virtual sensor, zoom and crash reports.
+	/// </summary>
+	public class AppTests
+	{
+		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Connection");
+
+		static AppTests()
+		{
+			// Windows sets these; the connect menu puts its protected virtual sensor folder under them
+			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
+			Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
+		}
+
+		// Runs the WinForms part of a test on its own STA thread and hands back its exception
+		private static void RunOnUiThread(ThreadStart test)
+		{
+			Exception failure = null;
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					test();
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			Assert.True(thread.Join(120000), "the UI test did not end");
+			if (failure != null)
+				throw new Exception(failure.GetType().Name + ": " + failure.Message, failure);
+		}
+
+		// Calls fn on each tick of a WinForms timer (also inside modal dialogs) until it returns true
+		private static System.Windows.Forms.Timer Poll(Func<bool> fn)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				timer.Enabled = false;
+				if (!fn())
+					timer.Enabled = true;
+			};
+			timer.Enabled = true;
+			return timer;
+		}
+
+		[Fact]
+		public void HomepageConnectsToTheVirtualSensorAndShowsItsFirmwareVersions()
+		{
+			string firmware = null;
+			CommStatus status = CommStatus.disconnected;
+			RunOnUiThread(delegate()
+			{
+				string dir = Path.Combine(Path.GetTempPath(), "ssm-app-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(dir);
+				foreach (string file in Directory.GetFiles(_dataDir, "*.vsf"))
+					File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+				string savedPath = SSMXProtocol.TelreRio.VirtualFilePath;
+				SSMXProtocol.TelreRio.VirtualFilePath = dir;
+
+				// as Main does for the argument "virtual"
+				SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.VirtualSensor;
+				SSMXProtocol.TelreRio.SaveSettingsToRegistry();
+				Form form = null;
+				HomepageForm hpf = new HomepageForm(ref form, new Point(100, 100), false, false, false);
+				hpf.ConnectNow = true;
+				hpf.DoSplash = false;
+
+				DateTime end = DateTime.Now.AddSeconds(60);
+				bool asked = false;
+				Poll(delegate()
+				{
+					status = hpf._commJob.ConnectionInfo._status;
+					if (firmware == null && status == CommStatus.connected && !asked)
+					{
+						asked = true;
+						// the context menu's "Firmware Versions": a modal popup, answered by the poll below
+						Poll(delegate()
+						{
+							AboutVersionDlg dlg = FindVersionDlg();
+							if (dlg == null)
+								return false;
+							firmware = (string)typeof(AboutVersionDlg).GetField("_message", Private).GetValue(dlg);
+							dlg.FindForm().Close();
+							return true;
+						});
+						typeof(HomepageForm).GetMethod("ContextMenuItem4Click", Private).Invoke(hpf, new object[] { null, EventArgs.Empty });
+					}
+					if (firmware != null || DateTime.Now > end)
+					{
+						hpf._commJob.SystemExit();
+						hpf.Close();
+						hpf.Dispose();
+						Application.ExitThread();
+						return true;
+					}
+					return false;
+				});
+				Application.Run(hpf);
+				SSMXProtocol.TelreRio.VirtualFilePath = savedPath;
+				SSMXProtocol.TelreRio.SaveSettingsToRegistry();
+				Directory.Delete(dir, true);
+			});
+
+			Assert.Equal(CommStatus.connected, status);
+			Assert.NotNull(firmware);
+			Assert.Contains("Sensor Version:", firmware);
+			Assert.DoesNotContain("Data not available.", firmware);
+		}
+
+		private static AboutVersionDlg FindVersionDlg()
+		{
+			foreach (Form f in Application.OpenForms)
+			{
+				foreach (Control c in f.Controls)
+				{
+					if (c is AboutVersionDlg)
+						return (AboutVersionDlg)c;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ZoomIsSavedInTheRegistryAndReadBackAsMainReadsIt()
+		{
+			BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
+			int saved = registry.GetInt(0x80000001, SSXDriver.RegistryBaseKeyName + "Homepage", "Zoom");
+			double zoom = BaseGlobals.ZoomFactor;
+			int readBack = -1;
+			RunOnUiThread(delegate()
+			{
+				Form form = null;
+				HomepageForm hpf = new HomepageForm(ref form, new Point(100, 100), false, false, false);
+				try
+				{
+					BaseGlobals.ZoomFactor = 2;
+					typeof(HomepageForm).GetMethod("SaveZoomToRegistry", Private).Invoke(hpf, null);
+					readBack = registry.GetInt(0x80000001, SSXDriver.RegistryBaseKeyName + "Homepage", "Zoom");
+				}
+				finally
+				{
+					BaseGlobals.ZoomFactor = zoom;
+					if (saved > 0)
+						registry.SetInt(0x80000001, SSXDriver.RegistryBaseKeyName + "Homepage\\", "Zoom", saved);
+					else
+						registry.DeleteValue(0x80000001, SSXDriver.RegistryBaseKeyName + "Homepage\\", "Zoom");
+					hpf._commJob.SystemExit();
+					hpf.Dispose();
+				}
+			});
+			Assert.Equal(2, readBack);
+		}
+
+		[Fact]
+		public void CrashHandlerWritesAReportThatDeserializes()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "Obdelin", "ErrorReports");
+			List<string> before = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.xml").ToList() : new List<string>();
+			bool boxShown = false;
+			RunOnUiThread(delegate()
+			{
+				// answer the crash dialog: send the report (the wininet stand-in is offline, so it stays on disk), no restart
+				Poll(delegate()
+				{
+					ExceptionBox box = Application.OpenForms.OfType<ExceptionBox>().FirstOrDefault();
+					if (box == null)
+						return false;
+					boxShown = box.SendReport && !box.Restart;
+					((Button)box.AcceptButton).PerformClick();
+					return true;
+				});
+				try
+				{
+					throw new InvalidOperationException("AppTests crash");
+				}
+				catch (InvalidOperationException ex)
+				{
+					typeof(HomepageForm).GetMethod("HandleException", Private).Invoke(null, new object[] { ex });
+				}
+			});
+
+			Assert.True(boxShown);
+			string report = Directory.GetFiles(folder, "*.xml").Except(before).Single();
+			try
+			{
+				ExceptionDetails details;
+				using (FileStream fs = new FileStream(report, FileMode.Open))
+					details = (ExceptionDetails)new XmlSerializer(typeof(ExceptionDetails)).Deserialize(fs);
+				Assert.Equal("AppTests crash", details.Exception.Message);
+				Assert.Contains("CrashHandlerWritesAReportThatDeserializes", details.Exception.StackTrace);
+			}
+			finally
+			{
+				File.Delete(report);
+			}
+		}
+	}
+}

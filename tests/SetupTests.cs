@@ -1,0 +1,414 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using LorvoRa;
+using SSMXProtocol;
+using VelroVan;
+using Xunit;
+using Timer = System.Windows.Forms.Timer;
+
+namespace Tests
+{
+	/// <summary>
+	/// The Setup job (006 SetupForm) on a connected virtual sensor: lanes added and saved, zones
+	/// moved and channels mapped, zone templates, LaneList's checks. Needs a display: run under xvfb-run.
+	/// </summary>
+	public class SetupTests
+	{
+		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+		private static readonly BindingFlags _any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+		static SetupTests()
+		{
+			BaseGlobals.InitBaseGlobals();
+		}
+
+		// Runs a test on its own STA thread, as the program's WinForms code expects
+		private static void RunOnUiThread(ThreadStart test)
+		{
+			Exception failure = null;
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					test();
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			Assert.True(thread.Join(180000), "the UI test did not end");
+			if (failure != null)
+				throw new Exception(failure.GetType().Name + ": " + failure.Message + "\n" + failure.StackTrace, failure);
+		}
+
+		/// <summary>
+		/// As a virtual search and connect do: the listed sensor is a copy of ProtocolTest.vsf and the
+		/// simulator plays a sensor loaded from the same file. Returns the copy's path.
+		/// </summary>
+		private static string ConnectVirtualSensor()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, "ProtocolTest.vsf");
+			File.Copy(Path.Combine(_dataDir, "ProtocolTest.vsf"), file);
+
+			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
+			Assert.Equal(1, SSXDriver.OpenPort());
+			SSXDriver.ClearSensors();
+			SensorInfo listed = new SensorInfo(file);
+			bool[] merge = new bool[4] { true, true, true, true };
+			listed.LoadSensorConfig(file, ref merge, true);
+			SSXDriver.AddSensor(listed);
+			SSXDriver.SensorIndex = 0;
+			SSXDriver._simulator.VirtualSensor = new SensorInfo(file);
+			merge = new bool[4] { true, true, true, true };
+			SSXDriver._simulator.VirtualSensor.LoadSensorConfig(file, ref merge, true);
+			return file;
+		}
+
+		/// <summary>
+		/// Opens the SetupForm as the Setup tile does, on the given tab.
+		/// </summary>
+		private static SetupForm OpenSetup(SetupJob job, int tab)
+		{
+			BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
+			registry.SetInt(0x80000001, SSXDriver.RegistryBaseKeyName + "Setup", "CurrentTab", tab);
+			Assert.Equal(1, job.StartJob(new Point(10, 10)));
+			SetupForm form = null;
+			foreach (Form f in Application.OpenForms)
+			{
+				if (f is SetupForm)
+					form = (SetupForm)f;
+			}
+			Assert.NotNull(form);
+			Application.DoEvents();
+			return form;
+		}
+
+		private static Form CreateHomeForm()
+		{
+			Form none = null;
+			Form home = new BaseForm(ref none, new Point(0, 0), false, false, false);
+			home.Show();
+			return home;
+		}
+
+		/// <summary>
+		/// Answers every MessageDlg that opens (Yes), keeping its text.
+		/// </summary>
+		private static Timer AnswerMessages(List<string> messages)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					MessageDlg dlg = form as MessageDlg;
+					if (dlg != null && dlg.Visible)
+					{
+						messages.Add(string.Join(" ", dlg.Message));
+						typeof(MessageDlg).GetMethod("YesNoBtnClick", _any).Invoke(dlg, new object[] { dlg, true });
+						break;
+					}
+				}
+			};
+			timer.Enabled = true;
+			return timer;
+		}
+
+		private static object Call(object target, string name, params object[] args)
+		{
+			foreach (MethodInfo method in target.GetType().GetMethods(_any))
+			{
+				if (method.Name == name && method.GetParameters().Length == args.Length)
+				{
+					try
+					{
+						return method.Invoke(target, args);
+					}
+					catch (TargetInvocationException ex)
+					{
+						throw ex.InnerException;
+					}
+				}
+			}
+			throw new MissingMethodException(target.GetType().Name, name);
+		}
+
+		private static T Get<T>(object target, string field)
+		{
+			return (T)target.GetType().GetField(field, _any).GetValue(target);
+		}
+
+		private static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, _any).SetValue(target, value);
+		}
+
+		private static void Pump(int ms)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(ms);
+			while (DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>
+		/// A left click on the form, as the mouse gives it: down, then up.
+		/// </summary>
+		private static void Click(Form form, int x, int y)
+		{
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+			Call(form, "OnMouseDown", e);
+			Pump(50);
+			Call(form, "OnMouseUp", e);
+			Pump(50);
+		}
+
+		/// <summary>
+		/// Runs inside() on the next modal popup (a PopupForm shown with ShowDialog) and then closes it.
+		/// </summary>
+		private static Timer OnModalPopup(Action<PopupForm> inside)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					PopupForm popup = form as PopupForm;
+					if (popup != null && popup.Visible && popup.Modal)
+					{
+						timer.Enabled = false;
+						try
+						{
+							inside(popup);
+						}
+						finally
+						{
+							popup.Close();
+						}
+						break;
+					}
+				}
+			};
+			timer.Enabled = true;
+			return timer;
+		}
+
+		private static void MouseOn(Control control, string handler, int x, int y)
+		{
+			Call(control, handler, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+			Pump(30);
+		}
+
+		[Fact]
+		public void ZoneMovedAndChannelMapped_SavedAndReadBack()
+		{
+			RunOnUiThread(delegate()
+			{
+				ConnectVirtualSensor();
+				Form home = CreateHomeForm();
+				List<string> messages = new List<string>();
+				Timer answer = AnswerMessages(messages);
+				try
+				{
+					SetupJob job = new SetupJob(ref home);
+					SetupForm form = OpenSetup(job, 2);
+					Pump(500);
+					Zone[] zones = Get<Zone[]>(form, "_zoneCfg");
+					Assert.Equal(Zone.ZoneState.Deactivated, zones[0].State);
+
+					// Z1 dragged from its parking place into the beam
+					Rectangle home1 = Get<Rectangle>(form, "_zoneHomeBounds");
+					Point from = new Point(home1.X + home1.Width / 2, home1.Y + home1.Height / 2);
+					MouseOn(form, "OnMouseDown", from.X, from.Y);
+					for (int i = 1; i <= 10; i++)
+						MouseOn(form, "OnMouseMove", from.X + (100 - from.X) * i / 10, from.Y + (150 - from.Y) * i / 10);
+					MouseOn(form, "OnMouseUp", 100, 150);
+					Assert.NotEqual(Zone.ZoneState.Deactivated, zones[0].State);
+					FPoint[] placed = zones[0].Polygon;
+
+					// channel 1 mapped to Z1 on the zone/channel map, by a click on its LED
+					Timer map = OnModalPopup(delegate(PopupForm popup)
+					{
+						ChannelMapDlg dlg = (ChannelMapDlg)popup._control;
+						Rectangle led = BaseGlobals.MultiAdjust(Get<Rectangle[,]>(dlg, "_ledRect")[0, 0], true, true, false);
+						MouseOn(dlg, "OnMouseDown", led.X + led.Width / 2, led.Y + led.Height / 2);
+						MouseOn(dlg, "OnMouseUp", led.X + led.Width / 2, led.Y + led.Height / 2);
+					});
+					Call(form, "ChannelsBtnClick", new object[] { null });
+					map.Enabled = false;
+					Channel[] channels = Get<Channel[]>(form, "_channelCfg");
+					Assert.True(channels[0].MappedZones[0]);
+
+					Call(form, "SaveBtnClick", new object[] { null });
+					Pump(300);
+					Assert.Contains("Configuration changes saved.", messages);
+
+					ZoneConfigGetMsg zoneGet = new ZoneConfigGetMsg(0);
+					Assert.True(zoneGet.Communicate());
+					Assert.NotEqual(Zone.ZoneState.Deactivated, zoneGet.Zone.State);
+					Assert.Equal(placed.Length, zoneGet.Zone.Polygon.Length);
+					ChannelConfigGetMsg channelGet = new ChannelConfigGetMsg(0);
+					Assert.True(channelGet.Communicate());
+					Assert.True(channelGet.Channel.MappedZones[0]);
+					job.QuitJob();
+					Pump(200);
+				}
+				finally
+				{
+					answer.Enabled = false;
+					home.Close();
+					SSXDriver.ClosePort();
+				}
+			});
+		}
+
+		[Fact]
+		public void ZoneTemplate_WrittenToZntAndReadBack()
+		{
+			RunOnUiThread(delegate()
+			{
+				ConnectVirtualSensor();
+				Form home = CreateHomeForm();
+				List<string> messages = new List<string>();
+				Timer answer = AnswerMessages(messages);
+				try
+				{
+					SetupJob job = new SetupJob(ref home);
+					SetupForm form = OpenSetup(job, 2);
+					string dir = Path.Combine(Path.GetTempPath(), "setup-znt-" + Guid.NewGuid().ToString("N"));
+					Directory.CreateDirectory(dir);
+
+					// Edit on the built-in Default template of the auto zones dialog
+					Call(form, "_autoZonesDlg_EditZone", Path.Combine(dir, "Default.znt"));
+					ZoneTemplateDlg dlg = Get<ZoneTemplateDlg>(form, "_zoneTemplateDlg");
+					Assert.NotNull(dlg);
+					List<ZoneInfoUC> rows = Get<List<ZoneInfoUC>>(dlg, "_zoneInfoList");
+					Assert.Single(rows);
+
+					// a second zone added, the template saved under a new title
+					Call(dlg, "_addZoneButton_Click", null, EventArgs.Empty);
+					Assert.Equal(2, rows.Count);
+					Get<Control>(dlg, "_titleDlg").Text = "Mine";
+					Assert.True((bool)Call(dlg, "SaveFile"));
+					string written = Path.Combine(dir, "Mine.znt");
+					Assert.True(File.Exists(written));
+					Assert.Equal("v1", File.ReadAllLines(written)[0]);
+
+					List<ZoneInfo> read = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", written);
+					Assert.Equal(2, read.Count);
+					List<ZoneInfo> builtIn = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Default.znt"));
+					builtIn[0].LaneTypes.Sort();
+					read[0].LaneTypes.Sort();
+					Assert.Equal(builtIn[0].LaneTypes, read[0].LaneTypes);
+					Assert.Equal(builtIn[0].DistFromStop, read[0].DistFromStop);
+					Assert.Equal(builtIn[0].ZoneLength, read[0].ZoneLength);
+					Assert.Equal(rows[1].WriteInfo, read[1].WriteInfo);
+					Assert.Empty((List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Clear.znt")));
+					job.QuitJob();
+					Pump(200);
+				}
+				finally
+				{
+					answer.Enabled = false;
+					home.Close();
+					SSXDriver.ClosePort();
+				}
+			});
+		}
+
+		private static Node NodeAt(double x, double y)
+		{
+			Node node = new Node();
+			node.Location = new FPoint(x, y);
+			return node;
+		}
+
+		[Fact]
+		public void LaneListWithOverlappingLanes_IsRefused()
+		{
+			Lane a = new Lane();
+			a.ID = 0;
+			a.State = Lane.LaneState.Through;
+			a.Nodes = new Node[] { NodeAt(-10, 60), NodeAt(60, 60) };
+			Lane b = a.Copy();
+			b.ID = 1;
+			b.Nodes = new Node[] { NodeAt(25, 20), NodeAt(25, 100) };
+			LaneList list = new LaneList(new Lane[] { a, b }, LaneList.ListType.working);
+			Assert.Equal(2, list.Count);
+
+			Assert.False(list.AreLanesValid());
+			Assert.Equal("Cannot save overlapping lanes!", list.ErrorString);
+			Assert.True(list.LanesReadOnly[0].Overlapped && list.LanesReadOnly[1].Overlapped);
+			Assert.True(list.ResetOverlappedLaneFlag());
+
+			// far apart, the same lanes pass
+			b.Nodes = new Node[] { NodeAt(-10, 120), NodeAt(60, 120) };
+			Assert.True(new LaneList(new Lane[] { a, b }, LaneList.ListType.working).AreLanesValid());
+		}
+
+		[Fact]
+		public void LaneAddedAndSaved_SavedPathGetMsgReturnsIt()
+		{
+			RunOnUiThread(delegate()
+			{
+				ConnectVirtualSensor();
+				Form home = CreateHomeForm();
+				List<string> messages = new List<string>();
+				Timer answer = AnswerMessages(messages);
+				try
+				{
+					SetupJob job = new SetupJob(ref home);
+					SetupForm form = OpenSetup(job, 1);
+					Pump(300);
+					// the Auto Cfg overlay off, then a click in the beam opens the lane popup: Add Lane
+					Click(form, 199, 41);
+					Assert.False(Get<bool>(form, "_overlayAutoCfg"));
+					Click(form, 100, 200);
+					LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
+					Assert.NotNull(laneDlg);
+					Call(laneDlg, "OptionButtonClicked", Get<object>(laneDlg, "_button1"), EventArgs.Empty);
+					Pump(200);
+					LaneList edit = Get<LaneList>(form, "_editLaneList");
+					Assert.Equal(1, edit.Count);
+					Lane added = edit.LanesReadOnly[0];
+
+					Call(form, "SaveBtnClick", new object[] { null });
+					Pump(300);
+					Assert.Contains("Lane configuration changes saved.", messages);
+
+					SavedPathGetMsg get = new SavedPathGetMsg(added.ID);
+					Assert.True(get.Communicate());
+					Assert.Equal(added.State, get.Lane.State);
+					Assert.Equal(added.NodeCount, get.Lane.NodeCount);
+					for (int i = 0; i < added.NodeCount; i++)
+					{
+						Assert.Equal(added.Nodes[i].Location.X, get.Lane.Nodes[i].Location.X, 0);
+						Assert.Equal(added.Nodes[i].Location.Y, get.Lane.Nodes[i].Location.Y, 0);
+					}
+					job.QuitJob();
+					Pump(200);
+				}
+				finally
+				{
+					answer.Enabled = false;
+					home.Close();
+					SSXDriver.ClosePort();
+				}
+			});
+		}
+	}
+}
