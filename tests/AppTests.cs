@@ -177,6 +177,38 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ComponentVersionsShowTheBuildDate()
+		{
+			// the "M.m.*" numbers read as the build's date and time (days since 2000, seconds/2)
+			object hpf = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(HomepageForm));
+			GC.SuppressFinalize(hpf);	// never constructed: nothing to dispose
+			DateTime built = File.GetLastWriteTime(typeof(BaseGlobals).Assembly.Location);
+			string version = (string)typeof(HomepageForm).GetMethod("GetJobVersion", Private).Invoke(hpf, new object[] { "LorvoRa" });
+			Assert.StartsWith("1.0 " + built.ToString("MM-dd-") + (built.Year - 2000), version);
+		}
+
+		[Fact]
+		public void GermanIsOfferedOnANormalStartAndLoadsTheStrings()
+		{
+			string registered = SSMCommon.SSMMatrixStrings.RegisteredLanguage;
+			try
+			{
+				Assert.False(SSMCommon.SSMMatrixStrings.TranslationBuild);
+				Assert.Contains("Deutsch", SSMCommon.SSMMatrixStrings.LanguageNames.Cast<string>());
+				// as LanguagePopup's OK does
+				SSMCommon.SSMMatrixStrings.RegisterLanguage("Deutsch");
+				SSMCommon.SSMMatrixStrings.LoadLanguage("Deutsch");
+				Assert.Equal("German", SSMCommon.SSMMatrixStrings.RegisteredLanguage);
+				Assert.Equal("Einstellungen", SSMCommon.SSMMatrixStrings.STR("Settings"));
+			}
+			finally
+			{
+				SSMCommon.SSMMatrixStrings.RegisterLanguage(registered);
+				SSMCommon.SSMMatrixStrings.LoadLanguage(registered);
+			}
+		}
+
+		[Fact]
 		public void CrashHandlerWritesAReportThatDeserializes()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "Obdelin", "ErrorReports");
@@ -213,6 +245,9 @@ namespace Tests
 					details = (ExceptionDetails)new XmlSerializer(typeof(ExceptionDetails)).Deserialize(fs);
 				Assert.Equal("AppTests crash", details.Exception.Message);
 				Assert.Contains("CrashHandlerWritesAReportThatDeserializes", details.Exception.StackTrace);
+				// what ExceptionDetails collects: the environment variables and the program files' versions
+				Assert.Contains(details.Environment, pair => (string)pair.Key == "PATH" && !string.IsNullOrEmpty((string)pair.Value));
+				Assert.Contains(details.FileVersions, pair => pair.Key == "Tests.dll" && pair.Value.FileName.EndsWith("Tests.dll"));
 			}
 			finally
 			{

@@ -22,7 +22,7 @@ namespace Tests
 		/// <summary>
 		/// A copy of tests/data/ProtocolTest.vsf (the simulator writes the file back on SaveToFlash).
 		/// </summary>
-		private static string CopyVirtualFile()
+		internal static string CopyVirtualFile()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "ssmx-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
@@ -65,8 +65,9 @@ namespace Tests
 
 				VersionInformationGetMsg version = new VersionInformationGetMsg();
 				Assert.True(version.Communicate());
-				Assert.Equal("V01.00.00", version.SensorVersion);
-				Assert.Equal("2009-03-03", version.DSPCodeRev);
+				// the firmware the virtual sensor was loaded with (the program's own, Matrix_V2.0.2.ssf)
+				Assert.Equal("V02.00.02", version.SensorVersion);
+				Assert.Equal("2015-12-09", version.DSPCodeRev);
 
 				SetThenGetHeight(25.5);
 				Assert.Equal(25.5, sensor.Settings.Height, 1);
@@ -168,7 +169,7 @@ namespace Tests
 			}
 		}
 
-		private static void ConnectOverNetwork(int port, int sensorId)
+		internal static void ConnectOverNetwork(int port, int sensorId)
 		{
 			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.INTERNET;
 			SSMXProtocol.TelreRio.IpAddress = "127.0.0.1";
@@ -180,7 +181,7 @@ namespace Tests
 			Assert.Equal(1, SSXDriver.OpenPort());
 		}
 
-		private static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();

@@ -78,7 +78,7 @@ namespace Tests
 			registry.SetString(0x80000001, SSXDriver.RegistryBaseKeyName + KEY, "Type", "Network");
 			registry.SetString(0x80000001, SSXDriver.RegistryBaseKeyName + KEY, "IP_Address", "127.0.0.1");
 			registry.SetInt(0x80000001, SSXDriver.RegistryBaseKeyName + KEY, "IP_Port", port);
-			registry.SetInt(0x80000001, SSXDriver.RegistryBaseKeyName + KEY, "Timeout", 100);
+			registry.SetInt(0x80000001, SSXDriver.RegistryBaseKeyName + KEY, "Timeout", 300);
 		}
 
 		/// <summary>

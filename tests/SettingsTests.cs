@@ -50,7 +50,7 @@ namespace Tests
 			return sensor;
 		}
 
-		private static Form CreateHomeForm()
+		internal static Form CreateHomeForm()
 		{
 			Form none = null;
 			Form home = new BaseForm(ref none, new Point(0, 0), false, false, false);
@@ -58,7 +58,7 @@ namespace Tests
 			return home;
 		}
 
-		private static T OpenForm<T>() where T : Form
+		internal static T OpenForm<T>() where T : Form
 		{
 			Application.DoEvents();
 			foreach (Form form in Application.OpenForms)
@@ -81,7 +81,7 @@ namespace Tests
 			}
 		}
 
-		private static Button FindButton(Control parent, string text)
+		internal static Button FindButton(Control parent, string text)
 		{
 			foreach (Control control in parent.Controls)
 			{
@@ -126,7 +126,7 @@ namespace Tests
 			return timer;
 		}
 
-		private static object Field(object target, string name)
+		internal static object Field(object target, string name)
 		{
 			return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 		}

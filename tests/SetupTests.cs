@@ -318,6 +318,12 @@ namespace Tests
 					Assert.Equal(builtIn[0].ZoneLength, read[0].ZoneLength);
 					Assert.Equal(rows[1].WriteInfo, read[1].WriteInfo);
 					Assert.Empty((List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Clear.znt")));
+
+					// the auto zones dialog lists the written template in its folder
+					new BaseRegistry(BaseGlobals.FullFramework).SetString(0x80000001, SSXDriver.RegistryBaseKeyName + "Setup", "DefaultTemplateLocation", dir);
+					AddAutoZonesDlg autoZones = new AddAutoZonesDlg(false, written);
+					Assert.Equal(written, autoZones.CurrentFileName);
+					Assert.Equal("Mine", Get<ComboBox>(autoZones, "_zoneTemplateDropDown").Text);
 					job.QuitJob();
 					Pump(200);
 				}
@@ -358,6 +364,114 @@ namespace Tests
 			// far apart, the same lanes pass
 			b.Nodes = new Node[] { NodeAt(-10, 120), NodeAt(60, 120) };
 			Assert.True(new LaneList(new Lane[] { a, b }, LaneList.ListType.working).AreLanesValid());
+		}
+
+		[Fact]
+		public void PhaseMapFromLanePopup_SavedAndReadBack()
+		{
+			RunOnUiThread(delegate()
+			{
+				string file = ConnectVirtualSensor();
+				// a sensor of firmware 2.0 or later maps lanes to phases
+				SSXDriver.CurrentSensor.DspVersion = SensorSupport.v202Rail;
+				SSXDriver._simulator.VirtualSensor.DspVersion = SensorSupport.v202Rail;
+				Form home = CreateHomeForm();
+				List<string> messages = new List<string>();
+				Timer answer = AnswerMessages(messages);
+				try
+				{
+					SetupJob job = new SetupJob(ref home);
+					SetupForm form = OpenSetup(job, 1);
+					Pump(300);
+					Click(form, 199, 41);
+					Click(form, 100, 200);
+					LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
+					Call(laneDlg, "OptionButtonClicked", Get<object>(laneDlg, "_button1"), EventArgs.Empty);
+					Pump(200);
+
+					// a click on the new lane: its popup offers Phase Mapping as a fifth option
+					Click(form, 100, 200);
+					Click(form, 100, 200);
+					laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
+					Assert.NotNull(laneDlg);
+					Rectangle option = Get<Rectangle>(laneDlg, "_button5Rect");
+					MouseOn(laneDlg, "OnMouseDown", option.X + option.Width / 2, option.Y + option.Height / 2);
+					MouseOn(laneDlg, "OnMouseUp", option.X + option.Width / 2, option.Y + option.Height / 2);
+					PhaseMappingDlg phaseDlg = Get<PhaseMappingDlg>(form, "_phaseMapDlg");
+					Assert.NotNull(phaseDlg);
+					Get<ComboBox[]>(phaseDlg, "_protectedCombos")[0].SelectedIndex = 3;
+					Get<ComboBox[]>(phaseDlg, "_permissiveCombos")[0].SelectedIndex = 5;
+
+					Call(form, "SaveBtnClick", new object[] { null });
+					Pump(300);
+					Assert.Contains("Lane configuration changes saved.", messages);
+					PhaseMapGetMsg get = new PhaseMapGetMsg();
+					Assert.True(get.Communicate());
+					Assert.Equal(3, get.ProtectedPhases[0]);
+					Assert.Equal(5, get.PermissivePhases[0]);
+					// saved to flash: the virtual sensor's file holds it
+					Assert.Contains("Lane0.ProtectedPhase=3", File.ReadAllLines(file));
+					job.QuitJob();
+					Pump(200);
+				}
+				finally
+				{
+					answer.Enabled = false;
+					home.Close();
+					SSXDriver.ClosePort();
+				}
+			});
+		}
+
+		[Fact]
+		public void ChannelOutputSettings_SavedAndReadBack()
+		{
+			RunOnUiThread(delegate()
+			{
+				ConnectVirtualSensor();
+				Form home = CreateHomeForm();
+				List<string> messages = new List<string>();
+				Timer answer = AnswerMessages(messages);
+				try
+				{
+					SetupJob job = new SetupJob(ref home);
+					SetupForm form = OpenSetup(job, 2);
+					Pump(300);
+					// Channel Settings (channel 16), then its delay/extend box opens the output settings
+					Call(form, "ChannelBtnClick", new object[] { null });
+					ChannelDlg channelDlg = Get<ChannelDlg>(form, "_channelDlg");
+					Assert.NotNull(channelDlg);
+					Timer edit = OnModalPopup(delegate(PopupForm popup)
+					{
+						ChannelOutputSettingsDlg dlg = (ChannelOutputSettingsDlg)popup._control;
+						Call(dlg, "DelayChanged", 0, 3, 3.5);
+						Call(dlg, "ExtendChanged", 0, 2, 2.0);
+						Call(dlg, "DetectorInputChanged", 0, 7, 7.0);
+						Call(dlg, "PhaseChanged", 0, 4, 4.0);
+					});
+					Rectangle box = Get<Rectangle>(channelDlg, "_delayExtendRect");
+					MouseOn(channelDlg, "OnMouseUp", box.X + box.Width / 2, box.Y + box.Height / 2);
+					edit.Enabled = false;
+
+					Call(form, "SaveBtnClick", new object[] { null });
+					Pump(300);
+					Assert.Contains("Configuration changes saved.", messages);
+					ChannelConfigGetMsg get = new ChannelConfigGetMsg(15);
+					Assert.True(get.Communicate());
+					Assert.Equal(3.5, get.Channel.Delay, 1);
+					Assert.Equal(2.0, get.Channel.Extend, 1);
+					Assert.Equal(7, get.Channel.DetectorInput);
+					Assert.Equal(4, get.Channel.Phase);
+					job.QuitJob();
+					Pump(200);
+				}
+				finally
+				{
+					answer.Enabled = false;
+					home.Close();
+					SSXDriver.ClosePort();
+				}
+			});
 		}
 
 		[Fact]

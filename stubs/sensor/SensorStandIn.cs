@@ -121,6 +121,10 @@ namespace SensorStandIn
 						if (reply != null && (replies.Count == 0 || idRequest))
 						{
 							replies.Add(reply);
+							for (int part = reply.Payload.MsgSubID; (packet.Payload.MsgID == 0x27 || packet.Payload.MsgID == 0x66) && part > 1; part--)
+							{
+								replies.Add(_sensors[i].ProcessRequest(new Packet(proto, request), true));	// SensorConfigGetMsg's and TrackZonesChannelsGetMsg's replies: the first part counts the parts
+							}
 						}
 					}
 				}

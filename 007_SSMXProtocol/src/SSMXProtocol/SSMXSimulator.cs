@@ -60,6 +60,8 @@ namespace SSMXProtocol
 		private bool _pushEnabled;
 		private SensorInfo _virtualSensor;
 		private FileTracker lastReadTracker;
+		private List<byte[]> _configParts;
+		private List<byte[]> _trackZonesChannelsParts;
 
 		public SSMXSimulator(string path)
 		{
@@ -1499,6 +1501,7 @@ namespace SSMXProtocol
 				case 0x22: return WashoutTime(request);
 				case 0x24: return SnowAlgorithm(request);
 				case 0x25: return BlindSensorCheck(request);
+				case 0x27: return SensorConfig(request, multipart);
 				case 0x28: return PhaseMap(request);
 				case 0x29: return UseConstrainedTracks(request);
 				case 0x2A: return QueueForming(request);
@@ -1513,13 +1516,19 @@ namespace SSMXProtocol
 				case 0x61: return GetConstrainedTrackers(request);
 				case 0x62: return GetOutputStatePlusTrackers(request, multipart);
 				case 0x63: return GetOutputState(request);
+				case 0x66: return TrackZonesChannels(request, multipart);
 				case 0xCE: return EngineeringCount(request);	// error log: nothing logged
 				case 0xD0: return GetPga(request);
 				case 0xD2: return RawData(request);
 				case 0xD3: return EngineeringCount(request);	// missed pulses: none missed
 				case 0xD5: return GetAntennaCoefficients(request);
                 case 0xDB: return GetSensorThresholds(request);
+                case 0xE4: return RangeBins(request);	// clutter map of a beam
+                case 0xE6: return EngineeringCount(request);	// bright clutter: none seen
                 case 0xE8: return GetHistMode(request);
+                case 0xE9: return RangeBins(request);	// radar image
+                case 0xEB: return RangeBins(request);	// dominant active bins
+                case 0xED: return EngineeringCount(request);	// system time stamp: no sensor clock kept
 				default:
 					{
 						Console.Out.WriteLine("Protocol message " + request.Payload.MsgID + " not implemented.");
@@ -1780,6 +1789,162 @@ namespace SSMXProtocol
             versionMsg.RequestPacket.Payload.Data[5] = Convert.ToByte(_versionMonth, 16);
             versionMsg.RequestPacket.Payload.Data[6] = Convert.ToByte(_versionDay, 16);
             return versionMsg.RequestPacket;
+        }
+
+        /// <summary>
+        /// The whole configuration in one message (SensorConfigGetMsg): channels, enabled zones, lanes
+        /// and settings, laid out for the virtual sensor's firmware date as the message class parses it.
+        /// It is sent in parts: the first part's sub ID counts the parts (SSXPacket receives the rest).
+        /// </summary>
+        private Packet SensorConfig(Packet request, bool multipart)
+        {
+            if (!multipart)
+            {
+                DateTime dspVersion = this.VirtualSensor.DspVersion;
+                SensorSettings settings = this.VirtualSensor.Settings;
+                List<byte> data = new List<byte>();
+
+                data.Add((byte)this.VirtualSensor.Channels.Count);
+                foreach (Channel channel in this.VirtualSensor.Channels)
+                {
+                    data.Add((byte)channel.ID);
+                    int mapped = 0;
+                    for (int z = 0; z < channel.MappedZones.Length; z++)
+                    {
+                        if (channel.MappedZones[z])
+                        {
+                            mapped |= 1 << z;
+                        }
+                    }
+                    AddConfigInt(data, mapped, 2);
+                    data.Add((byte)channel.Logic);
+                    data.Add((byte)(channel.Inverted ? 1 : 0));
+                    data.Add((byte)channel.DetectorInput);
+                    data.Add((byte)channel.Phase);
+                    data.Add((byte)Math.Round(channel.Delay * 10));
+                    data.Add((byte)Math.Round(channel.Extend * 10));
+                    data.Add((byte)channel.State);
+                    if (dspVersion >= SensorSupport.v200)
+                    {
+                        AddConfig10Dot6(data, channel.MinSpeed);
+                        AddConfig10Dot6(data, channel.MaxSpeed);
+                    }
+                }
+
+                List<Zone> zones = new List<Zone>();
+                foreach (Zone zone in this.VirtualSensor.Zones)
+                {
+                    if (zone.State == Zone.ZoneState.ENABLED)
+                    {
+                        zones.Add(zone);
+                    }
+                }
+                data.Add((byte)zones.Count);
+                foreach (Zone zone in zones)
+                {
+                    data.Add((byte)zone.ID);
+                    for (int p = 0; p < 4; p++)
+                    {
+                        AddConfig10Dot6(data, zone.Polygon[p].X);
+                        AddConfig10Dot6(data, zone.Polygon[p].Y);
+                    }
+                    data.Add((byte)Math.Round(zone.Delay * 10));
+                    data.Add((byte)Math.Round(zone.Extend * 10));
+                }
+
+                List<Lane> lanes = new List<Lane>();
+                foreach (Lane lane in this.VirtualSensor.Lanes)
+                {
+                    if (lane.NodeCount > 0)
+                    {
+                        lanes.Add(lane);
+                    }
+                }
+                data.Add((byte)lanes.Count);
+                foreach (Lane lane in lanes)
+                {
+                    data.Add((byte)lane.ID);
+                    data.Add((byte)lane.State);
+                    data.Add((byte)lane.StopbarStatus);
+                    AddConfig10Dot6(data, lane.LaneLengthFt - lane.StopbarDistance);
+                    Node[] nodes = lane.Nodes;
+                    data.Add((byte)nodes.Length);
+                    foreach (Node node in nodes)
+                    {
+                        AddConfig10Dot6(data, node.Location.X);
+                        AddConfig10Dot6(data, node.Location.Y);
+                        AddConfig10Dot6(data, node.Width / 2.0);
+                    }
+                    if (dspVersion >= SensorSupport.v200)
+                    {
+                        data.Add((byte)lane.ProtectedPhase);	// -1 (none) is sent as 255
+                        data.Add((byte)lane.PermissivePhase);
+                    }
+                }
+
+                foreach (string text in new string[] { settings.Location, settings.Description, settings.Approach })
+                {
+                    data.AddRange(System.Text.Encoding.ASCII.GetBytes(Convert.ToString(text).TrimEnd((char)0)));
+                    data.Add(0);
+                }
+                AddConfigInt(data, settings.Orientation, 4);
+                data.Add((byte)settings.RFChannel);
+                AddConfigInt(data, settings.WashoutTime, (dspVersion >= SensorSupport.v201b) ? 2 : 1);
+                for (int i = 0; i < 2; i++)
+                {
+                    AddConfigInt(data, settings.Port[i].ResponseDelay, 2);
+                }
+                AddConfig10Dot6(data, settings.Height);
+                for (int i = 0; i < 2; i++)
+                {
+                    data.Add((byte)settings.Port[i].BaudRate);
+                }
+                data.Add((byte)Math.Round(settings.MinChannelWidth * 10));
+                data.Add((byte)Math.Round(settings.MinPulseWidth * 10));
+                data.Add((byte)(((int)settings.Source & 0x0F) | ((int)settings.DataPush << 4)));
+                data.Add((byte)(settings.PresenceUpdateTime / 4));
+                int flags = (settings.SnowAlgorithms ? 0x01 : 0) | (settings.BlindSensor ? 0x02 : 0) | (((int)settings.Units & 0x01) << 2)
+                    | (settings.QueueForming ? 0x08 : 0) | ((settings.CurrentPort & 0x01) << 4) | (settings.ReplayInstalled ? 0x20 : 0);
+                if (dspVersion >= SensorSupport.v211Alpha)
+                {
+                    flags |= settings.PossiblyBlindCheck ? 0x40 : 0;
+                }
+                data.Add((byte)flags);
+                if (dspVersion >= SensorSupport.v220Alpha)
+                {
+                    data[data.Count - 1] |= (byte)(settings.AdaptiveFilter ? 0x80 : 0);
+                    data.Add((byte)((settings.ChannelInactiveFailsafe ? 0x01 : 0) | (settings.NewTrackStopBar ? 0x02 : 0)));
+                    AddConfigInt(data, settings.ChannelInactiveTime, 3);
+                    AddConfig10Dot6(data, settings.MinDetectionInactiveTime);
+                    AddConfigInt(data, settings.TrackHoldTime, 2);
+                    data.Add((byte)settings.DiagnosticPush);
+                }
+
+                _configParts = new List<byte[]>();
+                for (int i = 0; i < data.Count; i += 200)
+                {
+                    _configParts.Add(data.GetRange(i, Math.Min(200, data.Count - i)).ToArray());
+                }
+            }
+
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.MsgSubID = (byte)_configParts.Count;	// the first part: how many there are
+            response.Payload.Data = _configParts[0];
+            _configParts.RemoveAt(0);
+            return response;
+        }
+
+        private static void AddConfigInt(List<byte> data, int value, int length)
+        {
+            for (int i = length - 1; i >= 0; i--)
+            {
+                data.Add((byte)(value >> (i * 8)));
+            }
+        }
+
+        private static void AddConfig10Dot6(List<byte> data, double value)
+        {
+            AddConfigInt(data, (int)(value * 64), 2);
         }
 
         private Packet IDConfiguration(Packet request)
@@ -2356,6 +2521,7 @@ namespace SSMXProtocol
             {
                 PhaseMapSetMsg msg = new PhaseMapSetMsg();
                 msg.RequestPacket = request;
+                msg.RequestPacket.Payload.Data = new byte[20];	// a read request carries no data: room for the ten lanes' phase pairs
                 int[] protectedPhases = new int[10];
                 int[] permissivePhases = new int[10];
                 for (int i = 0; i < protectedPhases.Length; i++)
@@ -2992,6 +3158,131 @@ namespace SSMXProtocol
                 mask = mask >> 8;
             }
             return msg.RequestPacket;
+        }
+
+        /// <summary>
+        /// 80 range bins of a beam, as EngClutterMapGetMsg, EngDominantActiveBinGetMsg and EngRadarImageGetMsg read them:
+        /// the simulator has no radar returns, so all are zero. EngSingleRadarImageGetMsg (sub ID 0x10) asks for the
+        /// whole frame, its reply's sub ID counting the packets: one, empty.
+        /// </summary>
+        private Packet RangeBins(Packet request)
+        {
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.Data = new byte[80 * 2 + 3];
+            if (request.Payload.MsgID == 0xE9 && request.Payload.MsgSubID == 0x10)
+            {
+                response.Payload.MsgSubID = 1;
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// Trackers, zones and channels in one message (TrackZonesChannelsGetMsg): the channel and zone outputs,
+        /// the constrained trackers by their center and length along their lane, the others by location, no ghost tracks.
+        /// It is sent in parts: the first part's sub ID counts the parts (SSXPacket receives the rest).
+        /// </summary>
+        private Packet TrackZonesChannels(Packet request, bool multipart)
+        {
+            if (!multipart)
+            {
+                List<byte> data = new List<byte>(new byte[4]);	// bytes 0-3 are not read
+                ArrayList constrained = new ArrayList();
+                ArrayList unconstrained = new ArrayList();
+                int channels = 0;
+                int zones = 0;
+                if (_trackers != null)
+                {
+                    _trackersMutex.WaitOne();
+                    for (int i = 0; i < 16; i++)
+                    {
+                        channels |= _channelZoneOutput[i] ? (1 << i) : 0;
+                        zones |= _channelZoneOutput[i + 16] ? (1 << i) : 0;
+                    }
+                    foreach (FileTracker tracker in _trackers)
+                    {
+                        if (tracker._constrained)
+                        {
+                            constrained.Add(tracker);
+                        }
+                        else
+                        {
+                            unconstrained.Add(tracker);
+                        }
+                    }
+                    _trackersMutex.ReleaseMutex();
+                }
+                AddConfigInt(data, channels, 2);
+                AddConfigInt(data, zones, 2);
+
+                data.Add((byte)constrained.Count);
+                foreach (FileTracker tracker in constrained)
+                {
+                    FPoint[] points = tracker.Points;
+                    double length = 0;
+                    for (int p = 1; p < points.Length; p++)
+                    {
+                        length += points[p - 1].Distance(points[p]);
+                    }
+                    AddConfig10Dot6(data, DistAlongLane(tracker.Lane, points[0]) + length / 2);
+                    AddConfig10Dot6(data, length);
+                    data.Add((byte)tracker.Lane);
+                    AddConfigInt(data, tracker.ID, 2);
+                    data.AddRange(new byte[11]);	// not read
+                }
+
+                data.Add((byte)unconstrained.Count);
+                foreach (FileTracker tracker in unconstrained)
+                {
+                    AddConfig10Dot6(data, tracker.Location.X);
+                    AddConfig10Dot6(data, tracker.Location.Y);
+                    AddConfigInt(data, tracker.ID, 2);
+                    data.Add((byte)tracker.Lane);
+                    data.AddRange(new byte[6]);	// not read
+                }
+                data.Add(0);	// ghost tracks
+
+                _trackZonesChannelsParts = new List<byte[]>();
+                for (int i = 0; i < data.Count; i += 200)
+                {
+                    _trackZonesChannelsParts.Add(data.GetRange(i, Math.Min(200, data.Count - i)).ToArray());
+                }
+            }
+
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.MsgSubID = (byte)_trackZonesChannelsParts.Count;	// the first part: how many there are
+            response.Payload.Data = _trackZonesChannelsParts[0];
+            _trackZonesChannelsParts.RemoveAt(0);
+            return response;
+        }
+
+        /// <summary>
+        /// How far along the lane with this ID a point on it lies, from the lane's first node.
+        /// </summary>
+        private static double DistAlongLane(int laneId, FPoint point)
+        {
+            foreach (Lane lane in SSXDriver.CurrentSensor.Lanes)
+            {
+                if (lane.ID == laneId)
+                {
+                    Node[] nodes = lane.Nodes;
+                    double covered = 0;
+                    double along = 0;
+                    double leastDetour = double.MaxValue;
+                    for (int i = 0; i < nodes.Length - 1; i++)
+                    {
+                        double fromNode = nodes[i].Location.Distance(point);
+                        double detour = fromNode + point.Distance(nodes[i + 1].Location) - lane.SegmentLength[i];	// none on the segment it lies on
+                        if (detour < leastDetour)
+                        {
+                            leastDetour = detour;
+                            along = covered + fromNode;
+                        }
+                        covered += lane.SegmentLength[i];
+                    }
+                    return along;
+                }
+            }
+            return 0;
         }
 
 		private enum ChannelState

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 using LorvoRa;
@@ -8,91 +7,32 @@ namespace VelroVan
 	/// <summary>
 	/// Tool job behind Portal9: opens the TrackerLoggingForm with the tool portals.
 	/// </summary>
-	public class TrackerLoggingJob : BaseJob
+	public class TrackerLoggingJob : ToolJob
 	{
 		public delegate void TrackerLoggingJobPortalEvent(string name);
 		public event TrackerLoggingJobPortalEvent TrackerLoggingJobPortalClicked;
 
-		private const string PORTAL_NAME = "Portal9";
-
-		private TrackerLoggingForm _form;
-		private Point _lastLocation;
-
-		public TrackerLoggingJob(ref Form parent) : base(ref parent)
+		public TrackerLoggingJob(ref Form parent) : base(ref parent, "Portal9")
 		{
 			_homepageString = "Tracker Logging";
 		}
 
-		public override Point LastLocation
+		protected override BaseForm CreateForm(ref Form parent, Point pos)
 		{
-			get
+			TrackerLoggingForm form = new TrackerLoggingForm(ref parent, pos, false, false, false);
+			if (!form.LoadFailure)
 			{
-				if (_form != null)
-				{
-					_lastLocation = _form.ActualLocation;
-				}
-				return _lastLocation;
+				form._portals = AddPortals(form);
 			}
+			return Loaded(form, form.LoadFailure);
 		}
 
-		public override int StartJob(Point pos)
-		{
-			_lastLocation = pos;
-			if (_form != null)
-			{
-				_form.BringToFront();
-				return 1;
-			}
-
-			Form parent = _parent;
-			_form = new TrackerLoggingForm(ref parent, pos, false, false, false);
-			if (_form.LoadFailure)
-			{
-				_form.Dispose();
-				_form = null;
-				return 0;
-			}
-
-			//the strip of tool portals, this tool's own portal selected
-			_form._portals = new PortalsPanel(new Rectangle(165, 1, 70, 16));
-			_form._portals.UseRefPt = true;
-			for (int i = 7; i <= 10; i++)
-			{
-				string name = "Portal" + i.ToString();
-				_form._portals.AddPortal(name, new Point((i - 7) * 17 + 2, 0), name == PORTAL_NAME);
-			}
-			_form._portals.PortalClick += new TextImagePanel.PanelImageItemEvent(PortalClicked);
-			_form.Controls.Add(_form._portals);
-			_form._portals.BringToFront();
-
-			_form.Closed += new EventHandler(FormClosed);
-			Active = true;
-			_form.Show();
-			_form.BringToFront();
-			return 1;
-		}
-
-		public override void QuitJob()
-		{
-			if (_form != null)
-			{
-				_form.Close();
-			}
-		}
-
-		private void PortalClicked(string name, int index)
+		protected override void OnPortalClicked(string name)
 		{
 			if (TrackerLoggingJobPortalClicked != null)
 			{
 				TrackerLoggingJobPortalClicked(name);
 			}
-		}
-
-		private void FormClosed(object sender, EventArgs e)
-		{
-			_lastLocation = _form.ActualLocation;
-			_form = null;
-			Active = false;
 		}
 	}
 }

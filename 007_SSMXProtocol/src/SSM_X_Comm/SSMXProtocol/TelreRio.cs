@@ -229,7 +229,7 @@ namespace SSMXProtocol
                 }
                
 
-                _path += "\\Matrix Virtual Sensors";
+                _path = Path.Combine(_path, "Matrix Virtual Sensors");
 
                 _virtualFilePath = _path;
             }
