@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using LorvoRa;
@@ -13,6 +12,7 @@ using Matrix.ErrorReports;
 using SSMXProtocol;
 using TelreRio;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -22,35 +22,10 @@ namespace Tests
 	public class AppTests
 	{
 		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Connection");
 
 		static AppTests()
 		{
-			// Windows sets these; the connect menu puts its protected virtual sensor folder under them
-			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
-			Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
-		}
-
-		// Runs the WinForms part of a test on its own STA thread and hands back its exception
-		private static void RunOnUiThread(ThreadStart test)
-		{
-			Exception failure = null;
-			Thread thread = new Thread(delegate()
-			{
-				try
-				{
-					test();
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			Assert.True(thread.Join(120000), "the UI test did not end");
-			if (failure != null)
-				throw new Exception(failure.GetType().Name + ": " + failure.Message, failure);
+			SetProgramFilesFolders();
 		}
 
 		// Calls fn on each tick of a WinForms timer (also inside modal dialogs) until it returns true
@@ -75,10 +50,7 @@ namespace Tests
 			CommStatus status = CommStatus.disconnected;
 			RunOnUiThread(delegate()
 			{
-				string dir = Path.Combine(Path.GetTempPath(), "ssm-app-" + Guid.NewGuid().ToString("N"));
-				Directory.CreateDirectory(dir);
-				foreach (string file in Directory.GetFiles(_dataDir, "*.vsf"))
-					File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+				string dir = CopyVirtualFolder();
 				string savedPath = SSMXProtocol.TelreRio.VirtualFilePath;
 				SSMXProtocol.TelreRio.VirtualFilePath = dir;
 

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using TelreRio;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -19,63 +19,20 @@ namespace Tests
 	public class ConnectionTests
 	{
 		private const uint HKEY_CURRENT_USER = 0x80000001;
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Connection");
+		private static readonly string _dataDir = Path.Combine(DataDir, "Connection");
 
 		static ConnectionTests()
 		{
-			// Windows sets these; the connect menu puts its protected virtual sensor folder under them
-			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
-			Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
+			SetProgramFilesFolders();
 			BaseGlobals.InitBaseGlobals();
-		}
-
-		// Runs a test on its own STA thread, as the program's WinForms code expects
-		private static void RunOnUiThread(ThreadStart test)
-		{
-			Exception failure = null;
-			Thread thread = new Thread(delegate()
-			{
-				try
-				{
-					test();
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			Assert.True(thread.Join(120000), "the UI test did not end");
-			if (failure != null)
-				throw new Exception(failure.GetType().Name + ": " + failure.Message, failure);
-		}
-
-		// Runs the message loop until done() or 20 s
-		private static void Pump(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(20);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
 		}
 
 		// The home page's connect job on a form, its menu searching a copy of tests/data/Connection
 		private static CommJob SearchVirtualFolder(out string dir)
 		{
-			dir = Path.Combine(Path.GetTempPath(), "ssm-connection-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			foreach (string file in Directory.GetFiles(_dataDir, "*.vsf"))
-				File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-
-			Form none = null;
-			Form form = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			CommJob job = new CommJob(ref form);
-			form.Controls.Add(job._connectMenuPanel);
-			form.Controls.Add(job._connectPanel);
-			form.Show();
+			dir = CopyVirtualFolder();
+			Form form;
+			CommJob job = OpenCommJob(out form);
 
 			SSMXProtocol.TelreRio.VirtualFilePath = dir;
 			job._connectMenuPanel.LoadControls(WxCommunication.CommType.virtual_sensor);
@@ -86,7 +43,7 @@ namespace Tests
 		private static void Search(ConnectMenuPanel menu)
 		{
 			menu.SearchBtnClick(null, null);
-			Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected; });
+			Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected; }, 20);
 		}
 
 		private static List<string> SerialNumbers(ConnectMenuPanel menu)
@@ -156,7 +113,7 @@ namespace Tests
 					if (c is Button && c.Text == "OK")
 						((Button)c).PerformClick();
 				}
-				Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected && menu.Sensors.Count == 3; });
+				Pump(delegate() { return menu.ConnectionState == CommStatus.disconnected && menu.Sensors.Count == 3; }, 20);
 
 				Assert.True(File.Exists(Path.Combine(dir, "Added.vsf")));
 				Assert.Equal(3, menu.Sensors.Count);
@@ -191,8 +148,8 @@ namespace Tests
 		{
 			Point pt = BaseGlobals.MultiAdjust(x, y, true, true, true);
 			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
-			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { e });
-			typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { e });
+			Call(form, "OnMouseDown", e);
+			Call(form, "OnMouseUp", e);
 		}
 
 		// Answers the next OpenSaveDialog as a user does: the folder (and file) set through its
@@ -258,7 +215,7 @@ namespace Tests
 				try
 				{
 					// the books are read from the registry on the form's first timer tick
-					Pump(delegate() { return books.Items.Count > 1; });
+					Pump(delegate() { return books.Items.Count > 1; }, 20);
 
 					// import: the icon, then the dialog set to the .abf file and OK
 					AnswerFileDialog(Path.Combine(dir, book + ".abf"), null);

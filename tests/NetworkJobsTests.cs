@@ -1,12 +1,11 @@
-using System;
 using System.Diagnostics;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -19,19 +18,14 @@ namespace Tests
 		[Fact]
 		public void Settings_OverTheStandIn_ShowsFourTabsAndSavesTheHeight()
 		{
-			string file = ProtocolTests.CopyVirtualFile();
-			int port = ProtocolTests.FreePort();
-			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.exe");
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + file + "\"");
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using (Process standIn = Process.Start(start))
+			string file = CopyVirtualFile();
+			int port = FreePort();
+			using (Process standIn = StartStandIn("SensorStandIn.exe", port + " \"" + file + "\""))
 			{
 				Form home = null;
 				SettingsJob job = null;
 				try
 				{
-					Assert.Contains("listening", standIn.StandardOutput.ReadLine());
 					BaseGlobals.InitBaseGlobals();
 					ProtocolTests.ConnectOverNetwork(port, 4242);
 					// as the search lists the sensor: its serial number, version, then its whole configuration in one message
@@ -42,16 +36,16 @@ namespace Tests
 					Assert.True(SSXDriver.CurrentSensor.GetConfig(), "config: error " + SSXDriver.LastError);
 					Assert.Equal(20.0, SSXDriver.CurrentSensor.Settings.Height, 1);
 
-					home = SettingsTests.CreateHomeForm();
+					home = CreateHomeForm();
 					job = new SettingsJob(ref home);
 					Assert.Equal(1, job.StartJob(new Point(10, 10)));
-					SettingsForm form = SettingsTests.OpenForm<SettingsForm>();
+					SettingsForm form = OpenForm<SettingsForm>();
 					// General, Ports, Advanced and Weather: the sensor's firmware is new enough for all four
-					Assert.Equal(4, ((Control)SettingsTests.Field(form, "_settingsTabCtrl")).Controls.Count);
-					Assert.Equal(20.0, ((IncDecBox)SettingsTests.Field(form, "_sensorHeightBox")).FieldFloatValues[0], 1);
+					Assert.Equal(4, ((Control)Get(form, "_settingsTabCtrl")).Controls.Count);
+					Assert.Equal(20.0, ((IncDecBox)Get(form, "_sensorHeightBox")).FieldFloatValues[0], 1);
 
-					((IncDecBox)SettingsTests.Field(form, "_sensorHeightBox")).InputString = " 25.5 ";
-					SettingsTests.FindButton(form, "Save").PerformClick();
+					((IncDecBox)Get(form, "_sensorHeightBox")).InputString = " 25.5 ";
+					FindButton(form, "Save").PerformClick();
 					Application.DoEvents();
 					Assert.False(job.Active);
 

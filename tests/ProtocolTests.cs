@@ -1,11 +1,11 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using SSMXProtocol;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -17,20 +17,6 @@ namespace Tests
 	/// </summary>
 	public class ProtocolTests
 	{
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-
-		/// <summary>
-		/// A copy of tests/data/ProtocolTest.vsf (the simulator writes the file back on SaveToFlash).
-		/// </summary>
-		internal static string CopyVirtualFile()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "ssmx-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "ProtocolTest.vsf");
-			File.Copy(Path.Combine(_dataDir, "ProtocolTest.vsf"), file);
-			return file;
-		}
-
 		private static void SetThenGetHeight(double height)
 		{
 			SensorHeightSetMsg setMsg = new SensorHeightSetMsg();
@@ -48,10 +34,7 @@ namespace Tests
 			string file = CopyVirtualFile();
 			// as the virtual search and connect do: the simulator plays the sensor loaded from the file
 			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
-			SensorInfo sensor = new SensorInfo(file);
-			SSXDriver._simulator.VirtualSensor = sensor;
-			bool[] merge = new bool[4] { true, true, true, true };
-			sensor.LoadSensorConfig(file, ref merge, true);
+			SensorInfo sensor = PlayVirtualSensor(file);
 			// ConnectMenuPanel opens the port before it adds the sensor
 			SSXDriver.ClearSensors();
 			Assert.Equal(1, SSXDriver.OpenPort());
@@ -83,17 +66,10 @@ namespace Tests
 		{
 			string file = CopyVirtualFile();
 			int port = FreePort();
-			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.exe");
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + file + "\"");
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using (Process standIn = Process.Start(start))
+			using (Process standIn = StartStandIn("SensorStandIn.exe", port + " \"" + file + "\""))
 			{
 				try
 				{
-					string line = standIn.StandardOutput.ReadLine();
-					Assert.Contains("listening", line);
-
 					ConnectOverNetwork(port, 4242);	// the SensorID in ProtocolTest.vsf: the stand-in answers the sensor a packet is addressed to
 					try
 					{
@@ -129,7 +105,7 @@ namespace Tests
 				using (TcpClient client = listener.AcceptTcpClient())
 				using (NetworkStream stream = client.GetStream())
 				{
-					byte[] request = ReadPacket(stream);
+					byte[] request = SensorStandIn.PacketReader.ReadPacket(stream);
 					// a well-formed height reply (swapped IDs, sequence + 1, CRCs), then spoiled
 					Packet reply = new Packet(Protocol.Z3, request);
 					int dest = reply.Header.DestID;
@@ -179,57 +155,6 @@ namespace Tests
 			SSXDriver.AddSensor(new SensorInfo(sensorId));
 			SSXDriver.SensorIndex = 0;
 			Assert.Equal(1, SSXDriver.OpenPort());
-		}
-
-		internal static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		/// <summary>
-		/// Reads one SSMX packet (skipping the ASCII "B2\r" the driver sends on open).
-		/// </summary>
-		private static byte[] ReadPacket(NetworkStream stream)
-		{
-			int b;
-			while ((b = stream.ReadByte()) >= 0)
-			{
-				if (b != 'Z')
-				{
-					continue;
-				}
-				byte[] header = new byte[11];
-				header[0] = (byte)b;
-				header[1] = (byte)stream.ReadByte();
-				if (header[1] < '1' || header[1] > '4')
-				{
-					continue;
-				}
-				ReadAll(stream, header, 2, 9);
-				byte[] packet = new byte[11 + header[9] + 1];
-				header.CopyTo(packet, 0);
-				ReadAll(stream, packet, 11, header[9] + 1);
-				return packet;
-			}
-			return null;
-		}
-
-		private static void ReadAll(NetworkStream stream, byte[] buffer, int offset, int count)
-		{
-			while (count > 0)
-			{
-				int n = stream.Read(buffer, offset, count);
-				if (n <= 0)
-				{
-					throw new IOException("connection closed");
-				}
-				offset += n;
-				count -= n;
-			}
 		}
 	}
 }

@@ -2,15 +2,12 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -21,52 +18,11 @@ namespace Tests
 	/// </summary>
 	public class RackCardTests
 	{
-		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 		private const string KEY = "Tools\\RackCard";
 
 		static RackCardTests()
 		{
 			BaseGlobals.InitBaseGlobals();
-		}
-
-		private static object Get(object target, string field)
-		{
-			return target.GetType().GetField(field, Private).GetValue(target);
-		}
-
-		private static void Call(object target, string method, params object[] args)
-		{
-			target.GetType().GetMethod(method, Private).Invoke(target, args);
-		}
-
-		private static void Pump(Func<bool> done, int seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-		}
-
-		private static Process StartStandIn(int port)
-		{
-			string exe = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RackCardStandIn.exe");
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + port);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			Process standIn = Process.Start(start);
-			Assert.Contains("listening", standIn.StandardOutput.ReadLine());
-			return standIn;
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 
 		/// <summary>
@@ -88,12 +44,11 @@ namespace Tests
 		private static RackCardForm OpenRackCardForm(out Form home)
 		{
 			SSXDriver.ClosePort();
+			SSXDriver.ClearSensors();	// no sensor listed either: one left by another test's connect changes the search's messages
 			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
 			SSMXProtocol.TelreRio.IpAddress = "10.1.2.3";
 			SSMXProtocol.TelreRio.IpPort = 10001;
-			Form none = null;
-			home = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			home.Show();
+			home = CreateHomeForm();
 			RackCardForm form = new RackCardForm(ref home, new Point(0, 0), false, false, false);
 			form.Show();
 			Application.DoEvents();
@@ -110,19 +65,39 @@ namespace Tests
 			Call(form, "DeviceViewRowSelectedChange", view, 0, row, new ArrayList());
 		}
 
-		[Fact]
-		public void SearchThroughTheStandInListsItsRackCards()
+		/// <summary>
+		/// Runs test(form) on the tools' form opened on the rack-card stand-in, its port opened over TCP; then
+		/// closes the form and the stand-in.
+		/// </summary>
+		private static void OnStandIn(Action<RackCardForm> test)
 		{
 			int port = FreePort();
-			Process standIn = StartStandIn(port);
-			Form home;
+			Process standIn = StartStandIn("RackCardStandIn.exe", port.ToString());
 			RackCardForm form = null;
 			try
 			{
 				SaveNetworkSettings(port);
+				Form home;
 				form = OpenRackCardForm(out home);
 				Call(form, "OpenCloseBtnClick", null, EventArgs.Empty);
 				Assert.True(SSXDriver.IsOpen);
+				test(form);
+			}
+			finally
+			{
+				if (form != null)
+				{
+					form.Close();
+				}
+				standIn.Kill();
+			}
+		}
+
+		[Fact]
+		public void SearchThroughTheStandInListsItsRackCards()
+		{
+			OnStandIn(delegate(RackCardForm form)
+			{
 				Assert.Equal(WxCommunication.CommType.INTERNET, SSMXProtocol.TelreRio.CommunicationType);
 
 				Call(form, "SearchBtnClick", null, EventArgs.Empty);
@@ -140,15 +115,7 @@ namespace Tests
 				// a card chosen from the list: its failsafe is read (no output data yet)
 				SelectRow(form, 2);
 				Assert.Equal("Timeout (No data)", ((ArrayList)Get(form, "_failsafeList"))[2]);
-			}
-			finally
-			{
-				if (form != null)
-				{
-					form.Close();
-				}
-				standIn.Kill();
-			}
+			});
 			// closed: the program's own link settings are back
 			Assert.False(SSXDriver.IsOpen);
 			Assert.Equal(WxCommunication.CommType.SIMULATOR, SSMXProtocol.TelreRio.CommunicationType);
@@ -159,27 +126,17 @@ namespace Tests
 		[Fact]
 		public void OutputTestSetsTheOutputsTheNextStateRequestReturns()
 		{
-			int port = FreePort();
-			Process standIn = StartStandIn(port);
-			Form home;
-			RackCardForm form = null;
-			try
+			OnStandIn(delegate(RackCardForm form)
 			{
-				SaveNetworkSettings(port);
-				form = OpenRackCardForm(out home);
-				Call(form, "OpenCloseBtnClick", null, EventArgs.Empty);
-				Assert.True(SSXDriver.IsOpen);
-
 				// "All Rack Cards", the Channel Outputs switch on, channels 1 and 3 checked
 				SelectRow(form, 0);
 				OnOffSwitch outputSwitch = (OnOffSwitch)Get(form, "_outputSwitch");
-				outputSwitch.GetType().GetMethod("SwitchMouseDown", Private).Invoke(outputSwitch,
-					new object[] { outputSwitch, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+				Call(outputSwitch, "SwitchMouseDown", outputSwitch, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 				Assert.True(outputSwitch.SwitchState);
 				foreach (string box in new string[] { "_chan1Checkbox", "_chan3Checkbox" })
 				{
 					SSMBaseCheckBox checkBox = (SSMBaseCheckBox)Get(form, box);
-					checkBox.GetType().GetMethod("OnClick", Private).Invoke(checkBox, new object[] { EventArgs.Empty });
+					Call(checkBox, "OnClick", EventArgs.Empty);
 				}
 
 				// the next output state request to a card returns them (the heartbeat's pair of messages)
@@ -198,15 +155,7 @@ namespace Tests
 				failsafe.RequestPacket.Header.DestID = 5002;
 				Assert.True(failsafe.Communicate());
 				Assert.Equal("OK", failsafe.Failsafe);
-			}
-			finally
-			{
-				if (form != null)
-				{
-					form.Close();
-				}
-				standIn.Kill();
-			}
+			});
 		}
 
 		[Fact]

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using TelreRio;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -21,13 +18,11 @@ namespace Tests
 	/// </summary>
 	public class SearchTests
 	{
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Connection");
+		private static readonly string _dataDir = Path.Combine(DataDir, "Connection");
 
 		static SearchTests()
 		{
-			// Windows sets these; the connect menu puts its protected virtual sensor folder under them
-			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
-			Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
+			SetProgramFilesFolders();
 			BaseGlobals.InitBaseGlobals();
 		}
 
@@ -54,15 +49,10 @@ namespace Tests
 			}
 
 			int port = FreePort();
-			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SensorStandIn.exe");
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + port + files);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using (Process standIn = Process.Start(start))
+			using (Process standIn = StartStandIn("SensorStandIn.exe", port + files))
 			{
 				try
 				{
-					Assert.Contains("listening", standIn.StandardOutput.ReadLine());
 					RunOnUiThread(delegate()
 					{
 						SearchAndResolve(port, method);
@@ -77,14 +67,11 @@ namespace Tests
 
 		private static void SearchAndResolve(int port, SearchType method)
 		{
-			Form none = null;
-			Form form = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			CommJob job = new CommJob(ref form);
-			form.Controls.Add(job._connectMenuPanel);
-			form.Controls.Add(job._connectPanel);
-			form.Show();
+			Form form;
+			CommJob job = OpenCommJob(out form);
 
 			// the Network settings of the connect menu, as the user typed them
+			SSMXProtocol.TelreRio.VirtualFilePath = Path.GetTempPath();	// a folder the user chose before: no virtual search starts
 			SSMXProtocol.TelreRio.IpAddress = "127.0.0.1";
 			SSMXProtocol.TelreRio.IpPort = port;
 			SSMXProtocol.TelreRio.IpTimeout = 1000;
@@ -119,7 +106,8 @@ namespace Tests
 			};
 			answer.Start();
 			menu.SearchBtnClick(null, null);
-			Pump(delegate() { return answered.Count >= 2; });
+			// a Full search takes four discovery periods
+			Pump(delegate() { return answered.Count >= 2; }, 60);
 			answer.Stop();
 
 			List<string> serials = new List<string>();
@@ -150,48 +138,6 @@ namespace Tests
 				SSXDriver.ClosePort();
 			}
 			form.Close();
-		}
-
-		// Runs a test on its own STA thread, as the program's WinForms code expects
-		private static void RunOnUiThread(ThreadStart test)
-		{
-			Exception failure = null;
-			Thread thread = new Thread(delegate()
-			{
-				try
-				{
-					test();
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			Assert.True(thread.Join(120000), "the UI test did not end");
-			if (failure != null)
-				throw new Exception(failure.GetType().Name + ": " + failure.Message, failure);
-		}
-
-		// Runs the message loop until done() or 60 s (a Full search takes four discovery periods)
-		private static void Pump(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(60);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 	}
 }

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.IO;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -19,83 +17,9 @@ namespace Tests
 	/// </summary>
 	public class SettingsTests
 	{
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-
-		/// <summary>
-		/// As the virtual search and ConnectMenuPanel's connect do: the listed sensor is loaded from a
-		/// copy of ProtocolTest.vsf, and the simulator plays a sensor of its own loaded from the same file.
-		/// </summary>
-		private static string ConnectVirtualSensor()
+		static SettingsTests()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "settings-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "ProtocolTest.vsf");
-			File.Copy(Path.Combine(_dataDir, "ProtocolTest.vsf"), file);
-
 			BaseGlobals.InitBaseGlobals();
-			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
-			Assert.Equal(1, SSXDriver.OpenPort());
-			SSXDriver.ClearSensors();
-			SSXDriver.AddSensor(LoadVirtualSensor(file));
-			SSXDriver.SensorIndex = 0;
-			SSXDriver._simulator.VirtualSensor = LoadVirtualSensor(file);
-			return file;
-		}
-
-		private static SensorInfo LoadVirtualSensor(string file)
-		{
-			SensorInfo sensor = new SensorInfo(file);
-			bool[] merge = new bool[4] { true, true, true, true };
-			sensor.LoadSensorConfig(file, ref merge, true);
-			return sensor;
-		}
-
-		internal static Form CreateHomeForm()
-		{
-			Form none = null;
-			Form home = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			home.Show();
-			return home;
-		}
-
-		internal static T OpenForm<T>() where T : Form
-		{
-			Application.DoEvents();
-			foreach (Form form in Application.OpenForms)
-			{
-				if (form is T && form.Visible)
-				{
-					return (T)form;
-				}
-			}
-			return null;
-		}
-
-		private static void Pump(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(20);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-		}
-
-		internal static Button FindButton(Control parent, string text)
-		{
-			foreach (Control control in parent.Controls)
-			{
-				if (control is Button && control.Text == text)
-				{
-					return (Button)control;
-				}
-				Button found = FindButton(control, text);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
 		}
 
 		/// <summary>
@@ -126,16 +50,6 @@ namespace Tests
 			return timer;
 		}
 
-		internal static object Field(object target, string name)
-		{
-			return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-		}
-
-		private static object Call(object target, string name, params object[] args)
-		{
-			return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-		}
-
 		[Fact]
 		public void Settings_SavedHeightAndLocation_AreReturnedByANewRead()
 		{
@@ -147,11 +61,11 @@ namespace Tests
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
 				SettingsForm form = OpenForm<SettingsForm>();
 				// the General tab shows what the sensor holds
-				Assert.Equal("ProtocolTest", ((Control)Field(form, "_locationBox")).Text.TrimEnd((char)0));
-				Assert.Equal(20.0, ((IncDecBox)Field(form, "_sensorHeightBox")).FieldFloatValues[0], 1);
+				Assert.Equal("ProtocolTest", ((Control)Get(form, "_locationBox")).Text.TrimEnd((char)0));
+				Assert.Equal(20.0, ((IncDecBox)Get(form, "_sensorHeightBox")).FieldFloatValues[0], 1);
 
-				((Control)Field(form, "_locationBox")).Text = "Elm St";
-				((IncDecBox)Field(form, "_sensorHeightBox")).InputString = " 25.5 ";
+				((Control)Get(form, "_locationBox")).Text = "Elm St";
+				((IncDecBox)Get(form, "_sensorHeightBox")).InputString = " 25.5 ";
 				Assert.True(form.ChangesMade);
 				FindButton(form, "Save").PerformClick();
 				Application.DoEvents();
@@ -166,7 +80,7 @@ namespace Tests
 				Assert.Equal("Elm St", strings.Location.TrimEnd((char)0));
 
 				// and SaveToFlash wrote them to the sensor's file, which the next search reads
-				SensorInfo reread = LoadVirtualSensor(file);
+				SensorInfo reread = PlayVirtualSensor(file);
 				Assert.Equal(25.5, reread.Settings.Height, 1);
 				Assert.Equal("Elm St", reread.Settings.Location.TrimEnd((char)0));
 			}
@@ -192,8 +106,8 @@ namespace Tests
 				SettingsForm form = OpenForm<SettingsForm>();
 				int delay = 50;
 				Assert.True(SSXDriver.RxUserDelay < delay);
-				((IncDecBox)Field(form, "_port1DelayBox")).InputString = delay.ToString("000");
-				Assert.Equal(delay, int.Parse(((IncDecBox)Field(form, "_port1DelayBox")).InputString));
+				((IncDecBox)Get(form, "_port1DelayBox")).InputString = delay.ToString("000");
+				Assert.Equal(delay, int.Parse(((IncDecBox)Get(form, "_port1DelayBox")).InputString));
 
 				FindButton(form, "Save").PerformClick();
 				Application.DoEvents();
@@ -233,29 +147,29 @@ namespace Tests
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
 				SetupForm form = OpenForm<SetupForm>();
 				// the form is up when its tracker poll runs
-				Pump(delegate () { return Field(form, "_fetchTrackers") != null; });
-				Assert.NotNull(Field(form, "_fetchTrackers"));
+				Pump(delegate () { return Get(form, "_fetchTrackers") != null; }, 20);
+				Assert.NotNull(Get(form, "_fetchTrackers"));
 
 				// the thresholds button: "Edit Thresholds?", then the fetch thread with its progress popup
 				Call(form, "ThresholdsBtnClick", new object[] { null });
-				Pump(delegate () { return SSXDriver.CurrentSensor.Settings.ThresholdsReceived; });
+				Pump(delegate () { return SSXDriver.CurrentSensor.Settings.ThresholdsReceived; }, 20);
 				Assert.True(shown.Contains("Edit Thresholds?"));
 				Assert.True(SSXDriver.CurrentSensor.Settings.ThresholdsReceived);
 				Assert.Equal(onSensor[3], SSXDriver.CurrentSensor.Settings.Thresholds[3]);
 
 				// a click on beam 3, bin 12: the options dialog, "adjust" (1), the adjust dialog sets 11
-				Polygon bin = ((Polygon[])((ArrayList)Field(form, "_thresholdPolys"))[3])[12];
+				Polygon bin = ((Polygon[])((ArrayList)Get(form, "_thresholdPolys"))[3])[12];
 				double factor = BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor;
 				int x = (int)((bin.Left + bin.Right) / 2 * factor);
 				int y = (int)((bin.Top + bin.Bottom) / 2 * factor);
-				typeof(SetupForm).GetField("_mouseDownX", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, x);
-				typeof(SetupForm).GetField("_mouseDownY", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, y);
+				Set(form, "_mouseDownX", x);
+				Set(form, "_mouseDownY", y);
 				Call(form, "ThresholdsClick", new FPoint(x, y));
-				Assert.NotNull(Field(form, "_thresholdOptionsDlg"));
+				Assert.NotNull(Get(form, "_thresholdOptionsDlg"));
 				Call(form, "ThresholdsOptionsButtonClicked", form, 1);
-				Assert.NotNull(Field(form, "_thresholdAdjustDlg"));
+				Assert.NotNull(Get(form, "_thresholdAdjustDlg"));
 				Call(form, "ThresholdAdjustDlgValueChanged", 11, false);
-				Assert.Equal(11, ((int[])((ArrayList)Field(form, "_thresholdCfg"))[3])[12]);
+				Assert.Equal(11, ((int[])((ArrayList)Get(form, "_thresholdCfg"))[3])[12]);
 
 				Assert.True((bool)Call(form, "SaveThresholds"));
 				Assert.Equal(11, onSensor[3][12]);

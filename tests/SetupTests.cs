@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
+using static Tests.TestSupport;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Tests
@@ -19,59 +18,9 @@ namespace Tests
 	/// </summary>
 	public class SetupTests
 	{
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-		private static readonly BindingFlags _any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-
 		static SetupTests()
 		{
 			BaseGlobals.InitBaseGlobals();
-		}
-
-		// Runs a test on its own STA thread, as the program's WinForms code expects
-		private static void RunOnUiThread(ThreadStart test)
-		{
-			Exception failure = null;
-			Thread thread = new Thread(delegate()
-			{
-				try
-				{
-					test();
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			Assert.True(thread.Join(180000), "the UI test did not end");
-			if (failure != null)
-				throw new Exception(failure.GetType().Name + ": " + failure.Message + "\n" + failure.StackTrace, failure);
-		}
-
-		/// <summary>
-		/// As a virtual search and connect do: the listed sensor is a copy of ProtocolTest.vsf and the
-		/// simulator plays a sensor loaded from the same file. Returns the copy's path.
-		/// </summary>
-		private static string ConnectVirtualSensor()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "setup-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "ProtocolTest.vsf");
-			File.Copy(Path.Combine(_dataDir, "ProtocolTest.vsf"), file);
-
-			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
-			Assert.Equal(1, SSXDriver.OpenPort());
-			SSXDriver.ClearSensors();
-			SensorInfo listed = new SensorInfo(file);
-			bool[] merge = new bool[4] { true, true, true, true };
-			listed.LoadSensorConfig(file, ref merge, true);
-			SSXDriver.AddSensor(listed);
-			SSXDriver.SensorIndex = 0;
-			SSXDriver._simulator.VirtualSensor = new SensorInfo(file);
-			merge = new bool[4] { true, true, true, true };
-			SSXDriver._simulator.VirtualSensor.LoadSensorConfig(file, ref merge, true);
-			return file;
 		}
 
 		/// <summary>
@@ -93,14 +42,6 @@ namespace Tests
 			return form;
 		}
 
-		private static Form CreateHomeForm()
-		{
-			Form none = null;
-			Form home = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			home.Show();
-			return home;
-		}
-
 		/// <summary>
 		/// Answers every MessageDlg that opens (Yes), keeping its text.
 		/// </summary>
@@ -116,52 +57,13 @@ namespace Tests
 					if (dlg != null && dlg.Visible)
 					{
 						messages.Add(string.Join(" ", dlg.Message));
-						typeof(MessageDlg).GetMethod("YesNoBtnClick", _any).Invoke(dlg, new object[] { dlg, true });
+						Call(dlg, "YesNoBtnClick", dlg, true);
 						break;
 					}
 				}
 			};
 			timer.Enabled = true;
 			return timer;
-		}
-
-		private static object Call(object target, string name, params object[] args)
-		{
-			foreach (MethodInfo method in target.GetType().GetMethods(_any))
-			{
-				if (method.Name == name && method.GetParameters().Length == args.Length)
-				{
-					try
-					{
-						return method.Invoke(target, args);
-					}
-					catch (TargetInvocationException ex)
-					{
-						throw ex.InnerException;
-					}
-				}
-			}
-			throw new MissingMethodException(target.GetType().Name, name);
-		}
-
-		private static T Get<T>(object target, string field)
-		{
-			return (T)target.GetType().GetField(field, _any).GetValue(target);
-		}
-
-		private static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, _any).SetValue(target, value);
-		}
-
-		private static void Pump(int ms)
-		{
-			DateTime end = DateTime.Now.AddMilliseconds(ms);
-			while (DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
 		}
 
 		/// <summary>
@@ -213,126 +115,137 @@ namespace Tests
 			Pump(30);
 		}
 
-		[Fact]
-		public void ZoneMovedAndChannelMapped_SavedAndReadBack()
+		/// <summary>
+		/// The Auto Cfg overlay off, then a click in the beam opens the lane popup: Add Lane.
+		/// </summary>
+		private static void AddLane(SetupForm form)
+		{
+			Click(form, 199, 41);
+			Assert.False(Get<bool>(form, "_overlayAutoCfg"));
+			Click(form, 100, 200);
+			LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
+			Assert.NotNull(laneDlg);
+			Call(laneDlg, "OptionButtonClicked", Get<object>(laneDlg, "_button1"), EventArgs.Empty);
+			Pump(200);
+		}
+
+		/// <summary>
+		/// Runs test(form, messages) on the SetupForm opened on the given tab, as the Setup tile opens it,
+		/// on a connected virtual sensor (made ready by connected(file) if given), every MessageDlg answered
+		/// and its text kept in messages; then quits the job.
+		/// </summary>
+		private static void OnSetupForm(int tab, Action<string> connected, Action<SetupForm, List<string>> test)
 		{
 			RunOnUiThread(delegate()
 			{
-				ConnectVirtualSensor();
-				Form home = CreateHomeForm();
-				List<string> messages = new List<string>();
-				Timer answer = AnswerMessages(messages);
-				try
+				OnVirtualSensor(delegate(Form home, string file)
 				{
-					SetupJob job = new SetupJob(ref home);
-					SetupForm form = OpenSetup(job, 2);
-					Pump(500);
-					Zone[] zones = Get<Zone[]>(form, "_zoneCfg");
-					Assert.Equal(Zone.ZoneState.Deactivated, zones[0].State);
-
-					// Z1 dragged from its parking place into the beam
-					Rectangle home1 = Get<Rectangle>(form, "_zoneHomeBounds");
-					Point from = new Point(home1.X + home1.Width / 2, home1.Y + home1.Height / 2);
-					MouseOn(form, "OnMouseDown", from.X, from.Y);
-					for (int i = 1; i <= 10; i++)
-						MouseOn(form, "OnMouseMove", from.X + (100 - from.X) * i / 10, from.Y + (150 - from.Y) * i / 10);
-					MouseOn(form, "OnMouseUp", 100, 150);
-					Assert.NotEqual(Zone.ZoneState.Deactivated, zones[0].State);
-					FPoint[] placed = zones[0].Polygon;
-
-					// channel 1 mapped to Z1 on the zone/channel map, by a click on its LED
-					Timer map = OnModalPopup(delegate(PopupForm popup)
+					if (connected != null)
+						connected(file);
+					List<string> messages = new List<string>();
+					Timer answer = AnswerMessages(messages);
+					try
 					{
-						ChannelMapDlg dlg = (ChannelMapDlg)popup._control;
-						Rectangle led = BaseGlobals.MultiAdjust(Get<Rectangle[,]>(dlg, "_ledRect")[0, 0], true, true, false);
-						MouseOn(dlg, "OnMouseDown", led.X + led.Width / 2, led.Y + led.Height / 2);
-						MouseOn(dlg, "OnMouseUp", led.X + led.Width / 2, led.Y + led.Height / 2);
-					});
-					Call(form, "ChannelsBtnClick", new object[] { null });
-					map.Enabled = false;
-					Channel[] channels = Get<Channel[]>(form, "_channelCfg");
-					Assert.True(channels[0].MappedZones[0]);
+						SetupJob job = new SetupJob(ref home);
+						SetupForm form = OpenSetup(job, tab);
+						test(form, messages);
+						job.QuitJob();
+						Pump(200);
+					}
+					finally
+					{
+						answer.Enabled = false;
+					}
+				});
+			}, 180);
+		}
 
-					Call(form, "SaveBtnClick", new object[] { null });
-					Pump(300);
-					Assert.Contains("Configuration changes saved.", messages);
+		[Fact]
+		public void ZoneMovedAndChannelMapped_SavedAndReadBack()
+		{
+			OnSetupForm(2, null, delegate(SetupForm form, List<string> messages)
+			{
+				Pump(500);
+				Zone[] zones = Get<Zone[]>(form, "_zoneCfg");
+				Assert.Equal(Zone.ZoneState.Deactivated, zones[0].State);
 
-					ZoneConfigGetMsg zoneGet = new ZoneConfigGetMsg(0);
-					Assert.True(zoneGet.Communicate());
-					Assert.NotEqual(Zone.ZoneState.Deactivated, zoneGet.Zone.State);
-					Assert.Equal(placed.Length, zoneGet.Zone.Polygon.Length);
-					ChannelConfigGetMsg channelGet = new ChannelConfigGetMsg(0);
-					Assert.True(channelGet.Communicate());
-					Assert.True(channelGet.Channel.MappedZones[0]);
-					job.QuitJob();
-					Pump(200);
-				}
-				finally
+				// Z1 dragged from its parking place into the beam
+				Rectangle home1 = Get<Rectangle>(form, "_zoneHomeBounds");
+				Point from = new Point(home1.X + home1.Width / 2, home1.Y + home1.Height / 2);
+				MouseOn(form, "OnMouseDown", from.X, from.Y);
+				for (int i = 1; i <= 10; i++)
+					MouseOn(form, "OnMouseMove", from.X + (100 - from.X) * i / 10, from.Y + (150 - from.Y) * i / 10);
+				MouseOn(form, "OnMouseUp", 100, 150);
+				Assert.NotEqual(Zone.ZoneState.Deactivated, zones[0].State);
+				FPoint[] placed = zones[0].Polygon;
+
+				// channel 1 mapped to Z1 on the zone/channel map, by a click on its LED
+				Timer map = OnModalPopup(delegate(PopupForm popup)
 				{
-					answer.Enabled = false;
-					home.Close();
-					SSXDriver.ClosePort();
-				}
+					ChannelMapDlg dlg = (ChannelMapDlg)popup._control;
+					Rectangle led = BaseGlobals.MultiAdjust(Get<Rectangle[,]>(dlg, "_ledRect")[0, 0], true, true, false);
+					MouseOn(dlg, "OnMouseDown", led.X + led.Width / 2, led.Y + led.Height / 2);
+					MouseOn(dlg, "OnMouseUp", led.X + led.Width / 2, led.Y + led.Height / 2);
+				});
+				Call(form, "ChannelsBtnClick", new object[] { null });
+				map.Enabled = false;
+				Channel[] channels = Get<Channel[]>(form, "_channelCfg");
+				Assert.True(channels[0].MappedZones[0]);
+
+				Call(form, "SaveBtnClick", new object[] { null });
+				Pump(300);
+				Assert.Contains("Configuration changes saved.", messages);
+
+				ZoneConfigGetMsg zoneGet = new ZoneConfigGetMsg(0);
+				Assert.True(zoneGet.Communicate());
+				Assert.NotEqual(Zone.ZoneState.Deactivated, zoneGet.Zone.State);
+				Assert.Equal(placed.Length, zoneGet.Zone.Polygon.Length);
+				ChannelConfigGetMsg channelGet = new ChannelConfigGetMsg(0);
+				Assert.True(channelGet.Communicate());
+				Assert.True(channelGet.Channel.MappedZones[0]);
 			});
 		}
 
 		[Fact]
 		public void ZoneTemplate_WrittenToZntAndReadBack()
 		{
-			RunOnUiThread(delegate()
+			OnSetupForm(2, null, delegate(SetupForm form, List<string> messages)
 			{
-				ConnectVirtualSensor();
-				Form home = CreateHomeForm();
-				List<string> messages = new List<string>();
-				Timer answer = AnswerMessages(messages);
-				try
-				{
-					SetupJob job = new SetupJob(ref home);
-					SetupForm form = OpenSetup(job, 2);
-					string dir = Path.Combine(Path.GetTempPath(), "setup-znt-" + Guid.NewGuid().ToString("N"));
-					Directory.CreateDirectory(dir);
+				string dir = Path.Combine(Path.GetTempPath(), "setup-znt-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(dir);
 
-					// Edit on the built-in Default template of the auto zones dialog
-					Call(form, "_autoZonesDlg_EditZone", Path.Combine(dir, "Default.znt"));
-					ZoneTemplateDlg dlg = Get<ZoneTemplateDlg>(form, "_zoneTemplateDlg");
-					Assert.NotNull(dlg);
-					List<ZoneInfoUC> rows = Get<List<ZoneInfoUC>>(dlg, "_zoneInfoList");
-					Assert.Single(rows);
+				// Edit on the built-in Default template of the auto zones dialog
+				Call(form, "_autoZonesDlg_EditZone", Path.Combine(dir, "Default.znt"));
+				ZoneTemplateDlg dlg = Get<ZoneTemplateDlg>(form, "_zoneTemplateDlg");
+				Assert.NotNull(dlg);
+				List<ZoneInfoUC> rows = Get<List<ZoneInfoUC>>(dlg, "_zoneInfoList");
+				Assert.Single(rows);
 
-					// a second zone added, the template saved under a new title
-					Call(dlg, "_addZoneButton_Click", null, EventArgs.Empty);
-					Assert.Equal(2, rows.Count);
-					Get<Control>(dlg, "_titleDlg").Text = "Mine";
-					Assert.True((bool)Call(dlg, "SaveFile"));
-					string written = Path.Combine(dir, "Mine.znt");
-					Assert.True(File.Exists(written));
-					Assert.Equal("v1", File.ReadAllLines(written)[0]);
+				// a second zone added, the template saved under a new title
+				Call(dlg, "_addZoneButton_Click", null, EventArgs.Empty);
+				Assert.Equal(2, rows.Count);
+				Get<Control>(dlg, "_titleDlg").Text = "Mine";
+				Assert.True((bool)Call(dlg, "SaveFile"));
+				string written = Path.Combine(dir, "Mine.znt");
+				Assert.True(File.Exists(written));
+				Assert.Equal("v1", File.ReadAllLines(written)[0]);
 
-					List<ZoneInfo> read = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", written);
-					Assert.Equal(2, read.Count);
-					List<ZoneInfo> builtIn = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Default.znt"));
-					builtIn[0].LaneTypes.Sort();
-					read[0].LaneTypes.Sort();
-					Assert.Equal(builtIn[0].LaneTypes, read[0].LaneTypes);
-					Assert.Equal(builtIn[0].DistFromStop, read[0].DistFromStop);
-					Assert.Equal(builtIn[0].ZoneLength, read[0].ZoneLength);
-					Assert.Equal(rows[1].WriteInfo, read[1].WriteInfo);
-					Assert.Empty((List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Clear.znt")));
+				List<ZoneInfo> read = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", written);
+				Assert.Equal(2, read.Count);
+				List<ZoneInfo> builtIn = (List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Default.znt"));
+				builtIn[0].LaneTypes.Sort();
+				read[0].LaneTypes.Sort();
+				Assert.Equal(builtIn[0].LaneTypes, read[0].LaneTypes);
+				Assert.Equal(builtIn[0].DistFromStop, read[0].DistFromStop);
+				Assert.Equal(builtIn[0].ZoneLength, read[0].ZoneLength);
+				Assert.Equal(rows[1].WriteInfo, read[1].WriteInfo);
+				Assert.Empty((List<ZoneInfo>)Call(form, "ReadZoneTemplate", Path.Combine(dir, "Clear.znt")));
 
-					// the auto zones dialog lists the written template in its folder
-					new BaseRegistry(BaseGlobals.FullFramework).SetString(0x80000001, SSXDriver.RegistryBaseKeyName + "Setup", "DefaultTemplateLocation", dir);
-					AddAutoZonesDlg autoZones = new AddAutoZonesDlg(false, written);
-					Assert.Equal(written, autoZones.CurrentFileName);
-					Assert.Equal("Mine", Get<ComboBox>(autoZones, "_zoneTemplateDropDown").Text);
-					job.QuitJob();
-					Pump(200);
-				}
-				finally
-				{
-					answer.Enabled = false;
-					home.Close();
-					SSXDriver.ClosePort();
-				}
+				// the auto zones dialog lists the written template in its folder
+				new BaseRegistry(BaseGlobals.FullFramework).SetString(0x80000001, SSXDriver.RegistryBaseKeyName + "Setup", "DefaultTemplateLocation", dir);
+				AddAutoZonesDlg autoZones = new AddAutoZonesDlg(false, written);
+				Assert.Equal(written, autoZones.CurrentFileName);
+				Assert.Equal("Mine", Get<ComboBox>(autoZones, "_zoneTemplateDropDown").Text);
 			});
 		}
 
@@ -369,158 +282,100 @@ namespace Tests
 		[Fact]
 		public void PhaseMapFromLanePopup_SavedAndReadBack()
 		{
-			RunOnUiThread(delegate()
+			string file = null;
+			OnSetupForm(1, delegate(string connected)
 			{
-				string file = ConnectVirtualSensor();
+				file = connected;
 				// a sensor of firmware 2.0 or later maps lanes to phases
 				SSXDriver.CurrentSensor.DspVersion = SensorSupport.v202Rail;
 				SSXDriver._simulator.VirtualSensor.DspVersion = SensorSupport.v202Rail;
-				Form home = CreateHomeForm();
-				List<string> messages = new List<string>();
-				Timer answer = AnswerMessages(messages);
-				try
-				{
-					SetupJob job = new SetupJob(ref home);
-					SetupForm form = OpenSetup(job, 1);
-					Pump(300);
-					Click(form, 199, 41);
-					Click(form, 100, 200);
-					LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
-					Call(laneDlg, "OptionButtonClicked", Get<object>(laneDlg, "_button1"), EventArgs.Empty);
-					Pump(200);
+			}, delegate(SetupForm form, List<string> messages)
+			{
+				Pump(300);
+				AddLane(form);
 
-					// a click on the new lane: its popup offers Phase Mapping as a fifth option
-					Click(form, 100, 200);
-					Click(form, 100, 200);
-					laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
-					Assert.NotNull(laneDlg);
-					Rectangle option = Get<Rectangle>(laneDlg, "_button5Rect");
-					MouseOn(laneDlg, "OnMouseDown", option.X + option.Width / 2, option.Y + option.Height / 2);
-					MouseOn(laneDlg, "OnMouseUp", option.X + option.Width / 2, option.Y + option.Height / 2);
-					PhaseMappingDlg phaseDlg = Get<PhaseMappingDlg>(form, "_phaseMapDlg");
-					Assert.NotNull(phaseDlg);
-					Get<ComboBox[]>(phaseDlg, "_protectedCombos")[0].SelectedIndex = 3;
-					Get<ComboBox[]>(phaseDlg, "_permissiveCombos")[0].SelectedIndex = 5;
+				// a click on the new lane: its popup offers Phase Mapping as a fifth option
+				Click(form, 100, 200);
+				Click(form, 100, 200);
+				LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
+				Assert.NotNull(laneDlg);
+				Rectangle option = Get<Rectangle>(laneDlg, "_button5Rect");
+				MouseOn(laneDlg, "OnMouseDown", option.X + option.Width / 2, option.Y + option.Height / 2);
+				MouseOn(laneDlg, "OnMouseUp", option.X + option.Width / 2, option.Y + option.Height / 2);
+				PhaseMappingDlg phaseDlg = Get<PhaseMappingDlg>(form, "_phaseMapDlg");
+				Assert.NotNull(phaseDlg);
+				Get<ComboBox[]>(phaseDlg, "_protectedCombos")[0].SelectedIndex = 3;
+				Get<ComboBox[]>(phaseDlg, "_permissiveCombos")[0].SelectedIndex = 5;
 
-					Call(form, "SaveBtnClick", new object[] { null });
-					Pump(300);
-					Assert.Contains("Lane configuration changes saved.", messages);
-					PhaseMapGetMsg get = new PhaseMapGetMsg();
-					Assert.True(get.Communicate());
-					Assert.Equal(3, get.ProtectedPhases[0]);
-					Assert.Equal(5, get.PermissivePhases[0]);
-					// saved to flash: the virtual sensor's file holds it
-					Assert.Contains("Lane0.ProtectedPhase=3", File.ReadAllLines(file));
-					job.QuitJob();
-					Pump(200);
-				}
-				finally
-				{
-					answer.Enabled = false;
-					home.Close();
-					SSXDriver.ClosePort();
-				}
+				Call(form, "SaveBtnClick", new object[] { null });
+				Pump(300);
+				Assert.Contains("Lane configuration changes saved.", messages);
+				PhaseMapGetMsg get = new PhaseMapGetMsg();
+				Assert.True(get.Communicate());
+				Assert.Equal(3, get.ProtectedPhases[0]);
+				Assert.Equal(5, get.PermissivePhases[0]);
+				// saved to flash: the virtual sensor's file holds it
+				Assert.Contains("Lane0.ProtectedPhase=3", File.ReadAllLines(file));
 			});
 		}
 
 		[Fact]
 		public void ChannelOutputSettings_SavedAndReadBack()
 		{
-			RunOnUiThread(delegate()
+			OnSetupForm(2, null, delegate(SetupForm form, List<string> messages)
 			{
-				ConnectVirtualSensor();
-				Form home = CreateHomeForm();
-				List<string> messages = new List<string>();
-				Timer answer = AnswerMessages(messages);
-				try
+				Pump(300);
+				// Channel Settings (channel 16), then its delay/extend box opens the output settings
+				Call(form, "ChannelBtnClick", new object[] { null });
+				ChannelDlg channelDlg = Get<ChannelDlg>(form, "_channelDlg");
+				Assert.NotNull(channelDlg);
+				Timer edit = OnModalPopup(delegate(PopupForm popup)
 				{
-					SetupJob job = new SetupJob(ref home);
-					SetupForm form = OpenSetup(job, 2);
-					Pump(300);
-					// Channel Settings (channel 16), then its delay/extend box opens the output settings
-					Call(form, "ChannelBtnClick", new object[] { null });
-					ChannelDlg channelDlg = Get<ChannelDlg>(form, "_channelDlg");
-					Assert.NotNull(channelDlg);
-					Timer edit = OnModalPopup(delegate(PopupForm popup)
-					{
-						ChannelOutputSettingsDlg dlg = (ChannelOutputSettingsDlg)popup._control;
-						Call(dlg, "DelayChanged", 0, 3, 3.5);
-						Call(dlg, "ExtendChanged", 0, 2, 2.0);
-						Call(dlg, "DetectorInputChanged", 0, 7, 7.0);
-						Call(dlg, "PhaseChanged", 0, 4, 4.0);
-					});
-					Rectangle box = Get<Rectangle>(channelDlg, "_delayExtendRect");
-					MouseOn(channelDlg, "OnMouseUp", box.X + box.Width / 2, box.Y + box.Height / 2);
-					edit.Enabled = false;
+					ChannelOutputSettingsDlg dlg = (ChannelOutputSettingsDlg)popup._control;
+					Call(dlg, "DelayChanged", 0, 3, 3.5);
+					Call(dlg, "ExtendChanged", 0, 2, 2.0);
+					Call(dlg, "DetectorInputChanged", 0, 7, 7.0);
+					Call(dlg, "PhaseChanged", 0, 4, 4.0);
+				});
+				Rectangle box = Get<Rectangle>(channelDlg, "_delayExtendRect");
+				MouseOn(channelDlg, "OnMouseUp", box.X + box.Width / 2, box.Y + box.Height / 2);
+				edit.Enabled = false;
 
-					Call(form, "SaveBtnClick", new object[] { null });
-					Pump(300);
-					Assert.Contains("Configuration changes saved.", messages);
-					ChannelConfigGetMsg get = new ChannelConfigGetMsg(15);
-					Assert.True(get.Communicate());
-					Assert.Equal(3.5, get.Channel.Delay, 1);
-					Assert.Equal(2.0, get.Channel.Extend, 1);
-					Assert.Equal(7, get.Channel.DetectorInput);
-					Assert.Equal(4, get.Channel.Phase);
-					job.QuitJob();
-					Pump(200);
-				}
-				finally
-				{
-					answer.Enabled = false;
-					home.Close();
-					SSXDriver.ClosePort();
-				}
+				Call(form, "SaveBtnClick", new object[] { null });
+				Pump(300);
+				Assert.Contains("Configuration changes saved.", messages);
+				ChannelConfigGetMsg get = new ChannelConfigGetMsg(15);
+				Assert.True(get.Communicate());
+				Assert.Equal(3.5, get.Channel.Delay, 1);
+				Assert.Equal(2.0, get.Channel.Extend, 1);
+				Assert.Equal(7, get.Channel.DetectorInput);
+				Assert.Equal(4, get.Channel.Phase);
 			});
 		}
 
 		[Fact]
 		public void LaneAddedAndSaved_SavedPathGetMsgReturnsIt()
 		{
-			RunOnUiThread(delegate()
+			OnSetupForm(1, null, delegate(SetupForm form, List<string> messages)
 			{
-				ConnectVirtualSensor();
-				Form home = CreateHomeForm();
-				List<string> messages = new List<string>();
-				Timer answer = AnswerMessages(messages);
-				try
-				{
-					SetupJob job = new SetupJob(ref home);
-					SetupForm form = OpenSetup(job, 1);
-					Pump(300);
-					// the Auto Cfg overlay off, then a click in the beam opens the lane popup: Add Lane
-					Click(form, 199, 41);
-					Assert.False(Get<bool>(form, "_overlayAutoCfg"));
-					Click(form, 100, 200);
-					LaneOptionsDlg laneDlg = Get<LaneOptionsDlg>(form, "_laneOptionsDlg");
-					Assert.NotNull(laneDlg);
-					Call(laneDlg, "OptionButtonClicked", Get<object>(laneDlg, "_button1"), EventArgs.Empty);
-					Pump(200);
-					LaneList edit = Get<LaneList>(form, "_editLaneList");
-					Assert.Equal(1, edit.Count);
-					Lane added = edit.LanesReadOnly[0];
+				Pump(300);
+				AddLane(form);
+				LaneList edit = Get<LaneList>(form, "_editLaneList");
+				Assert.Equal(1, edit.Count);
+				Lane added = edit.LanesReadOnly[0];
 
-					Call(form, "SaveBtnClick", new object[] { null });
-					Pump(300);
-					Assert.Contains("Lane configuration changes saved.", messages);
+				Call(form, "SaveBtnClick", new object[] { null });
+				Pump(300);
+				Assert.Contains("Lane configuration changes saved.", messages);
 
-					SavedPathGetMsg get = new SavedPathGetMsg(added.ID);
-					Assert.True(get.Communicate());
-					Assert.Equal(added.State, get.Lane.State);
-					Assert.Equal(added.NodeCount, get.Lane.NodeCount);
-					for (int i = 0; i < added.NodeCount; i++)
-					{
-						Assert.Equal(added.Nodes[i].Location.X, get.Lane.Nodes[i].Location.X, 0);
-						Assert.Equal(added.Nodes[i].Location.Y, get.Lane.Nodes[i].Location.Y, 0);
-					}
-					job.QuitJob();
-					Pump(200);
-				}
-				finally
+				SavedPathGetMsg get = new SavedPathGetMsg(added.ID);
+				Assert.True(get.Communicate());
+				Assert.Equal(added.State, get.Lane.State);
+				Assert.Equal(added.NodeCount, get.Lane.NodeCount);
+				for (int i = 0; i < added.NodeCount; i++)
 				{
-					answer.Enabled = false;
-					home.Close();
-					SSXDriver.ClosePort();
+					Assert.Equal(added.Nodes[i].Location.X, get.Lane.Nodes[i].Location.X, 0);
+					Assert.Equal(added.Nodes[i].Location.Y, get.Lane.Nodes[i].Location.Y, 0);
 				}
 			});
 		}

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -19,102 +19,9 @@ namespace Tests
 	/// </summary>
 	public class ToolsTests
 	{
-		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-		private static readonly string _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-
 		static ToolsTests()
 		{
 			BaseGlobals.InitBaseGlobals();
-		}
-
-		/// <summary>
-		/// As the virtual search and ConnectMenuPanel's connect do: the current sensor and the simulator's own
-		/// sensor are both loaded from a copy of ProtocolTest.vsf (with oldText replaced by newText);
-		/// returns the folder of the copy, for the test's own files.
-		/// </summary>
-		private static string ConnectVirtualSensor(string oldText = null, string newText = null)
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "tools-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "ProtocolTest.vsf");
-			File.Copy(Path.Combine(_dataDir, "ProtocolTest.vsf"), file);
-			if (oldText != null)
-			{
-				File.WriteAllText(file, File.ReadAllText(file).Replace(oldText, newText));
-			}
-
-			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
-			Assert.Equal(1, SSXDriver.OpenPort());
-			// the search lists the file's sensor, loaded through the simulator; the connect gives the simulator a sensor of its own
-			SensorInfo listed = new SensorInfo(file);
-			SSXDriver._simulator.VirtualSensor = listed;
-			bool[] merge = new bool[4] { true, true, true, true };
-			listed.LoadSensorConfig(file, ref merge, true);
-			SSXDriver.ClearSensors();
-			SSXDriver.AddSensor(listed);
-			SSXDriver.SensorIndex = 0;
-			SSXDriver._simulator.VirtualSensor = new SensorInfo(file);
-			merge = new bool[4] { true, true, true, true };
-			SSXDriver._simulator.VirtualSensor.LoadSensorConfig(file, ref merge, true);
-			return dir;
-		}
-
-		private static Form CreateHomeForm()
-		{
-			Form none = null;
-			Form home = new BaseForm(ref none, new Point(0, 0), false, false, false);
-			home.Show();
-			return home;
-		}
-
-		private static T OpenForm<T>() where T : Form
-		{
-			Application.DoEvents();
-			foreach (Form form in Application.OpenForms)
-			{
-				if (form is T && form.Visible)
-				{
-					return (T)form;
-				}
-			}
-			return null;
-		}
-
-		private static object Get(object target, string field)
-		{
-			return target.GetType().GetField(field, Private).GetValue(target);
-		}
-
-		private static void Call(object target, string method, params object[] args)
-		{
-			target.GetType().GetMethod(method, Private).Invoke(target, args);
-		}
-
-		private static void Pump(Func<bool> done, int seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-		}
-
-		private static Control FindButton(Control parent, string text)
-		{
-			foreach (Control control in parent.Controls)
-			{
-				if (control is Button && control.Visible && control.Text == text)
-				{
-					return control;
-				}
-				Control found = FindButton(control, text);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
 		}
 
 		/// <summary>
@@ -140,10 +47,10 @@ namespace Tests
 						{
 							messages.Add(control.Message[0]);
 						}
-						Control button = FindButton(form, "Yes") ?? FindButton(form, "OK");
+						Button button = FindButton(form, "Yes") ?? FindButton(form, "OK");
 						if (button != null)
 						{
-							form.BeginInvoke((MethodInvoker)delegate { ((Button)button).PerformClick(); });
+							form.BeginInvoke((MethodInvoker)delegate { button.PerformClick(); });
 						}
 						else
 						{
@@ -176,71 +83,81 @@ namespace Tests
 			return forms;
 		}
 
+		/// <summary>
+		/// Runs click() with the dialogs answered (see AnswerDialogs) until the expected message comes or the seconds pass.
+		/// </summary>
+		private static void ClickAnswered(List<string> messages, string expected, int seconds, ThreadStart click)
+		{
+			using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
+			{
+				click();
+				Pump(() => messages.Contains(expected), seconds);
+			}
+			Assert.Contains(expected, messages);
+		}
+
+		/// <summary>
+		/// The form's log written to the given file: its logging switch clicked on, some seconds of logging, clicked off.
+		/// </summary>
+		private static void LogTo(Form form, string log)
+		{
+			Set(form, "_logFile", log);
+			object loggingSwitch = Get(form, "_loggingSwitch");
+			Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+			Pump(4000);
+			Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+		}
+
 		[Fact]
 		public void Backup_RestoredIntoAChangedSensor_BringsTheOldValuesBack()
 		{
-			string dir = ConnectVirtualSensor();
-			Form home = CreateHomeForm();
-			List<string> messages = new List<string>();
-			try
+			OnVirtualSensor(delegate(Form home, string file)
 			{
+				List<string> messages = new List<string>();
 				BackupRestoreJob job = new BackupRestoreJob(ref home);
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
 				BackupRestoreForm form = OpenForm<BackupRestoreForm>();
-				string backup = Path.Combine(dir, "backup.mxc");
-				using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
+				string backup = Path.Combine(Path.GetDirectoryName(file), "backup.mxc");
+				ClickAnswered(messages, "Backup successful!", 20, delegate()
 				{
 					((TextBox)Get(form, "_backupFileTextBox")).Text = backup;
 					Call(form, "BackupBtnClick", null, EventArgs.Empty);
-					Pump(() => messages.Contains("Backup successful!"), 20);
-				}
-				Assert.Contains("Backup successful!", messages);
+				});
 				Assert.Contains("Location=ProtocolTest", File.ReadAllText(backup));
 
 				// the sensor is changed since the backup: the user restores the factory setup
-				using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
+				ClickAnswered(messages, "Restore defaults successful!", 20, delegate()
 				{
 					Call(form, "FactoryBtnClick", null, EventArgs.Empty);
-					Pump(() => messages.Contains("Restore defaults successful!"), 20);
-				}
-				Assert.Contains("Restore defaults successful!", messages);
+				});
 				Assert.Equal("Unknown", ((TextBox)Get(form, "_location")).Text);
 				SensorSettings settings = SSXDriver._simulator.VirtualSensor.Settings;
 				Assert.Equal("Unknown", settings.Location.TrimEnd((char)0));
 
-				using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
+				ClickAnswered(messages, "Restore successful!", 30, delegate()
 				{
 					((TextBox)Get(form, "_restoreFileTextBox")).Text = backup;
 					Call(form, "RestoreBtnClick", null, EventArgs.Empty);
-					Pump(() => messages.Contains("Restore successful!"), 30);
-				}
-				Assert.Contains("Restore successful!", messages);
+				});
 				settings = SSXDriver._simulator.VirtualSensor.Settings;
 				Assert.Equal("ProtocolTest", settings.Location.TrimEnd((char)0));
 				Assert.Equal("ProtocolTest", settings.Description.TrimEnd((char)0));
 				Assert.Equal(20.0, settings.Height, 1);
 				Assert.Equal("ProtocolTest", ((TextBox)Get(form, "_location")).Text);
 				job.QuitJob();
-			}
-			finally
-			{
-				home.Close();
-				SSXDriver.ClosePort();
-			}
+			});
 		}
 
 		[Fact]
 		public void Restore_OfAFileThatIsNotABackup_IsRefused()
 		{
-			string dir = ConnectVirtualSensor();
-			Form home = CreateHomeForm();
-			List<string> messages = new List<string>();
-			try
+			OnVirtualSensor(delegate(Form home, string file)
 			{
+				List<string> messages = new List<string>();
 				BackupRestoreJob job = new BackupRestoreJob(ref home);
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
 				BackupRestoreForm form = OpenForm<BackupRestoreForm>();
-				string notes = Path.Combine(dir, "notes.mxc");
+				string notes = Path.Combine(Path.GetDirectoryName(file), "notes.mxc");
 				File.WriteAllText(notes, "Location=Elsewhere\nsome notes, not a sensor backup\n");
 				using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
 				{
@@ -252,20 +169,13 @@ namespace Tests
 				Assert.Null(OpenForm<PopupForm>());
 				Assert.Equal("ProtocolTest", SSXDriver._simulator.VirtualSensor.Settings.Location.TrimEnd((char)0));
 				job.QuitJob();
-			}
-			finally
-			{
-				home.Close();
-				SSXDriver.ClosePort();
-			}
+			});
 		}
 
 		[Fact]
 		public void SelfTest_ReportsItsResults_AndTheFailsafeStatusShows()
 		{
-			ConnectVirtualSensor();
-			Form home = CreateHomeForm();
-			try
+			OnVirtualSensor(delegate(Form home, string file)
 			{
 				SensorDiagnosticsJob job = new SensorDiagnosticsJob(ref home);
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
@@ -276,35 +186,26 @@ namespace Tests
 				Assert.Equal(SelfTestResultsMsg.SelfTestResult.Success, results[0]);
 				Assert.Equal("Sensor Is NOT In Failsafe", (string)Get(form, "_failsafeSensorStatusString"));
 				job.QuitJob();
-			}
-			finally
-			{
-				home.Close();
-				SSXDriver.ClosePort();
-			}
+			});
 		}
 
 		[Fact]
 		public void TrackerLogFile_HoldsTheReplayedTrackers()
 		{
 			// a lane along x = 40 ft, where the simulator's default replay drives tracker 1
-			string dir = ConnectVirtualSensor("Lane0.State=0\nLane0.NodeCount=0\n", "Lane0.State=1\nLane0.NodeCount=2\n"
+			string noLane = "Lane0.State=0\nLane0.NodeCount=0\n";
+			string lane = "Lane0.State=1\nLane0.NodeCount=2\n"
 				+ "Lane0Node0.LocationX=40\nLane0Node0.LocationY=135\nLane0Node0Width=12\n"
-				+ "Lane0Node1.LocationX=40\nLane0Node1.LocationY=10\nLane0Node1Width=12\n");
-			Form home = CreateHomeForm();
-			try
+				+ "Lane0Node1.LocationX=40\nLane0Node1.LocationY=10\nLane0Node1Width=12\n";
+			OnVirtualSensor(delegate(Form home, string file)
 			{
 				TrackerLoggingJob job = new TrackerLoggingJob(ref home);
 				Assert.Equal(1, job.StartJob(new Point(10, 10)));
 				TrackerLoggingForm form = OpenForm<TrackerLoggingForm>();
-				string log = Path.Combine(dir, "trackers.txt");
-				form.GetType().GetField("_logFile", Private).SetValue(form, log);
+				string log = Path.Combine(Path.GetDirectoryName(file), "trackers.txt");
 
 				// the logging switch clicked on, some seconds of replayed trackers, clicked off
-				object loggingSwitch = Get(form, "_loggingSwitch");
-				Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-				Pump(() => false, 4);
-				Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+				LogTo(form, log);
 				// tracker 1 of the replay, in lane 0, driving along x = 40 ft
 				Assert.Matches(@"\n\s+\d{4}-\d\d-\d\d\s+[\d:.]+\s+1\s+0\s+40\.0;", File.ReadAllText(log));
 
@@ -315,22 +216,15 @@ namespace Tests
 				Application.DoEvents();
 				viewer.Close();
 				job.QuitJob();
-			}
-			finally
-			{
-				home.Close();
-				SSXDriver.ClosePort();
-			}
+			}, noLane, lane);
 		}
 
 		[Fact]
 		public void DebugLogFile_IsWritten()
 		{
-			string dir = ConnectVirtualSensor();
-			Form home = CreateHomeForm();
-			List<string> messages = new List<string>();
-			try
+			OnVirtualSensor(delegate(Form home, string file)
 			{
+				List<string> messages = new List<string>();
 				DebugJob job = new DebugJob(ref home);
 				DebugForm form;
 				using (System.Windows.Forms.Timer answer = AnswerDialogs(messages))
@@ -338,22 +232,12 @@ namespace Tests
 					Assert.True(job.StartJob(new Point(10, 10)) == 1, string.Join(" | ", messages.ToArray()));
 					form = OpenForm<DebugForm>();
 					Assert.NotNull(form);
-					string log = Path.Combine(dir, "engineering.ssd");
-					form.GetType().GetField("_logFile", Private).SetValue(form, log);
-
-					object loggingSwitch = Get(form, "_loggingSwitch");
-					Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-					Pump(() => false, 4);
-					Call(loggingSwitch, "SwitchMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+					string log = Path.Combine(Path.GetDirectoryName(file), "engineering.ssd");
+					LogTo(form, log);
 					Assert.True(new FileInfo(log).Length > 0);
 				}
 				job.QuitJob();
-			}
-			finally
-			{
-				home.Close();
-				SSXDriver.ClosePort();
-			}
+			});
 		}
 	}
 }

@@ -29,6 +29,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using SSMXProtocol;
+using SensorStandIn;
 
 namespace RackCardStandIn
 {
@@ -64,7 +65,6 @@ namespace RackCardStandIn
 
 	public class Program
 	{
-		private const int HEADER_LENGTH = 10;	// 'Z', version, dest ID (3), source ID (3), sequence, payload size
 		private const int BROADCAST_ID = 0x00FFFFFF;
 
 		private static Card[] _cards = new Card[]
@@ -105,7 +105,7 @@ namespace RackCardStandIn
 				try
 				{
 					byte[] buffer;
-					while ((buffer = ReadPacket(stream)) != null)
+					while ((buffer = PacketReader.ReadPacket(stream)) != null)
 					{
 						Protocol proto = (Protocol)(buffer[1] - '0');
 						Packet request = new Packet(proto, buffer);
@@ -228,58 +228,6 @@ namespace RackCardStandIn
 			{
 				buffer[offset + i] = (byte)text[i];
 			}
-		}
-
-		/// <summary>
-		/// Reads one packet; bytes before a 'Z' and a protocol digit (such as "B2\r") are skipped.
-		/// Returns null when the connection closes.
-		/// </summary>
-		private static byte[] ReadPacket(NetworkStream stream)
-		{
-			int b = stream.ReadByte();
-			while (b >= 0)
-			{
-				if (b == 'Z')
-				{
-					b = stream.ReadByte();
-					if (b >= '1' && b <= '4')
-					{
-						byte[] header = new byte[HEADER_LENGTH + 1];
-						header[0] = (byte)'Z';
-						header[1] = (byte)b;
-						if (!ReadAll(stream, header, 2, header.Length - 2))
-						{
-							return null;
-						}
-						int payloadSz = header[HEADER_LENGTH - 1];
-						byte[] packet = new byte[header.Length + payloadSz + 1];
-						header.CopyTo(packet, 0);
-						if (!ReadAll(stream, packet, header.Length, payloadSz + 1))
-						{
-							return null;
-						}
-						return packet;
-					}
-					continue;
-				}
-				b = stream.ReadByte();
-			}
-			return null;
-		}
-
-		private static bool ReadAll(NetworkStream stream, byte[] buffer, int offset, int count)
-		{
-			while (count > 0)
-			{
-				int n = stream.Read(buffer, offset, count);
-				if (n <= 0)
-				{
-					return false;
-				}
-				offset += n;
-				count -= n;
-			}
-			return true;
 		}
 	}
 }

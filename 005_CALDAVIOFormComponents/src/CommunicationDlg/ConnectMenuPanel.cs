@@ -1750,6 +1750,7 @@ namespace TelreRio {
         }
         public void SensorInfoDlgConnectBtnClick () {
             Cursor.Current = Cursors.WaitCursor;
+            _deviceView.RowSelected = _sensorInfoDlg.SelectedIndex;    // the sensor the dialog shows, after its previous/next
 
             BaseForm parent = (BaseForm)Parent;
             if (BaseGlobals.FullFramework) {

@@ -1495,6 +1495,7 @@ namespace SSMXProtocol
                 case 0x1B: return SelfTests(request);
                 case 0x1C: return SensorFailsafe(request);
                 case 0x1D: return SystemPulseWidths(request);
+				case 0x1E: return EngineeringCount(request);	// identify rack cards: the cards flash their lights, nothing kept; answered as done
 				case 0x1F: return (request.Payload.Access == AccessType.read) ? HardwareInformation(request) : request;//edge reference; read: DSP hardware information
 				case 0x20: return (request.Payload.Access == AccessType.read) ? HardwareInformation(request) : request;//detection reference; read: RF hardware information
 				case 0x21: return MeasurementUnits(request);
