@@ -43,10 +43,20 @@ namespace Tests
 			return timer;
 		}
 
+		// A left click on the control as the mouse gives it: down, then up
+		private static void Click(Control control, int x, int y)
+		{
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+			Call(control, "OnMouseDown", e);
+			Call(control, "OnMouseUp", e);
+		}
+
 		[Fact]
 		public void HomepageConnectsToTheVirtualSensorAndShowsItsFirmwareVersions()
 		{
 			string firmware = null;
+			bool toolsMenuShown = false;
+			int ticksOpen = 0;
 			CommStatus status = CommStatus.disconnected;
 			RunOnUiThread(delegate()
 			{
@@ -70,14 +80,24 @@ namespace Tests
 					if (firmware == null && status == CommStatus.connected && !asked)
 					{
 						asked = true;
-						// the context menu's "Firmware Versions": a modal popup, answered by the poll below
+						// the Tools tile, connected: the tools menu
+						Control tools = Get<Control>(hpf, "_toolsPanel");
+						Click(tools, tools.Width - 5, 5);
+						toolsMenuShown = Get<Control>(hpf, "_toolsMenuPanel").Visible;
+						// the context menu's "Firmware Versions": a modal popup, closed by its X in the poll below
 						Poll(delegate()
 						{
 							AboutVersionDlg dlg = FindVersionDlg();
 							if (dlg == null)
+								return firmware != null;
+							if (firmware == null)
+							{
+								firmware = (string)typeof(AboutVersionDlg).GetField("_message", Private).GetValue(dlg);
+								Click(dlg, dlg.XRect.X + dlg.XRect.Width / 2, dlg.XRect.Y + dlg.XRect.Height / 2);
+							}
+							if (++ticksOpen < 10)
 								return false;
-							firmware = (string)typeof(AboutVersionDlg).GetField("_message", Private).GetValue(dlg);
-							dlg.FindForm().Close();
+							dlg.FindForm().Close();		// still open: the X did nothing
 							return true;
 						});
 						typeof(HomepageForm).GetMethod("ContextMenuItem4Click", Private).Invoke(hpf, new object[] { null, EventArgs.Empty });
@@ -99,7 +119,9 @@ namespace Tests
 			});
 
 			Assert.Equal(CommStatus.connected, status);
+			Assert.True(toolsMenuShown);
 			Assert.NotNull(firmware);
+			Assert.True(ticksOpen < 10, "the version popup's X did not close it");
 			Assert.Contains("Sensor Version:", firmware);
 			Assert.DoesNotContain("Data not available.", firmware);
 		}
@@ -172,6 +194,12 @@ namespace Tests
 				SSMCommon.SSMMatrixStrings.LoadLanguage("Deutsch");
 				Assert.Equal("German", SSMCommon.SSMMatrixStrings.RegisteredLanguage);
 				Assert.Equal("Einstellungen", SSMCommon.SSMMatrixStrings.STR("Settings"));
+				// and back to English, which is offered too
+				Assert.Contains("English", SSMCommon.SSMMatrixStrings.LanguageNames.Cast<string>());
+				SSMCommon.SSMMatrixStrings.RegisterLanguage("English");
+				SSMCommon.SSMMatrixStrings.LoadLanguage("English");
+				Assert.Equal("English", SSMCommon.SSMMatrixStrings.RegisteredLanguage);
+				Assert.Equal("Settings", SSMCommon.SSMMatrixStrings.STR("Settings"));
 			}
 			finally
 			{

@@ -152,6 +152,9 @@ namespace Tests
 			Call(form, "OnMouseUp", e);
 		}
 
+		// The folder the last answered OpenSaveDialog opened in
+		private static string _dialogFolder;
+
 		// Answers the next OpenSaveDialog as a user does: the folder (and file) set through its
 		// FileName, a file name typed into its text box if given, then its OK button pressed
 		private static System.Windows.Forms.Timer AnswerFileDialog(string fileName, string typed)
@@ -178,6 +181,7 @@ namespace Tests
 					if (ok == null)
 						return;
 					timer.Stop();
+					_dialogFolder = Get<Control>(osd, "_folderCombo").Text;
 					osd.FileName = fileName;
 					if (typed != null)
 						name.Text = typed;
@@ -217,9 +221,12 @@ namespace Tests
 					// the books are read from the registry on the form's first timer tick
 					Pump(delegate() { return books.Items.Count > 1; }, 20);
 
-					// import: the icon, then the dialog set to the .abf file and OK
+					// import: the icon, then the dialog set to the .abf file and OK; with no folder saved
+					// yet, the dialog opens in the program's folder
+					new BaseRegistry(BaseGlobals.FullFramework).DeleteValue(HKEY_CURRENT_USER, @"Software\OBDELIN\SSMHD\Paths", "CurrentDirectory");
 					AnswerFileDialog(Path.Combine(dir, book + ".abf"), null);
 					ClickIcon(form, 178, 18);
+					Assert.Equal(Path.GetDirectoryName(typeof(BaseGlobals).Assembly.Location), _dialogFolder);
 					Assert.Equal(book, (string)books.SelectedItem);
 					List<string> ips = new List<string>();
 					foreach (string ip in view.Columns[0]._strings)
@@ -237,6 +244,22 @@ namespace Tests
 					List<string> lines = new List<string>(File.ReadAllLines(exported));
 					Assert.Equal(3, lines.Count);
 					Assert.All(lines, delegate(string line) { Assert.StartsWith("Matrix,Internet,10.1.1.2", line); });
+
+					// a new address: its port is taken only as a whole number
+					ClickIcon(form, 13, 220);
+					AddressDlg address = Get<AddressDlg>(form, "_addressDlg");
+					List<TextBox> boxes = new List<TextBox>();
+					foreach (Control c in address.Controls)
+						if (c is TextBox)
+							boxes.Add((TextBox)c);
+					boxes[1].Text = "ten";
+					FindButton(address, "OK").PerformClick();
+					Assert.True(address.Visible);
+					Assert.Equal(3, view.Columns[0]._strings.Count);
+					boxes[1].Text = "10001";
+					FindButton(address, "OK").PerformClick();
+					Assert.False(address.Visible);
+					Assert.Equal(4, view.Columns[0]._strings.Count);
 				}
 				finally
 				{

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using LorvoRa;
+using Matrix;
 using SSMXProtocol;
 using VelroVan;
 using Xunit;
@@ -38,21 +39,33 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The home page's Tools tile when no sensor is connected; the form starts on the program's virtual link
-		/// (its network settings 10.1.2.3:10001)
+		/// The home page's Tools tile clicked when no sensor is connected; the form starts on the program's
+		/// virtual link (its network settings 10.1.2.3:10001)
 		/// </summary>
-		private static RackCardForm OpenRackCardForm(out Form home)
+		private static RackCardForm OpenRackCardForm(out HomepageForm home)
 		{
 			SSXDriver.ClosePort();
 			SSXDriver.ClearSensors();	// no sensor listed either: one left by another test's connect changes the search's messages
+			Form none = null;
+			home = new HomepageForm(ref none, new Point(0, 0), false, false, false);
+			home.DoSplash = false;	// the home page's panels are not laid out: the form is not shown
 			SSMXProtocol.TelreRio.CommunicationType = WxCommunication.CommType.SIMULATOR;
 			SSMXProtocol.TelreRio.IpAddress = "10.1.2.3";
 			SSMXProtocol.TelreRio.IpPort = 10001;
-			home = CreateHomeForm();
-			RackCardForm form = new RackCardForm(ref home, new Point(0, 0), false, false, false);
-			form.Show();
-			Application.DoEvents();
+			Control tile = (Control)Get(home, "_toolsPanel");
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, tile.Width - 5, 5, 0);
+			Call(tile, "OnMouseDown", e);
+			Call(tile, "OnMouseUp", e);
+			RackCardForm form = OpenForm<RackCardForm>();
+			Assert.NotNull(form);
 			return form;
+		}
+
+		private static void Close(RackCardForm form, HomepageForm home)
+		{
+			form.Close();
+			home._commJob.SystemExit();
+			home.Dispose();
 		}
 
 		/// <summary>
@@ -74,10 +87,10 @@ namespace Tests
 			int port = FreePort();
 			Process standIn = StartStandIn("RackCardStandIn.exe", port.ToString());
 			RackCardForm form = null;
+			HomepageForm home = null;
 			try
 			{
 				SaveNetworkSettings(port);
-				Form home;
 				form = OpenRackCardForm(out home);
 				Call(form, "OpenCloseBtnClick", null, EventArgs.Empty);
 				Assert.True(SSXDriver.IsOpen);
@@ -87,7 +100,7 @@ namespace Tests
 			{
 				if (form != null)
 				{
-					form.Close();
+					Close(form, home);
 				}
 				standIn.Kill();
 			}
@@ -128,16 +141,18 @@ namespace Tests
 		{
 			OnStandIn(delegate(RackCardForm form)
 			{
-				// "All Rack Cards", the Channel Outputs switch on, channels 1 and 3 checked
+				// "All Rack Cards", the Channel Outputs switch on, channels 1, 3 and 9 checked: no error logged
 				SelectRow(form, 0);
 				OnOffSwitch outputSwitch = (OnOffSwitch)Get(form, "_outputSwitch");
 				Call(outputSwitch, "SwitchMouseDown", outputSwitch, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 				Assert.True(outputSwitch.SwitchState);
-				foreach (string box in new string[] { "_chan1Checkbox", "_chan3Checkbox" })
+				int errors = SSXDriver.Errors.ErrorCount;
+				foreach (string box in new string[] { "_chan9Checkbox", "_chan1Checkbox", "_chan3Checkbox" })
 				{
 					SSMBaseCheckBox checkBox = (SSMBaseCheckBox)Get(form, box);
 					Call(checkBox, "OnClick", EventArgs.Empty);
 				}
+				Assert.Equal(errors, SSXDriver.Errors.ErrorCount);
 
 				// the next output state request to a card returns them (the heartbeat's pair of messages)
 				ContactClosureOutputStateRequestMsg request = new ContactClosureOutputStateRequestMsg();
@@ -161,13 +176,18 @@ namespace Tests
 		[Fact]
 		public void SettingsPopupSettingsAreSavedAndReadBack()
 		{
-			Form home;
+			HomepageForm home;
 			RackCardForm form = OpenRackCardForm(out home);
+			double zoom = BaseGlobals.ZoomFactor;
 			try
 			{
+				// at 2x the popup holds its fields and OK
+				BaseGlobals.ZoomFactor = 2;
 				Call(form, "SettingsButtonClick", null, EventArgs.Empty);
+				BaseGlobals.ZoomFactor = zoom;
 				SettingsPopup popup = (SettingsPopup)Get(form, "_settingsPopup");
 				Assert.NotNull(popup);
+				Assert.True(popup.ClientRectangle.Contains(((Control)Get(popup, "_okBtn")).Bounds));
 				((ComboBox)Get(popup, "_typeCombo")).SelectedIndex = 1;
 				((TextBox)Get(popup, "_portBox")).Text = "COM3";
 				((ComboBox)Get(popup, "_speedCombo")).SelectedIndex = 2;
@@ -182,7 +202,8 @@ namespace Tests
 			}
 			finally
 			{
-				form.Close();
+				BaseGlobals.ZoomFactor = zoom;
+				Close(form, home);
 			}
 			Assert.Equal(WxCommunication.CommType.SIMULATOR, SSMXProtocol.TelreRio.CommunicationType);
 
@@ -209,7 +230,7 @@ namespace Tests
 			}
 			finally
 			{
-				form.Close();
+				Close(form, home);
 			}
 		}
 	}

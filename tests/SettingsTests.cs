@@ -53,7 +53,7 @@ namespace Tests
 		[Fact]
 		public void Settings_SavedHeightAndLocation_AreReturnedByANewRead()
 		{
-			string file = ConnectVirtualSensor();
+			string file = ConnectVirtualSensor("PresenceUpdateTime=100", "PresenceUpdateTime=80");
 			Form home = CreateHomeForm();
 			SettingsJob job = new SettingsJob(ref home);
 			try
@@ -63,6 +63,12 @@ namespace Tests
 				// the General tab shows what the sensor holds
 				Assert.Equal("ProtocolTest", ((Control)Get(form, "_locationBox")).Text.TrimEnd((char)0));
 				Assert.Equal(20.0, ((IncDecBox)Get(form, "_sensorHeightBox")).FieldFloatValues[0], 1);
+				// Undo puts an edited box back to what the sensor holds
+				ComboBox presence = (ComboBox)Get(form, "_presenceUpdateTimeBox");
+				Assert.Equal("80", (string)presence.SelectedItem);
+				presence.SelectedIndex = 0;
+				FindButton(form, "Undo").PerformClick();
+				Assert.Equal("80", (string)presence.SelectedItem);
 
 				((Control)Get(form, "_locationBox")).Text = "Elm St";
 				((IncDecBox)Get(form, "_sensorHeightBox")).InputString = " 25.5 ";
@@ -86,7 +92,10 @@ namespace Tests
 			}
 			finally
 			{
+				// left unsaved after a failure, it asks "Close without saving changes?"
+				System.Windows.Forms.Timer ok = Answer("OK", new ArrayList());
 				job.QuitJob();
+				ok.Enabled = false;
 				home.Close();
 				SSXDriver.ClosePort();
 			}

@@ -340,6 +340,15 @@ namespace Tests
 				Rectangle box = Get<Rectangle>(channelDlg, "_delayExtendRect");
 				MouseOn(channelDlg, "OnMouseUp", box.X + box.Width / 2, box.Y + box.Height / 2);
 				edit.Enabled = false;
+				// the global output settings: minimum width and pulsed channels' pulse width
+				Timer widths = OnModalPopup(delegate(PopupForm popup)
+				{
+					OutputSettingsDlg output = (OutputSettingsDlg)popup._control;
+					Call(output, "MinPulseBoxChanged", 0, 3, 0.3);
+					Call(output, "PulsedChanWidthBoxChanged", 0, 4, 0.4);
+				});
+				Call(form, "OutputSettingsBtnClick", new object[] { null });
+				widths.Enabled = false;
 
 				Call(form, "SaveBtnClick", new object[] { null });
 				Pump(300);
@@ -350,6 +359,51 @@ namespace Tests
 				Assert.Equal(2.0, get.Channel.Extend, 1);
 				Assert.Equal(7, get.Channel.DetectorInput);
 				Assert.Equal(4, get.Channel.Phase);
+				foreach (SSXMsg.SystemPulseWidthSubIds type in new SSXMsg.SystemPulseWidthSubIds[] { SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH, SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH })
+				{
+					SystemPulseWidthGetMsg width = new SystemPulseWidthGetMsg();
+					width.PulseType = type;
+					Assert.True(width.Communicate());
+					Assert.Equal(type == SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH ? 0.3 : 0.4, width.PulseWidth, 1);
+				}
+			});
+		}
+
+		[Fact]
+		public void ChannelProps_ListTheMappedZonesBesideTheirLabel()
+		{
+			Channel channel = new Channel();
+			channel.MappedZones[0] = true;
+			ChannelPropsDlg dlg = new ChannelPropsDlg(channel);
+			using (Bitmap drawn = new Bitmap(dlg.Width, dlg.Height))
+			{
+				dlg.DrawToBitmap(drawn, new Rectangle(0, 0, dlg.Width, dlg.Height));
+				// "Z1" in the row of "Zones:" (y 148 to 162), right of it
+				int dark = 0;
+				for (int x = 67; x < 153; x++)
+					for (int y = 148; y < 162; y++)
+						if (drawn.GetPixel(x, y).GetBrightness() < 0.3f)
+							dark++;
+				Assert.True(dark > 10);
+			}
+			dlg.Dispose();
+		}
+
+		[Fact]
+		public void Background_FetchedByResetAndShownFromTheContextMenu()
+		{
+			OnSetupForm(1, null, delegate(SetupForm form, List<string> messages)
+			{
+				Pump(300);
+				Dictionary<string, MenuItem> items = new Dictionary<string, MenuItem>();
+				foreach (MenuItem item in Get<ContextMenu>(form, "_contextMenu").MenuItems)
+					items[item.Text] = item;
+				items["&Reset Background"].PerformClick();
+				Pump(() => Get<bool>(form, "_backgroundRetrieved"), 30);
+				Assert.True(Get<bool>(form, "_backgroundRetrieved"));
+				Assert.False(Get<bool>(form, "_overlayBlindSpots"));
+				items["&Show Background"].PerformClick();
+				Assert.True(Get<bool>(form, "_overlayBlindSpots"));
 			});
 		}
 

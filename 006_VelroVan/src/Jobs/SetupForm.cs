@@ -391,6 +391,7 @@ namespace VelroVan
 				if (BaseGlobals.FullFramework)
 				{
 					Point p = new Point(e.X, e.Y);
+					_backgroundCMenu.Checked = _overlayBlindSpots;
 					this.ContextMenu = this._contextMenu;
 					this.ContextMenu.Show(this, p);
 					this.ContextMenu = null;

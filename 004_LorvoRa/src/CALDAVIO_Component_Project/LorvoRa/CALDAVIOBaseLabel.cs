@@ -24,7 +24,7 @@ namespace LorvoRa
 			MiddleLeft = CenterLeft, CENTER_LEFT = CenterLeft, LEFT_CENTERED = CenterLeft, Left = CenterLeft,
 			MiddleRight = CenterRight, CENTER_RIGHT = CenterRight, Right = CenterRight,
 			uppercenter = TopCenter, UpperCenter = TopCenter, upperleft = TopLeft, UpperLeft = TopLeft, uppercenterleft = TopLeft,
-			lowercenter = BottomCenter, bottom_center = BottomCenter, lowerleft = BottomLeft,
+			lowercenter = BottomCenter, bottom_center = BottomCenter, lowerleft = TopLeft,
 		}
 
 		public SSMBaseLabel()

@@ -18,7 +18,7 @@ namespace LorvoRa
         
         public enum DlgBoxResult { xClick, yesClick, noClick, close,
             NoResult, Delete, // no result yet, the delete button
-            ok = yesClick, OK = yesClick, Ok = yesClick, DLG_OK = yesClick, BUTTON_OK = yesClick, Yes = yesClick,
+            ok = xClick, OK = yesClick, Ok = yesClick, DLG_OK = yesClick, BUTTON_OK = yesClick, Yes = yesClick,
             Cancel = noClick, CANCEL = noClick, Close = close, Closed = close };
         public enum DragState { enabled, disabled, overridden,
             // other spellings callers use: no drag, the dialog moves itself, the host window moves

@@ -51,7 +51,7 @@ namespace LorvoRa
 
 				if (_currentDirectory == null || _currentDirectory == "")
 				{
-					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+					_currentDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 					_currentDirectory = _currentDirectory.Replace("file:\\","");
 				}
 				return _currentDirectory;
@@ -71,7 +71,7 @@ namespace LorvoRa
 				}
 				else
 				{
-					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+					_currentDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 				}
 				return;
 			}

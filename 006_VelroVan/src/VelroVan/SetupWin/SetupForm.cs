@@ -390,6 +390,12 @@ namespace VelroVan
             _resetBackgroundCMenu.Click += new EventHandler(this.ResetBackground);
             _resetBackgroundCMenu.Enabled = true;
             _contextMenu.MenuItems.Add(_resetBackgroundCMenu);
+
+            _backgroundCMenu = new MenuItem();
+            _backgroundCMenu.Text = "&" + SSMMatrixStrings.STR("Show Background");
+            _backgroundCMenu.Click += new EventHandler(this.ShowHideBackground);
+            _backgroundCMenu.Enabled = true;
+            _contextMenu.MenuItems.Add(_backgroundCMenu);
             _contextMenu.MenuItems.Add("-");
 
             _zoneLabelsCMenu = new MenuItem();

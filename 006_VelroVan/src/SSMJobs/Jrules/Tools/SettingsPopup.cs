@@ -111,8 +111,8 @@ namespace VelroVan
 
 			ShowTypeControls();
 
-			Width = 190;
-			Height = 147;
+			Width = BaseGlobals.MultiAdjust(190, true, true);
+			Height = BaseGlobals.MultiAdjust(147, true, true);
 			DragAbility = DragState.disabled;
 		}
 

@@ -1177,7 +1177,7 @@ namespace VelroVan
 					_possiblyBlindCB.Checked = false;
 				}
 				_queueFormingCB.Checked = _sensor.Settings.QueueForming;
-				int presenceOffset = 100;
+				int presenceOffset = _sensor.Settings.PresenceUpdateTime;
 				int i = 0;
 				foreach( int presenceUpdateTime in _presenceUpdateTimes )
 				{

@@ -26,7 +26,7 @@ namespace SSMXProtocol
         {
             MIN_PULSE_WIDTH = 0,
             PULSED_CHANNEL_PULSE_WIDTH,
-            MinPulse = MIN_PULSE_WIDTH
+            MinPulse = PULSED_CHANNEL_PULSE_WIDTH
         }
 
         public enum PacketAddress

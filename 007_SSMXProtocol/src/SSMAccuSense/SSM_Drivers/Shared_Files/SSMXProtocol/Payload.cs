@@ -191,7 +191,7 @@ namespace SSMXProtocol {
 		/// </summary>
 		public AccessType Access {
 			get {
-				if (_buffer != null && _buffer.Length >= 3) {
+				if (_headerLen >= 3 && _buffer != null && _buffer.Length >= 3) {
 					if (_buffer[2] == 1) return AccessType.write;
 				}
 				return AccessType.read;
