@@ -43,14 +43,6 @@ namespace Tests
 			return timer;
 		}
 
-		// A left click on the control as the mouse gives it: down, then up
-		private static void Click(Control control, int x, int y)
-		{
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-			Call(control, "OnMouseDown", e);
-			Call(control, "OnMouseUp", e);
-		}
-
 		[Fact]
 		public void HomepageConnectsToTheVirtualSensorAndShowsItsFirmwareVersions()
 		{

@@ -53,9 +53,7 @@ namespace Tests
 			SSMXProtocol.TelreRio.IpAddress = "10.1.2.3";
 			SSMXProtocol.TelreRio.IpPort = 10001;
 			Control tile = (Control)Get(home, "_toolsPanel");
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, tile.Width - 5, 5, 0);
-			Call(tile, "OnMouseDown", e);
-			Call(tile, "OnMouseUp", e);
+			Click(tile, tile.Width - 5, 5);
 			RackCardForm form = OpenForm<RackCardForm>();
 			Assert.NotNull(form);
 			return form;

@@ -260,6 +260,16 @@ namespace Tests
 			return null;
 		}
 
+		/// <summary>
+		/// A left click on the control as the mouse gives it: down, then up.
+		/// </summary>
+		internal static void Click(Control control, int x, int y)
+		{
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+			Call(control, "OnMouseDown", e);
+			Call(control, "OnMouseUp", e);
+		}
+
 		internal static object Get(object target, string field)
 		{
 			return target.GetType().GetField(field, Members).GetValue(target);
