@@ -193,6 +193,38 @@ namespace Tests
 			return timer;
 		}
 
+		// Closes the next MessageDlg by a click on its X, as the mouse gives it, and keeps its text;
+		// one still open at the next tick is closed by its OK and kept as "still open"
+		private static System.Windows.Forms.Timer CloseMessageByX(List<string> closed)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 200;
+			MessageDlg clicked = null;
+			timer.Tick += delegate(object sender, EventArgs e)
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					MessageDlg dlg = open as MessageDlg;
+					if (dlg == null || !dlg.Visible)
+						continue;
+					if (dlg == clicked)
+					{
+						timer.Stop();
+						closed.Add("still open");
+						FindButton(dlg, "OK").PerformClick();
+						return;
+					}
+					clicked = dlg;
+					closed.Add(dlg.Message[0]);
+					BaseDlgBox box = Get<BaseDlgBox>(dlg, "_control");
+					Click(box, box.XRect.X + box.XRect.Width / 2, box.XRect.Y + box.XRect.Height / 2);
+					return;
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+
 		[Fact]
 		public void AbfBookWithABadLineIsImportedAndExportedThroughTheFileDialog()
 		{
@@ -235,6 +267,15 @@ namespace Tests
 					// only the Matrix lines; the cut-off entry keeps what it has
 					Assert.Equal(new List<string> { "10.1.1.20", "10.1.1.21", "10.1.1.22" }, ips);
 					Assert.Contains("Elm Ave", (IEnumerable<object>)view.Columns[2]._strings.ToArray());
+
+					// export to a name that cannot be written: its message box closed by its X
+					Directory.CreateDirectory(Path.Combine(outDir, "Busy.abf"));
+					List<string> closed = new List<string>();
+					System.Windows.Forms.Timer closeByX = CloseMessageByX(closed);
+					AnswerFileDialog(outDir, "Busy.abf");
+					ClickIcon(form, 198, 18);
+					closeByX.Stop();
+					Assert.Equal(new List<string> { "Cannot open address book file!" }, closed);
 
 					// export: the icon, then the dialog set to a folder, the file name typed, OK
 					AnswerFileDialog(outDir, "Exported.abf");

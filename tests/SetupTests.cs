@@ -320,7 +320,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ChannelOutputSettings_SavedAndReadBack()
+		public void ChannelTypeAndOutputSettings_SavedAndReadBack()
 		{
 			OnSetupForm(2, null, delegate(SetupForm form, List<string> messages)
 			{
@@ -329,6 +329,7 @@ namespace Tests
 				Call(form, "ChannelBtnClick", new object[] { null });
 				ChannelDlg channelDlg = Get<ChannelDlg>(form, "_channelDlg");
 				Assert.NotNull(channelDlg);
+				Get<ComboBox>(channelDlg, "_channelTypeList").SelectedItem = "Pulse";
 				Timer edit = OnModalPopup(delegate(PopupForm popup)
 				{
 					ChannelOutputSettingsDlg dlg = (ChannelOutputSettingsDlg)popup._control;
@@ -359,6 +360,7 @@ namespace Tests
 				Assert.Equal(2.0, get.Channel.Extend, 1);
 				Assert.Equal(7, get.Channel.DetectorInput);
 				Assert.Equal(4, get.Channel.Phase);
+				Assert.Equal(Channel.ChannelState.CS_PULSED, get.Channel.State);
 				foreach (SSXMsg.SystemPulseWidthSubIds type in new SSXMsg.SystemPulseWidthSubIds[] { SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH, SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH })
 				{
 					SystemPulseWidthGetMsg width = new SystemPulseWidthGetMsg();

@@ -19,7 +19,7 @@ namespace LorvoRa
         public enum DlgBoxResult { xClick, yesClick, noClick, close,
             NoResult, Delete, // no result yet, the delete button
             ok = xClick, OK = yesClick, Ok = yesClick, DLG_OK = yesClick, BUTTON_OK = yesClick, Yes = yesClick,
-            Cancel = noClick, CANCEL = noClick, Close = close, Closed = close };
+            Cancel = noClick, CANCEL = noClick, Close = close, Closed = xClick };
         public enum DragState { enabled, disabled, overridden,
             // other spellings callers use: no drag, the dialog moves itself, the host window moves
             Disbale = disabled, NONE = disabled, DRAG_NONE = disabled, ForbidDrag = disabled,

@@ -18,6 +18,7 @@ namespace SSMXProtocol
 			AddedTimeout = 200;
 			this._supportsInvertChan = true;
 			this._isV1_1 = true;
+			this._supportsCountingPulse = true;
             _supportsLongExtendDelay = false;
         }
 
