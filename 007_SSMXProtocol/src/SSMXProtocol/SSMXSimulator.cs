@@ -1921,18 +1921,9 @@ namespace SSMXProtocol
                     data.Add((byte)settings.DiagnosticPush);
                 }
 
-                _configParts = new List<byte[]>();
-                for (int i = 0; i < data.Count; i += 200)
-                {
-                    _configParts.Add(data.GetRange(i, Math.Min(200, data.Count - i)).ToArray());
-                }
+                _configParts = InParts(data);
             }
-
-            Packet response = new Packet(request.Proto, request.Buffer);
-            response.Payload.MsgSubID = (byte)_configParts.Count;	// the first part: how many there are
-            response.Payload.Data = _configParts[0];
-            _configParts.RemoveAt(0);
-            return response;
+            return NextPart(request, _configParts);
         }
 
         private static void AddConfigInt(List<byte> data, int value, int length)
@@ -1946,6 +1937,26 @@ namespace SSMXProtocol
         private static void AddConfig10Dot6(List<byte> data, double value)
         {
             AddConfigInt(data, (int)(value * 64), 2);
+        }
+
+        // a long answer's data in the parts of at most 200 bytes that are sent one per request
+        private static List<byte[]> InParts(List<byte> data)
+        {
+            List<byte[]> parts = new List<byte[]>();
+            for (int i = 0; i < data.Count; i += 200)
+            {
+                parts.Add(data.GetRange(i, Math.Min(200, data.Count - i)).ToArray());
+            }
+            return parts;
+        }
+
+        private static Packet NextPart(Packet request, List<byte[]> parts)
+        {
+            Packet response = new Packet(request.Proto, request.Buffer);
+            response.Payload.MsgSubID = (byte)parts.Count;	// the first part: how many there are
+            response.Payload.Data = parts[0];
+            parts.RemoveAt(0);
+            return response;
         }
 
         private Packet IDConfiguration(Packet request)
@@ -3242,18 +3253,9 @@ namespace SSMXProtocol
                 }
                 data.Add(0);	// ghost tracks
 
-                _trackZonesChannelsParts = new List<byte[]>();
-                for (int i = 0; i < data.Count; i += 200)
-                {
-                    _trackZonesChannelsParts.Add(data.GetRange(i, Math.Min(200, data.Count - i)).ToArray());
-                }
+                _trackZonesChannelsParts = InParts(data);
             }
-
-            Packet response = new Packet(request.Proto, request.Buffer);
-            response.Payload.MsgSubID = (byte)_trackZonesChannelsParts.Count;	// the first part: how many there are
-            response.Payload.Data = _trackZonesChannelsParts[0];
-            _trackZonesChannelsParts.RemoveAt(0);
-            return response;
+            return NextPart(request, _trackZonesChannelsParts);
         }
 
         /// <summary>
