@@ -422,6 +422,7 @@ namespace WxCommunication.NetworkComm
 			_reconnectMutex.WaitOne( );
 			_portInError = _portError;
 			_isOpen = _portIsOpen;
+			_portIsOpen = false;
 			_reconnectMutex.ReleaseMutex( );
 
 			if( _portInError )
