@@ -62,7 +62,7 @@ namespace LorvoRa.Time
                 long h = 0;
                 h = sec / 3600;
 
-                if (h >= 24)
+                while (h >= 24)
                     h -= 24;
 
                 return (int)h;
