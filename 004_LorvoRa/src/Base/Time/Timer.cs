@@ -218,6 +218,7 @@ namespace LorvoRa.Time
 
             _thread = new Thread(new ThreadStart(TimerThread));
             _ticker.ResetBaseline(false);
+            _lastInterval = 0;
             _running = true;
             _stop = false;
             _mutex.ReleaseMutex();
