@@ -312,7 +312,7 @@ namespace LorvoRa.Time
                 int s = value;
                 int ms = Millisecond;
 
-                _dt = new DateTime(y, mo, d, h, m, s, ms);
+                SetDateTime(new DateTime(y, mo, d, h, m, s, ms));
             }
         }
 
@@ -357,7 +357,7 @@ namespace LorvoRa.Time
         {
             get
             {
-                return (_dt.Year - 2000) * 365 - (_dt.Year - 2000) / 4 + DaysToMonthConstant(_dt.Month) + _dt.Day;
+                return (_dt.Year - 2000) * 365 + (_dt.Year - 1997) / 4 + DaysToMonthConstant(_dt.Month) + _dt.Day + (_dt.Month > 2 && DateTime.IsLeapYear(_dt.Year) ? 1 : 0);
             }
         }
 
