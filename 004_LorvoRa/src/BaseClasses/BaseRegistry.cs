@@ -178,7 +178,7 @@ namespace LorvoRa
         {
           if (_fullFramework)
           {
-            for (int i = 0; i < retByteArr.Length - 1; i++)
+            for (int i = 0; i < retByteArr.Length; i++)
               str += ((char)retByteArr[i]).ToString();
           }
           else
