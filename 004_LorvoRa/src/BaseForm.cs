@@ -342,8 +342,8 @@ namespace LorvoRa
             set 
             {
                 base.Location = value;
-                int x = (int)(((float)Location.X / BaseGlobals.ZoomFactor) + 0.5);
-                int y = (int)(((float)Location.Y / BaseGlobals.ZoomFactor) + 0.5);
+                int x = (int)(((float)value.X / BaseGlobals.ZoomFactor) + 0.5);
+                int y = (int)(((float)value.Y / BaseGlobals.ZoomFactor) + 0.5);
                 _location = new Point(x, y);
             }
         }
@@ -813,7 +813,7 @@ namespace LorvoRa
             else
                 base.OnClosing(e);
             
-            if (_originForm != null)
+            if (_originForm != null && !e.Cancel)
             {
                 _originForm.Show();
                 _originForm.BringToFront();
