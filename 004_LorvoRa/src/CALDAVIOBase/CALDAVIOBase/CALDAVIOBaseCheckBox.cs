@@ -256,6 +256,11 @@ namespace LorvoRa
 
             e.Graphics.DrawImage(_bitmap, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, System.Drawing.GraphicsUnit.Pixel);
             graphics.Dispose();
+            controlDarkDarkPen.Dispose();
+            controlDarkPen.Dispose();
+            controlLightPen.Dispose();
+            controlLight2Pen.Dispose();
+            controlLightLightBrush.Dispose();
         }
         #endregion
     }
