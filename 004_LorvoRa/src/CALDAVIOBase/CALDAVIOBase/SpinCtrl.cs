@@ -218,10 +218,8 @@ namespace LorvoRa
             }
             else
             {
-                blackPen = new Pen(Color.White);
-                darkdark = new SolidBrush(Color.White);
-                graphics.DrawPolygon(blackPen,upArrow);
-                graphics.FillPolygon(darkdark,upArrow);
+                graphics.DrawPolygon(new Pen(Color.White),upArrow);
+                graphics.FillPolygon(new SolidBrush(Color.White),upArrow);
             }
             
             if (_downPressed == false)
