@@ -647,8 +647,8 @@ namespace LorvoRa
 			{
 				if (_folderSelection == false)
 				{
-					int index = _filter.LastIndexOf("*") + 1;
-					string ext = _filter.Substring(index);
+					int index = (_filter == null) ? 0 : _filter.LastIndexOf("*") + 1;
+					string ext = (_filter == null) ? "" : _filter.Substring(index);
 					if (!_fileName.Text.EndsWith(ext))
 					{
 						_fileName.Text = _fileName.Text + ext;
@@ -897,14 +897,15 @@ namespace LorvoRa
 						
 					if (_lastFileName == _fileName.Text)
 					{
-						int index = _filter.LastIndexOf("*") + 1;
-						string ext = _filter.Substring(index);
+						int index = (_filter == null) ? 0 : _filter.LastIndexOf("*") + 1;
+						string ext = (_filter == null) ? "" : _filter.Substring(index);
 						if (!_fileName.Text.EndsWith(ext) && !_folderSelection)
 						{
 							_fileName.Text = _fileName.Text + ext;
 						}
                                                 if (System.IO.File.Exists(Path.Combine(_folderCombo.Text, _fileName.Text)))
                                                 {
+                                                    _result = true;
                                                     this.DialogResult = DialogResult.OK;
                                                     this.Close();
                                                 }
@@ -1040,10 +1041,6 @@ namespace LorvoRa
 			ListViewItem item = new ListViewItem(name);
 			item.ImageIndex = 0;
 
-			// Select it and make sure its visible
-			_fileView.SelectedIndex = _fileView.Items.Add(item);
-			_fileView.EnsureVisible(_fileView.SelectedIndex);
-
 			// Create the folder
 			// at the root the path must not start with a double slash
 			string namePath = ""; 
@@ -1051,7 +1048,22 @@ namespace LorvoRa
 			{
 				namePath = _folderCombo.Text;
 			}
-			Directory.CreateDirectory(namePath + @"\" + name);
+			try
+			{
+				Directory.CreateDirectory(namePath + @"\" + name);
+			}
+			catch (Exception)
+			{
+				Rectangle smf = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
+				new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				_newFolder.Focus();
+				_newFolder.SelectAll();
+				return;
+			}
+
+			// Select it and make sure its visible
+			_fileView.SelectedIndex = _fileView.Items.Add(item);
+			_fileView.EnsureVisible(_fileView.SelectedIndex);
 
 			// Remove the new folder dialog
 			this.Controls.Remove(_newFolderDlg);
