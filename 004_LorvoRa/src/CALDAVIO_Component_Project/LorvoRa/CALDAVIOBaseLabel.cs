@@ -300,6 +300,7 @@ namespace LorvoRa
 		public void OnDraw(Graphics g, bool useRefPt = false)
 		{
 			Rectangle drwRect = _rect;
+			Alignment savedAlignment = _alignment;
 			_usedRefPt = useRefPt;
 
 			if (_lblFor == LabelFor.TextBox && _strFormat.LineAlignment == StringAlignment.Center)
@@ -392,7 +393,7 @@ namespace LorvoRa
 						spcPos = temp.IndexOf(' ');
 						nlnPos = temp.IndexOf('\n');
 
-						if (nlnPos >= 0 && nlnPos < spcPos)
+						if (nlnPos >= 0 && (spcPos < 0 || nlnPos < spcPos))
 							nextWord = " " + temp.Substring(0, nlnPos + 1);
 						else if (spcPos > 0)
 							nextWord = " " + temp.Substring(0,spcPos);
@@ -428,7 +429,7 @@ namespace LorvoRa
 						{
 							SizeF tempSize = g.MeasureString(temp + dots, _font);
 
-							if (tempSize.Width <= drwRect.Width)
+							if (tempSize.Width <= drwRect.Width || temp.Length == 0)
 								break;
 
 							temp = temp.Substring(0, temp.Length - 1);
@@ -493,7 +494,7 @@ namespace LorvoRa
 						{
 							SizeF tempSize = g.MeasureString(line + dots, _font);
 
-							if (tempSize.Width <= drwRect.Width)
+							if (tempSize.Width <= drwRect.Width || line.Length == 0)
 								break;
 
 							line = line.Substring(0, line.Length - 1);
@@ -503,6 +504,7 @@ namespace LorvoRa
 						if (_addDots)
 							line += dots;
 
+						_alignment = savedAlignment;
 						BaseGlobals.DrawString(g, line, _font, _color, new Rectangle(_rect.X, tempY, _rect.Width, (int)(g.MeasureString(line, _font).Height + 0.5)), _strFormat, useRefPt);
 
 						return;
@@ -512,6 +514,7 @@ namespace LorvoRa
 
 					BaseGlobals.DrawString(g, line, _font, _color, new Rectangle(_rect.X, tempY, _rect.Width, (int)(strSize.Height + 0.5)), _strFormat, useRefPt);
 				}
+				_alignment = savedAlignment;
 				
 				return;
 			}
@@ -558,7 +561,7 @@ namespace LorvoRa
 				{
 					SizeF tempSize = g.MeasureString(tempStr + tempStr2, _font);
 
-					if (tempSize.Width <= drwRect.Width)
+					if (tempSize.Width <= drwRect.Width || tempStr.Length == 0)
 						break;
 
 					tempStr = tempStr.Substring(0, tempStr.Length - 1);
@@ -575,6 +578,7 @@ namespace LorvoRa
 		public Rectangle GetDrawRect(Graphics g, bool useRefPt)
 		{
 			Rectangle drwRect = _rect;
+			Alignment savedAlignment = _alignment;
 			_usedRefPt = useRefPt;
 
 			//	Used to figure out the exact area used by the label
@@ -665,7 +669,7 @@ namespace LorvoRa
 						spcPos = temp.IndexOf(' ');
 						nlnPos = temp.IndexOf('\n');
 
-						if (nlnPos >= 0 && nlnPos < spcPos)
+						if (nlnPos >= 0 && (spcPos < 0 || nlnPos < spcPos))
 							nextWord = " " + temp.Substring(0, nlnPos + 1);
 						else if (spcPos > 0)
 							nextWord = " " + temp.Substring(0,spcPos);
@@ -707,7 +711,7 @@ namespace LorvoRa
 						{
 							SizeF tempSize = g.MeasureString(temp + dots, _font);
 
-							if (tempSize.Width <= drwRect.Width)
+							if (tempSize.Width <= drwRect.Width || temp.Length == 0)
 								break;
 
 							temp = temp.Substring(0, temp.Length - 1);
@@ -774,7 +778,7 @@ namespace LorvoRa
 						{
 							SizeF tempSize = g.MeasureString(line + dots, _font);
 
-							if (tempSize.Width <= drwRect.Width)
+							if (tempSize.Width <= drwRect.Width || line.Length == 0)
 								break;
 
 							line = line.Substring(0, line.Length - 1);
@@ -803,6 +807,7 @@ namespace LorvoRa
 							newX = _rect.X + (drwRect.Width - newWidth)/2;
 						else if (_alignment == Alignment.TopRight || _alignment == Alignment.CenterRight || _alignment == Alignment.BottomRight)
 							newX = _rect.X + drwRect.Width - newWidth;
+						_alignment = savedAlignment;
 
 						return 
 							BaseGlobals.MultiAdjust
@@ -833,6 +838,7 @@ namespace LorvoRa
 						newHeight = tempY - newY + (int)(strSize.Height + 0.5);
 				}
 
+				_alignment = savedAlignment;
 				//	If any values have not been set, return an out of coverage 'Rectangle'
 				if (newX < 0 || newY < 0 || newWidth < 0 || newHeight < 0)
 					return new Rectangle(-1, -1, 1, 1);
@@ -900,7 +906,7 @@ namespace LorvoRa
 				{
 					SizeF tempSize = g.MeasureString(tempStr + tempStr2, _font);
 
-					if (tempSize.Width <= drwRect.Width)
+					if (tempSize.Width <= drwRect.Width || tempStr.Length == 0)
 						break;
 
 					tempStr = tempStr.Substring(0, tempStr.Length - 1);
@@ -958,7 +964,7 @@ namespace LorvoRa
 				}
 				case Alignment.TopCenter:
 				{
-					drwRect.Y = newY + (int)((newHeight - strSize.Height)/2);
+					drwRect.X = newX + (int)((newWidth - strSize.Width)/2);
 					break;
 				}
 				case Alignment.TopRight:
