@@ -72,6 +72,7 @@ namespace LorvoRa
             _timer.IntervalExpired += new Timer.TimerEvent(TimerIntervalExpired);
             _timer.Interval = interval;
             _timer.Go();
+            _bitmap = new Bitmap(50, 50);
             _mouseMoveCnt = 0;
             _dragability = DragState.overridden;
             BorderAdjustments();
@@ -120,6 +121,10 @@ namespace LorvoRa
             set
             {
                 base.Height = value;
+                if (base.Width <= 0)
+                {
+                    base.Width = 10;
+                }
                 if (_bitmap == null || _bitmap.Height != value)
                 {
                     if (_bitmap != null)
