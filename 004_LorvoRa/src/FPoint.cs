@@ -121,7 +121,7 @@ namespace LorvoRa
 
 		public bool Equals(FPoint point)
 		{
-			if (_fx == point.X && _fy == point.Y && point.IsEmpty == IsEmpty)
+			if (X == point.X && Y == point.Y && point.IsEmpty == IsEmpty)
 			{
 				return true;
 			} // end of if ((this._fx == point.X) && (this._fy == point.Y) && (point.IsEmpty == this.IsEmpty))
