@@ -192,10 +192,10 @@ namespace LorvoRa
 				if (((_oldScrollValue + 1) == _vScroll.Value))
 				{
 					// Down one row
-					if (((_vScroll.LargeChange + _vScroll.Value) < _fileLines.Count))
+					if (((_vScroll.LargeChange + _vScroll.Value - 1) < _fileLines.Count))
 					{
 						item = new ListViewItem();
-						item.Text = (string)_fileLines[_vScroll.LargeChange + _vScroll.Value];
+						item.Text = (string)_fileLines[_vScroll.LargeChange + _vScroll.Value - 1];
 						_fileText.Items.RemoveAt(0);
 						_fileText.Items.Add(item);
 					} // end of if (_vScroll.LargeChange + _vScroll.Value < _fileLines.Count)
@@ -379,9 +379,9 @@ namespace LorvoRa
 					string fullString = sr.ReadToEnd();
 					int lastindex = 0;
 					int index = 0;
-					while ((index < fullString.Length) && ((index = fullString.IndexOf("\r\n", index)) >= 0))
+					while ((index < fullString.Length) && ((index = fullString.IndexOf("\n", index)) >= 0))
 					{
-						string line = fullString.Substring(lastindex, (index - lastindex)).Replace("\0"," ");
+						string line = fullString.Substring(lastindex, (index - lastindex)).TrimEnd('\r').Replace("\0"," ");
 						this._dataMutex.WaitOne();
 						_fileLines.Add(line);
 						this._dataMutex.ReleaseMutex();
@@ -393,7 +393,7 @@ namespace LorvoRa
 							_columnWidth = tmpColumnWidth;
 							this._dataMutex.ReleaseMutex();
 						} // end of if (line.Length > _maxLength)
-						index += 2;
+						index += 1;
 						lastindex = index;
 						this._dataMutex.WaitOne();
 						if (this._killDataThread)
@@ -403,6 +403,18 @@ namespace LorvoRa
 						}
                         this._dataMutex.ReleaseMutex();
 					} // end of while (index >= 0)
+					this._dataMutex.WaitOne();
+					if ((lastindex < fullString.Length) && !this._killDataThread)
+					{
+						string line = fullString.Substring(lastindex).TrimEnd('\r').Replace("\0"," ");
+						_fileLines.Add(line);
+						if (line.Length > _maxLength)
+						{
+							_maxLength = line.Length;
+							_columnWidth = (int)(7.2 * (double)_maxLength);
+						}
+					}
+					this._dataMutex.ReleaseMutex();
 				} // end of try
 				catch (OutOfMemoryException)
 				{
