@@ -174,7 +174,7 @@ namespace LorvoRa
 
 		public bool Contains(FPoint pt)
 		{
-			if ((pt.X == PointA.X && pt.Y == PointA.Y) || (pt.X == PointB.X && pt.FY == PointB.Y))
+			if ((pt.X == PointA.X && pt.Y == PointA.Y) || (pt.X == PointB.X && pt.Y == PointB.Y))
 			{
 				return true;
 			}
@@ -182,7 +182,7 @@ namespace LorvoRa
 			Line testLineA = new Line(pt, this.PointA);
 			Line testLineB = new Line(pt, this.PointB);
 
-			double slopeDifference = testLineA.Slope - this.Slope;
+			double slopeDifference = (Double.IsInfinity(testLineA.Slope) && Double.IsInfinity(this.Slope)) ? 0.0 : testLineA.Slope - this.Slope;
 			if (slopeDifference < 0)
 			{
 				slopeDifference = -slopeDifference;
