@@ -369,7 +369,9 @@ namespace LorvoRa
 					
 					for (int i=0; i < Items.Count; i++)
 					{
-						int width = (int)g.MeasureString(((ListViewItem)Items[i]).Text, BaseGlobals.MultiAdjust(Font, true, true)).Width + 6;
+						ListViewItem colItem = (ListViewItem)Items[i];
+						string colText = counter < colItem.SubItems.Count ? colItem.SubItems[counter].Text : "";
+						int width = (int)g.MeasureString(colText, BaseGlobals.MultiAdjust(Font, true, true)).Width + 6;
 
 						if (max < width)
 							max = width;
@@ -409,7 +411,7 @@ namespace LorvoRa
 
 		protected override void Dispose (bool disposing)
 		{
-			if (_painted == true)
+			if (_painted == true && _header != null)
 				ListCtrlRegistrySettings(true);
 			
 			base.Dispose (disposing);
