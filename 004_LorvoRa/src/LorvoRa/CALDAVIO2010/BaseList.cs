@@ -680,9 +680,11 @@ namespace LorvoRa
 
 
 
-            g.DrawImage(_bitmap, 0, 0);
-
             g.Dispose();
+
+            Graphics controlGraphics = this.CreateGraphics();
+            controlGraphics.DrawImage(_bitmap, 0, 0);
+            controlGraphics.Dispose();
 
 
 
@@ -766,7 +768,8 @@ namespace LorvoRa
 
                     {
 
-                        EnsureVisible(++_selectedIndex);
+                        SelectedIndex = _selectedIndex + 1;
+                        EnsureVisible(_selectedIndex);
 
                         Refresh();
 
@@ -781,7 +784,8 @@ namespace LorvoRa
                     if (_selectedIndex > _vScroll.Minimum)
                     {
 
-                        EnsureVisible(--_selectedIndex);
+                        SelectedIndex = _selectedIndex - 1;
+                        EnsureVisible(_selectedIndex);
 
                         Refresh();
 
@@ -793,7 +797,7 @@ namespace LorvoRa
 
                 case Keys.PageDown:
 
-                    _selectedIndex = Math.Min((int)_vScroll.Maximum, _selectedIndex + DrawCount);
+                    SelectedIndex = Math.Min((int)_vScroll.Maximum, _selectedIndex + DrawCount);
 
                     EnsureVisible(_selectedIndex);
 
@@ -805,7 +809,7 @@ namespace LorvoRa
 
                 case Keys.PageUp:
 
-                    _selectedIndex = Math.Max((int)_vScroll.Minimum, _selectedIndex - DrawCount);
+                    SelectedIndex = Math.Max((int)_vScroll.Minimum, _selectedIndex - DrawCount);
 
                     EnsureVisible(_selectedIndex);
 
@@ -817,7 +821,7 @@ namespace LorvoRa
 
                 case Keys.Home:
 
-                    _selectedIndex = 0;
+                    SelectedIndex = 0;
 
                     EnsureVisible(_selectedIndex);
 
@@ -829,7 +833,7 @@ namespace LorvoRa
 
                 case Keys.End:
 
-                    _selectedIndex = _listItems.Count - 1;
+                    SelectedIndex = _listItems.Count - 1;
 
                     EnsureVisible(_selectedIndex);
 
@@ -1145,7 +1149,7 @@ namespace LorvoRa
 
 
 
-            controlLeft = this.Left + _lockedColumnWidth + 1;
+            controlLeft = _lockedColumnWidth + 1;
 
             controlTop = height - _HSCROLL_HEIGHT - 1;
 
@@ -1342,7 +1346,7 @@ namespace LorvoRa
 
             _hScroll.Bounds =
 
-                new Rectangle(this.Left + _lockedColumnWidth, height - this.HSCROLLHEIGHT,
+                new Rectangle(_lockedColumnWidth, height - this.HSCROLLHEIGHT,
 
                                     width - _lockedColumnWidth, this.HSCROLLHEIGHT);
 
