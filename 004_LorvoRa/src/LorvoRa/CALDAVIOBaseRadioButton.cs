@@ -317,6 +317,11 @@ namespace LorvoRa
 				GraphicsUnit.Pixel);
 
 			g.Dispose(); // Dispose of temporary graphics
+			bmpLayer.Dispose();
+			penInnerUnchecked.Dispose(); penOuterUnchecked.Dispose(); penInnerChecked.Dispose();
+			penInnerInnerChecked.Dispose(); penText.Dispose(); penBack.Dispose();
+			brushOuterUnchecked.Dispose(); brushInnerUnchecked.Dispose(); brushInnerChecked.Dispose();
+			brushInnerInnerChecked.Dispose(); brushText.Dispose(); brushBack.Dispose();
 		}
 
 		public delegate void RadioButtonEvent(MouseEventArgs e, int uID);
