@@ -31,6 +31,7 @@ namespace LorvoRa
 
 			e.Graphics.DrawImage(bitmap, 0, 0);
 			g.Dispose(); // Dispose of temporary graphics
+			bitmap.Dispose(); // Dispose of temporary bitmap
 		}
   
 		protected override void OnMouseDown(MouseEventArgs e)
