@@ -605,8 +605,8 @@ namespace LorvoRa
 			{
 				SortWrapper xC = (SortWrapper)x;
 				SortWrapper yC = (SortWrapper)y;
-				string strA = xC._sortItem.SubItems[xC._sortColumn].Text;
-				string strB = yC._sortItem.SubItems[yC._sortColumn].Text;
+				string strA = xC._sortColumn < xC._sortItem.SubItems.Count ? xC._sortItem.SubItems[xC._sortColumn].Text : string.Empty;
+				string strB = yC._sortColumn < yC._sortItem.SubItems.Count ? yC._sortItem.SubItems[yC._sortColumn].Text : string.Empty;
 
 				int retVal = strA.CompareTo(strB);
 				return retVal * (_ascending ? 1 : -1);
