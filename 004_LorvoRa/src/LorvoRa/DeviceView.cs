@@ -262,6 +262,11 @@ namespace LorvoRa
 		// draws the control
 		protected override void OnPaint(PaintEventArgs e)
 		{
+			if(base.Width > 0 && base.Height > 0 && (_bitmap.Width != base.Width || _bitmap.Height != base.Height))
+			{
+				_bitmap.Dispose();
+				_bitmap = new Bitmap(base.Width, base.Height);
+			}
 			Graphics g = Graphics.FromImage(_bitmap);
 			if(Enabled)
 				BackColor = CALDAVIOColors._ControlBackColor;
@@ -423,7 +428,7 @@ namespace LorvoRa
 			{
 				colWidth = BaseGlobals.MultiAdjust(_columns[i]._width, true, true);
 				right += colWidth;
-				if(x <= right)
+				if(x <= right || i == _columns.Length - 1)
 				{
 					click._column = i;
 					col = _columns[i];
