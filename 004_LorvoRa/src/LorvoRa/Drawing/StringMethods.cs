@@ -180,7 +180,7 @@ namespace LorvoRa.Strings
             int suffixSpace = suffix.Length + 1;
             if (x > maxPixels)
             {
-                while (x > maxPixels)
+                while (x > maxPixels && str.Length >= suffixSpace)
                 {
                     str = str.Remove(str.Length - suffixSpace, suffixSpace);
                     str += suffix;
@@ -210,7 +210,7 @@ namespace LorvoRa.Strings
 
                 int suffixSpace = suffix.Length + 1;
                 str += suffix;
-                while (x > maxPixels)
+                while (x > maxPixels && str.Length >= suffixSpace)
                 {
                     str = str.Remove(str.Length - suffixSpace, suffixSpace);
                     str += suffix;
