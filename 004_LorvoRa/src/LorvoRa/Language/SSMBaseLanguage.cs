@@ -249,7 +249,7 @@ namespace LorvoRa.Language
         }
         public bool RegisterLanguage(string language)
         {
-            bool result = false; 
+            bool result = true; 
             language = GetEnglishName(language);
 
             if (!IsValidLanguage(language))
@@ -412,6 +412,7 @@ namespace LorvoRa.Language
                         }
                     }
                 }
+                reader.Close();
             }
 
             return _strings.Count;
