@@ -79,6 +79,7 @@ namespace LorvoRa
                 if (_bitmap != null)
                     _bitmap.Dispose();
             }
+            base.Dispose(disposing);
         }
 
 		public bool AllowKeyInput
@@ -1581,10 +1582,11 @@ namespace LorvoRa
             maxVal = _fieldMinArr[fieldSelected].ToString();
             str = _curFieldsArr[fieldSelected].ToString();
             str2 = "";
-            for (int j = FirstCellSelected; j < str.Length; j++)
+            int start = _fieldIndexArr[fieldSelected];
+            for (int j = FirstCellSelected; j >= 0 && j < start + str.Length && j < _isCellSelectedArr.Length; j++)
             {
-                if (_isCellSelectedArr[j])
-                    str2 += maxVal[j];
+                if (_isCellSelectedArr[j] && j - start >= 0 && j - start < maxVal.Length)
+                    str2 += maxVal[j - start];
             }
             return str2;
         }
