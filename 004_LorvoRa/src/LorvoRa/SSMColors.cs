@@ -26,8 +26,8 @@ namespace LorvoRa
             Bitmap topBitmap = new Bitmap(assembly.GetManifestResourceStream("LorvoRa.graphics.darkTop.png"));
             Bitmap bottomBitmap = new Bitmap(assembly.GetManifestResourceStream("LorvoRa.graphics.darkBottom.png"));
 
-            _darkTop = new Bitmap(topBitmap.Width * (int)(BaseGlobals.ZoomFactor), topBitmap.Height * (int)(BaseGlobals.ZoomFactor));
-            _darkBottom = new Bitmap(bottomBitmap.Width * (int)(BaseGlobals.ZoomFactor), bottomBitmap.Height * (int)(BaseGlobals.ZoomFactor));
+            _darkTop = new Bitmap((int)(topBitmap.Width * BaseGlobals.ZoomFactor), (int)(topBitmap.Height * BaseGlobals.ZoomFactor));
+            _darkBottom = new Bitmap((int)(bottomBitmap.Width * BaseGlobals.ZoomFactor), (int)(bottomBitmap.Height * BaseGlobals.ZoomFactor));
 
 
             Graphics gt = Graphics.FromImage(_darkTop);
