@@ -189,10 +189,13 @@ namespace LorvoRa
         BaseGlobals.FillRectangle(g, backColor, 0, 0, sidebarWidth, sidebarHeight);
         if (LeftSide == true)
         {
-          if(BaseGlobals.FullFramework)
-            g.DrawImage(_contentBmp, 0, 1);
-          else
-            g.DrawImage(_contentBmp, 0, 1);
+          if (_contentBmp != null)
+          {
+            if(BaseGlobals.FullFramework)
+              g.DrawImage(_contentBmp, 0, 1);
+            else
+              g.DrawImage(_contentBmp, 0, 1);
+          }
           BaseGlobals.DrawLine(g, black, sidebarWidth - 1, 1, sidebarWidth - 1, sidebarHeight);
           BaseGlobals.DrawLine(g, black, 0, sidebarHeight, sidebarWidth - 1, sidebarHeight);
 
