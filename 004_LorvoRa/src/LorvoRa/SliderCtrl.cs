@@ -140,6 +140,7 @@ namespace LorvoRa
       e.Graphics.DrawImage(bitmap, xLoc, yLoc);
 
       g.Dispose();
+      bitmap.Dispose();
     }
     
     protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e)
