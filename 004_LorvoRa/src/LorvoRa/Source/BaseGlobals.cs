@@ -836,14 +836,16 @@ namespace LorvoRa
 				y = y+ReferencePt.Y;
 			}
 
-			font = Zoom(font);
-			font = DpiAdjust(font);
+			Font zoomed = Zoom(font);
+			font = DpiAdjust(zoomed);
+			zoomed.Dispose();
 			x = Zoom(x);
 			y = Zoom(y);
 
 			Brush b = new SolidBrush(color);
 			g.DrawString(str,font,b,x,y);
 			b.Dispose();
+			font.Dispose();
 		}
 
 		public static void DrawString(Graphics g, string str, Font font, Color color, int sx, int sy, StringFormat format, bool useRefPt)
@@ -857,24 +859,28 @@ namespace LorvoRa
 				y = y+ReferencePt.Y;
 			}
 
-			font = Zoom(font);
-			font = DpiAdjust(font);
+			Font zoomed = Zoom(font);
+			font = DpiAdjust(zoomed);
+			zoomed.Dispose();
 			x = Zoom(x);
 			y = Zoom(y);
 
 			Brush b = new SolidBrush(color);
 			g.DrawString(str,font,b,x,y,format);
 			b.Dispose();
+			font.Dispose();
 		}
 
 		public static void DrawString(Graphics g, string str, Font font, Color color, Rectangle rect, StringFormat format, bool useRefPt)
 		{
 			rect = MultiAdjust(rect,true,true,useRefPt);
-			font = Zoom(font);
-			font = DpiAdjust(font);
+			Font zoomed = Zoom(font);
+			font = DpiAdjust(zoomed);
+			zoomed.Dispose();
 			Brush b = new SolidBrush(color);
 			g.DrawString(str,font,b,rect,format);
 			b.Dispose();
+			font.Dispose();
 		}
 		#endregion
 
