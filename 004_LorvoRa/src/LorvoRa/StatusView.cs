@@ -27,9 +27,9 @@ namespace LorvoRa
 
 		public StatusView(string message)
 		{
+			_bitmap = new Bitmap(10, 10);
 			MessageFont = new Font("Tahoma", 8, FontStyle.Bold);
 			_message = message;
-			_bitmap = new Bitmap(10, 10);
 		}
 
 		public int Width
@@ -169,7 +169,7 @@ namespace LorvoRa
 			PaintEventArgs primaryBufferArgs = new PaintEventArgs(g, e.ClipRectangle);
 
 			// Set primary background color		
-			BackColor = SystemColors.Window;
+			Color backColor = SystemColors.Window;
 
 			// Check if disabled
 
@@ -180,14 +180,14 @@ namespace LorvoRa
 
 			if (Enabled == false) 
 			{
-				BackColor = SystemColors.Control;
+				backColor = SystemColors.Control;
 				penBorder = new Pen(SystemColors.ControlDarkDark);
 				penShadow = new Pen (SystemColors.ControlDark);
 				brushBlack = new SolidBrush (SystemColors.ControlDarkDark);
 			}
 			// Clear the back
 
-			g.Clear(BackColor);
+			g.Clear(backColor);
 
 			// Draw a border
 
