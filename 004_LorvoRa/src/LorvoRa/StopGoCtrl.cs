@@ -65,7 +65,8 @@ namespace LorvoRa
 			Height = 17;
 			
 			e.Graphics.FillRectangle(new SolidBrush (_backColor), 0,0,Width, Height);
-			e.Graphics.DrawIcon(_icon, 0, 0); 
+			if (_icon != null)
+				e.Graphics.DrawIcon(_icon, 0, 0); 
 
 		}
 
