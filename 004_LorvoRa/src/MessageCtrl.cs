@@ -323,6 +323,7 @@ namespace LorvoRa
 					
 				case 1:
 					_yesBtn.Text = BaseStrings.STR("OK");
+					_noBtn.Visible = false;
 					
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust (halfWidth, true, true);
 					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
