@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -142,6 +143,7 @@ namespace LorvoRa
 					(int)((float)value.Y / (LorvoRa.BaseGlobals.ZoomFactor * LorvoRa.BaseGlobals.DpiFactor)));
 				this._width = (int)((float)value.Width / (LorvoRa.BaseGlobals.ZoomFactor * LorvoRa.BaseGlobals.DpiFactor));
 				this._height = (int)((float)value.Height / (LorvoRa.BaseGlobals.ZoomFactor * LorvoRa.BaseGlobals.DpiFactor));
+				this._bitmap = new Bitmap(Math.Max(base.Width, 1), Math.Max(base.Height, 1));
 			}
 		}
 
