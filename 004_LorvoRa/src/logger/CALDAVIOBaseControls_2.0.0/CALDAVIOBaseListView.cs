@@ -48,7 +48,7 @@ namespace LorvoRa
 
 			// set defaults
 			this.TitleFont = new Font("Tahoma", 8, FontStyle.Bold);
-			this.RowFont = new Font("Tahoma", 2, FontStyle.Regular);
+			this.RowFont = new Font("Tahoma", 8, FontStyle.Regular);
 			_scrollTimer = new Timer();
 			_scrollTimer.Tick += new EventHandler(ScrollTimerTick);
 			_clickHoldTimer = new Timer();
@@ -88,6 +88,8 @@ namespace LorvoRa
 			_listviewXOffset = _listviewYOffset = 0;
 			_initialColumnOrder = new ArrayList();
 			_rowSelected = -1;
+			_hilightBackColor = SystemColors.Highlight;
+			_hilightForeColor = SystemColors.HighlightText;
 			_scrollTimer = new Timer();
 			_scrollTimer.Tick += new EventHandler(ScrollTimerTick);
 			_clickHoldTimer = new Timer();
@@ -709,7 +711,7 @@ namespace LorvoRa
             bool reselect = false;
             if (_rowSelected >= 0)
             {
-                reselect = true;
+                reselect = false;
             }
 			if (_columns != null && row != null)
             {
@@ -1565,7 +1567,10 @@ namespace LorvoRa
 				int field = _numInput.FieldSelected;
 				if (_numInput.FieldValues.Length > field)
 				{
-					this.NumInputBoxChanged(field, _numInput.FieldValues[field], _numInput.FieldFloatValues[field]);
+					if (this.NumInputBoxChanged != null)
+					{
+						this.NumInputBoxChanged(field, _numInput.FieldValues[field], _numInput.FieldFloatValues[field]);
+					}
 				}
 				else
 				{
