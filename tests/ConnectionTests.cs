@@ -277,6 +277,27 @@ namespace Tests
 					closeByX.Stop();
 					Assert.Equal(new List<string> { "Cannot open address book file!" }, closed);
 
+					// an import by the book's name that cannot be opened, "Replace" answered Yes: the book keeps its entries
+					Directory.CreateDirectory(Path.Combine(outDir, book + ".abf"));
+					System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer();
+					yes.Interval = 200;
+					yes.Tick += delegate(object sender, EventArgs e)
+					{
+						foreach (Form open in Application.OpenForms)
+						{
+							if (open is MessageDlg && open.Visible)
+							{
+								Call(open, "YesNoBtnClick", open, true);
+								break;
+							}
+						}
+					};
+					yes.Start();
+					AnswerFileDialog(Path.Combine(outDir, book + ".abf"), null);
+					ClickIcon(form, 178, 18);
+					yes.Stop();
+					Assert.Equal(3, ((System.Collections.Hashtable)Get<System.Collections.ArrayList>(form, "_addressBookInfo")[books.SelectedIndex]).Count);
+
 					// export: the icon, then the dialog set to a folder, the file name typed, OK
 					AnswerFileDialog(outDir, "Exported.abf");
 					ClickIcon(form, 198, 18);

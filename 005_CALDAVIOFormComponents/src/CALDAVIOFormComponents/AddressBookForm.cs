@@ -233,6 +233,10 @@ namespace TelreRio {
 				}
 				AddressBookItem item;
 				Hashtable hash;
+				if (_bookCombo.SelectedIndex < 1) {
+					_addressDlg.Hide();
+					return;
+				}
 				item = _addressDlg.Item;
 				hash = (Hashtable)_addressBookInfo[_bookCombo.SelectedIndex];
 				while (hash.ContainsKey(item.Id_Tag)) {
@@ -607,17 +611,6 @@ namespace TelreRio {
 						break;
 					}
 				}
-				Hashtable hash = null;
-				if (replace)	{
-					hash = (Hashtable)_addressBookInfo[replaceIndx];
-					hash.Clear();
-				}
-				else {
-					hash = new Hashtable();
-					_addressBookInfo.Add(hash);
-					_addressBookNames.Add(fileName);
-					replaceIndx = _bookCombo.Items.Add(fileName);
-				}
 				StreamReader sr;
 				try	{
 					sr = new StreamReader(osd.FileName);
@@ -630,6 +623,17 @@ namespace TelreRio {
 					mdlg.Icon = Icon;
 					mdlg.ShowDialog();
 					return;
+				}
+				Hashtable hash = null;
+				if (replace)	{
+					hash = (Hashtable)_addressBookInfo[replaceIndx];
+					hash.Clear();
+				}
+				else {
+					hash = new Hashtable();
+					_addressBookInfo.Add(hash);
+					_addressBookNames.Add(fileName);
+					replaceIndx = _bookCombo.Items.Add(fileName);
 				}
 				for(;;) {
 					string str = sr.ReadLine();
