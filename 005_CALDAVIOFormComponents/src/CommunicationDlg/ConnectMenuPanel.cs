@@ -926,11 +926,6 @@ namespace TelreRio {
                 SSMXProtocol.TelreRio.VirtualFilePath = CheckForValidVirtualPath (SSMXProtocol.TelreRio.VirtualFilePath);
                 _virtualBrowse.FilePath = SSMXProtocol.TelreRio.VirtualFilePath;
 
-                if (_virtualPathChange && _firstVirtualSearch) {
-                    _firstVirtualSearch = false;
-                    VirtualSearch ();
-                }
-
                 _virtualBrowse.FileMustExist = false;
                 _virtualBrowse.FolderSelection = true;
                 _virtualBrowse.ScrollToEnd ();
@@ -1114,6 +1109,12 @@ namespace TelreRio {
                 }
 
                 _loaded = true;
+
+                if (_virtualPathChange && _firstVirtualSearch) {
+                    _firstVirtualSearch = false;
+                    if (type == wxInfo.CommType.virtual_sensor)
+                        VirtualSearch ();
+                }
             } else {
                 //change background color of comports to show which communication type is selected
                 StringPanelItem item;
@@ -1562,7 +1563,7 @@ namespace TelreRio {
                 }
                 if (!isSearch) {
                     _ipAddrBox.Text = item.IP_Address;
-                    _portCombo.SelectedIndex = _portCombo.Items.IndexOf (item.IP_Port);
+                    _tcpPortBox.Text = item.IP_Port.ToString ();
                 }
             }
         }
@@ -1711,7 +1712,9 @@ namespace TelreRio {
                 }
                 _connectBtn.Enabled = true;
 
-                _deviceView.Columns [0] ._strings.Add (SSMMatrixStrings.STR ("< new... >"));
+                string[] strings = new string[3];
+                strings [0] = SSMMatrixStrings.STR ("< new... >");
+                _deviceView.AddRow (strings);
                 _deviceView.Refresh ();
             }
         }
@@ -1858,7 +1861,9 @@ namespace TelreRio {
 
         public void QuickAddDevices () {
             if (ConnectionType == wxInfo.CommType.serial) {
-                _serialDevices.Clear ();
+                if (!SearchCommPorts) {
+                    _serialDevices.Clear ();
+                }
             } else if (ConnectionType == wxInfo.CommType.network) {
                 _networkDevices.Clear ();
             } else {
