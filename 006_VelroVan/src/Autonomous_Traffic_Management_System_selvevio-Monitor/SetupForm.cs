@@ -299,7 +299,7 @@ namespace VelroVan
                         CancelThresholdThread();
                         try
                         {
-                            _thresholdsThread.Join();
+                            while (!_thresholdsThread.Join(50)) { Application.DoEvents(); }
                         }
                         catch { }
                     }
@@ -591,9 +591,9 @@ namespace VelroVan
             double xmouseMove, ymouseMove, xmouseDown, ymouseDown;
 
             xmouseMove = _mouseMoveY;
-            ymouseMove = _mouseMoveX;
+            ymouseMove = _mouseDownY;
             xmouseDown = _mouseDownX;
-            ymouseDown = _mouseDownY;
+            ymouseDown = _mouseMoveX;
 
             if (_editLaneList.Count > 0)
             {
