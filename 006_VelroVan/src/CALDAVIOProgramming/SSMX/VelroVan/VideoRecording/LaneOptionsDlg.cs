@@ -293,17 +293,20 @@ namespace VelroVan
 		
 				if( _mode == Mode.beam )
 				{
+					Height						= BaseGlobals.Zoom(88);
 					Controls.Add(_button3);
 					Controls.Remove(_button4);
 					Controls.Remove(_button5);
 				}
 				else if( _mode == Mode.editUniDirectionalLaneStopbarNotDefined || _mode == Mode.editUniDirectionalLaneStopbarDefined)
 				{
+					Height						= BaseGlobals.Zoom(108);
 					Controls.Add(_button3);
 					Controls.Add(_button4);
 
 					if( SSXDriver.CurrentSensor.Supports.PhaseMap )
 					{
+						Height					+= BaseGlobals.Zoom(24);
 						Controls.Add(_button5);
 					}
 				}
