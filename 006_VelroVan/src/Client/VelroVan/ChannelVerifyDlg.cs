@@ -287,7 +287,7 @@ namespace VelroVan
                 _onLbls[i].Text = SSMMatrixStrings.STR("On");
 
                 _offLbls[i] = new SSMBaseLabel(new Rectangle(loc.X + 20, loc.Y, _colWidth[7], 17));
-                _offLbls[i].Location = loc;
+                _offLbls[i].Location = new Point(loc.X + 20, loc.Y);
                 _offLbls[i].TextFont = lblFont;
                 _offLbls[i].TextColor = Color.Black;
                 _offLbls[i].TextAlign = SSMBaseLabel.Alignment.MiddleLeft;
