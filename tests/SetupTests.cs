@@ -330,6 +330,15 @@ namespace Tests
 				ChannelDlg channelDlg = Get<ChannelDlg>(form, "_channelDlg");
 				Assert.NotNull(channelDlg);
 				Get<ComboBox>(channelDlg, "_channelTypeList").SelectedItem = "Pulse";
+				// C16 from 30 to 35 mph, then C1 (at most 10 mph) picked in the channel list and C16 again: C1 keeps its speeds
+				Get<ComboBox>(channelDlg, "_channelMaxList").SelectedIndex = 7;
+				Get<ComboBox>(channelDlg, "_channelMinList").SelectedIndex = 7;
+				Channel first = Get<Channel[]>(form, "_channelCfg")[0];
+				first.MaxSpeed = 10;
+				Get<ComboBox>(channelDlg, "_channelList").SelectedIndex = 0;
+				Get<ComboBox>(channelDlg, "_channelList").SelectedIndex = 15;
+				Assert.Equal(10, first.MaxSpeed);
+				Assert.DoesNotContain("Max speed must be greater than min speed.", messages);
 				Timer edit = OnModalPopup(delegate(PopupForm popup)
 				{
 					ChannelOutputSettingsDlg dlg = (ChannelOutputSettingsDlg)popup._control;

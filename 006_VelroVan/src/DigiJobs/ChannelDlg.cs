@@ -643,7 +643,7 @@ namespace VelroVan {
 							if (currentZone == _zonePressed) {
 								_channel.MappedZones [k] = !_channel.MappedZones [k];
 								if (ChannelChanged != null) {
-									ChannelChanged (this, k);
+									ChannelChanged (this, _channel.ID);
 								}
 
 								break;
@@ -671,6 +671,8 @@ namespace VelroVan {
 			_channelList.SelectedIndex = channel.ID;
 
 			// Set the speed selections based on what we read from the controller.
+			_channelMaxList.SelectedIndexChanged -= new EventHandler(ChannelMaxSelectedIndexChanged);
+			_channelMinList.SelectedIndexChanged -= new EventHandler(ChannelMinSelectedIndexChanged);
 			if (channel.MaxSpeed == -1f) {
 				_channelMaxList.SelectedIndex = 0;
 			} else {
@@ -681,6 +683,10 @@ namespace VelroVan {
 			} else {
 				_channelMinList.SelectedIndex = ((int)channel.MinSpeed - _minMinSpeed) / _speedStep + 1;
 			}
+			_prevMinSelectedIndex = _channelMinList.SelectedIndex;
+			_prevMaxSelectedIndex = _channelMaxList.SelectedIndex;
+			_channelMaxList.SelectedIndexChanged += new EventHandler(ChannelMaxSelectedIndexChanged);
+			_channelMinList.SelectedIndexChanged += new EventHandler(ChannelMinSelectedIndexChanged);
 
 			// Set the channel type based on what we read from the controller.
 			switch (channel.State) {
