@@ -628,7 +628,12 @@ namespace VelroVan
 			for(int i = 0; i < _laneList.Count; i++)
 			{
 				Lane myLane = (Lane)_laneList[i];
-				if(myLane.NodeCount < 2) break;
+				if(myLane.NodeCount < 2)
+				{
+					intercepts.Add(double.MaxValue);
+					lanesX.Add(double.MaxValue);
+					continue;
+				}
 
 				Node startNode = myLane.Nodes[0];
 				Node stopNode = myLane.Nodes[1];
@@ -785,7 +790,7 @@ namespace VelroVan
 					}
 					for(int i = 0; i < _laneList.Count; i++)
 					{
-						rlt = SSXDriver.CurrentSensor.SetLane(((Lane)_laneList[i]));
+						rlt = SSXDriver.CurrentSensor.SetLane(((Lane)_laneList[i])) && rlt;
 					}
 					if (rlt == true)
 					{
