@@ -179,6 +179,28 @@ namespace VelroVan
 			set 
 			{
 				SetupEnabledZones(value);
+				int zoneBmpHeight = BaseGlobals.MultiAdjust(_mapRowHeight * _zoneNames.Count + _chanNumberRowHeight + _chanTypeRowHeight, true);
+				if (zoneBmpHeight > _ledMapBmp.Height)
+				{
+					_ledMapBmp = new Bitmap(_ledMapBmp.Width, zoneBmpHeight);
+					_zoneLabelBmp = new Bitmap(_zoneLabelBmp.Width, zoneBmpHeight);
+				}
+				_zoneLabels = new SSMBaseLabel[_zoneNames.Count];
+				for (int i = 0; i < _zoneNames.Count ; i++)
+				{
+					_zoneLabels[i] = new SSMBaseLabel(
+						new Rectangle(0, _chanTypeRowHeight + i * _mapRowHeight,
+						_zoneLabelColWidth + 1, _mapRowHeight + 1));
+					_zoneLabels[i].TextFont = _font;
+					_zoneLabels[i].TextColor = Color.Black;
+					_zoneLabels[i].BackColor = _backColor;
+					_zoneLabels[i].TextAlign = SSMBaseLabel.Alignment.MiddleCenter;
+					string pre = "";
+					if ((int)_zoneNames[i] < 10) pre = SSMMatrixStrings.STR("Z");
+					_zoneLabels[i].Text = pre + _zoneNames[i];
+					_zoneLabels[i].ShowRect = true;
+					_zoneLabels[i].RectColor = Color.Gray;
+				}
 				Invalidate();
 				this.Refresh();
 			}
