@@ -554,6 +554,19 @@ namespace VelroVan
             {
                 if ((_bumperRect[_bumperPressed].Contains(e.X, e.Y)) && (MoveNode != null))
                 {
+                    int dx = 0;
+                    int dy = 0;
+                    switch (_bumperPressed)
+                    {
+                        case 0: dy = -1; break;
+                        case 1: dy = 1; break;
+                        case 2: dx = -1; break;
+                        case 3: dx = 1; break;
+                    }
+                    FPoint[] pts = _zone.Polygon;
+                    pts[_nodeID].X += dx;
+                    pts[_nodeID].Y += dy;
+                    _zone.Polygon = pts;
                     MoveNode.Invoke(this, _zone.ID, _nodeID);
                 }
                 int index = _bumperPressed;
