@@ -779,7 +779,7 @@ namespace VelroVan
 																										_elapsedTime = "00:00:00";
 																										Invalidate (BaseGlobals.MultiAdjust (_elapsedTimeRect, true, true, true));
 																										_fetchTrackers.StartLogging = false;
-																										_logger.Dispose ();
+																										if (_logger != null) _logger.Dispose ();
 																										if (_logger != null)
 																															{_logger = null;}
 
@@ -814,7 +814,7 @@ namespace VelroVan
 																					_elapsedTime = "00:00:00";
 																					Invalidate (BaseGlobals.MultiAdjust (_elapsedTimeRect, true, true, true));
 																					_fetchTrackers.StartLogging = false;
-																					_logger.Dispose ();
+																					if (_logger != null) _logger.Dispose ();
 																					if (_logger != null)
 																										{_logger = null;}
 
@@ -1040,6 +1040,10 @@ namespace VelroVan
 
 							private void LogTimerTick (object stateinfo)
 							{
+											if (InvokeRequired) {
+																BeginInvoke (new TimerCallback (LogTimerTick), new object[]{stateinfo});
+																return;
+											}
 											if (_loggingError) {
 																_timer.Change (Timeout.Infinite, Timeout.Infinite);
 																_loggingSwitch.SwitchState = false;
@@ -1047,7 +1051,7 @@ namespace VelroVan
 																_loggingError = false;
 											} else {
 																_span = _span.Add (new TimeSpan (0, 0, 0, 1));
-																_elapsedTime = String.Format ("{0:00}:{1:00}:{2:00}", _span.TotalHours, _span.Minutes, _span.Seconds);
+																_elapsedTime = String.Format ("{0:00}:{1:00}:{2:00}", (int)_span.TotalHours, _span.Minutes, _span.Seconds);
 																Invalidate (BaseGlobals.MultiAdjust (_elapsedTimeRect, true, true, true));
 											}
 							}
