@@ -413,6 +413,8 @@ namespace VelroVan
 			g.Dispose();
 			g2.Dispose();
 			g3.Dispose();
+			bm.Dispose();
+			bm2.Dispose();
 		}
 
 		public void ZoomPoint(Point pt, bool zoom)
