@@ -1135,7 +1135,9 @@ namespace VelroVan
 					}
 				}
 
-				if( SaveCurrentSettings() )
+				bool saved = SaveCurrentSettings();
+				SSXDriver.SuspendHeartbeat = false;
+				if( saved )
 				{
 					_closeMe = true;
 					Close();
@@ -1233,9 +1235,9 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						UserStringsSetMsg downMsg = new UserStringsSetMsg();
-						_sensor.Settings.Description = downMsg.Description = _descriptionBox.Text;
-						_sensor.Settings.Location = downMsg.Location = _locationBox.Text;
-						_sensor.Settings.Approach = downMsg.ApproachName = _approachBox.Text;
+						downMsg.Description = _descriptionBox.Text;
+						downMsg.Location = _locationBox.Text;
+						downMsg.ApproachName = _approachBox.Text;
 						downMsg.Communicate();
 
 						Cursor.Current = Cursors.Default;
@@ -1252,6 +1254,9 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.Description = _descriptionBox.Text;
+							_sensor.Settings.Location = _locationBox.Text;
+							_sensor.Settings.Approach = _approachBox.Text;
 							TelreRio.ConnectMenuPanel.UpdateDeviceView( _sensor.Settings.Location, _sensor.Settings.Approach );
 							accepted = true;
 							setDesc = false;
@@ -1270,7 +1275,7 @@ namespace VelroVan
 
 					Cursor.Current = Cursors.WaitCursor;
 					RadarChannelSetMsg downMsg = new RadarChannelSetMsg();
-					_sensor.Settings.RFChannel = downMsg.Channel = _rfChannelCombo.SelectedIndex;
+					downMsg.Channel = _rfChannelCombo.SelectedIndex;
                     downMsg.AddedTimeout += 400;
 					downMsg.Communicate();
 
@@ -1288,6 +1293,7 @@ namespace VelroVan
 					}
 					else
 					{
+						_sensor.Settings.RFChannel = downMsg.Channel;
 						accepted = true;
 						setDesc = false;
 						// need to stop push to restart push
@@ -1316,7 +1322,7 @@ namespace VelroVan
 					Refresh();
 					Cursor.Current = Cursors.WaitCursor;
 					DataSourceSetMsg downMsg = new DataSourceSetMsg();
-					_sensor.Settings.Source = downMsg.Source = SelectedDataSource;
+					downMsg.Source = SelectedDataSource;
 					downMsg.Communicate();
 					Cursor.Current = Cursors.Default;
 
@@ -1332,6 +1338,7 @@ namespace VelroVan
 					}
 					else
 					{
+						_sensor.Settings.Source = downMsg.Source;
 						accepted = true;
 						setDesc = false;
 						// need to stop push to restart push
@@ -1402,7 +1409,7 @@ namespace VelroVan
 
 					Cursor.Current = Cursors.WaitCursor;
 					SensorHeightSetMsg downMsg = new SensorHeightSetMsg( SSXDriver.CurrentSensor.DspVersion );
-					_sensor.Settings.Height = downMsg.SensorHeight = value;
+					downMsg.SensorHeight = value;
                     downMsg.AddedTimeout += 400;
 					downMsg.Communicate();
 					Cursor.Current = Cursors.Default;
@@ -1419,6 +1426,7 @@ namespace VelroVan
 					}
 					else
 					{
+						_sensor.Settings.Height = value;
 						accepted = true;
 						setDesc = false;
 						// need to stop push to restart push
@@ -1495,7 +1503,7 @@ namespace VelroVan
 
 					Cursor.Current = Cursors.WaitCursor;
 					MeasurementUnitsSetMsg unitsMsg = new MeasurementUnitsSetMsg();
-                    _sensor.Settings.Units = unitsMsg.Units = (MeasurementUnits)_unitsCombo.SelectedIndex;
+                    unitsMsg.Units = (MeasurementUnits)_unitsCombo.SelectedIndex;
 					unitsMsg.Communicate();
 
 					Cursor.Current = Cursors.Default;
@@ -1512,6 +1520,7 @@ namespace VelroVan
 					}
 					else
 					{
+						_sensor.Settings.Units = unitsMsg.Units;
 						accepted = true;
 						setUnits = false;
 					}
@@ -1565,7 +1574,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						SnowAlgorithmSetMsg downMsg = new SnowAlgorithmSetMsg();
-						_sensor.Settings.SnowAlgorithms = downMsg.SnowAlgorithm = 
+						downMsg.SnowAlgorithm = 
 							_snowAlgorithmCB.Checked;
 						downMsg.Communicate();
 
@@ -1583,6 +1592,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.SnowAlgorithms = downMsg.SnowAlgorithm;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1602,7 +1612,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						BlindSensorSetMsg downMsg = new BlindSensorSetMsg();
-						_sensor.Settings.BlindSensor = downMsg.BlindSensor = 
+						downMsg.BlindSensor = 
 							_blindSensorCB.Checked;
 						downMsg.Communicate();
 
@@ -1620,6 +1630,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.BlindSensor = downMsg.BlindSensor;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1640,7 +1651,7 @@ namespace VelroVan
 						Cursor.Current = Cursors.WaitCursor;
 						BlindSensorSetMsg downMsg = new BlindSensorSetMsg();
 						downMsg.PossiblyBlindMsg = (byte)PossiblyBlindVals.setPossiblyBlindFailsafe;
-						_sensor.Settings.PossiblyBlindCheck = downMsg.BlindSensor = 
+						downMsg.BlindSensor = 
 							_possiblyBlindCB.Checked;
 						downMsg.Communicate();
 
@@ -1658,6 +1669,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.PossiblyBlindCheck = downMsg.BlindSensor;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1677,7 +1689,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						QueueFormingSetMsg downMsg = new QueueFormingSetMsg();
-						_sensor.Settings.QueueForming = downMsg.QueueForming = 
+						downMsg.QueueForming = 
 							_queueFormingCB.Checked;
 						downMsg.Communicate();
 
@@ -1695,6 +1707,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.QueueForming = downMsg.QueueForming;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1714,7 +1727,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						AdaptiveFilterSetMsg downMsg = new AdaptiveFilterSetMsg();
-						_sensor.Settings.AdaptiveFilter = downMsg.AdaptiveFilter = 
+						downMsg.AdaptiveFilter = 
 							_noiseSuppressionCheckBox.Checked;
 						downMsg.Communicate();
 
@@ -1732,6 +1745,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.AdaptiveFilter = downMsg.AdaptiveFilter;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1751,7 +1765,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						TrackHoldTimeSetMsg downMsg = new TrackHoldTimeSetMsg();
-						_sensor.Settings.TrackHoldTime = downMsg.TrackHoldTime = 
+						downMsg.TrackHoldTime = 
 							_trackHoldTime.FieldValues[0];
 						downMsg.Communicate();
 
@@ -1769,6 +1783,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.TrackHoldTime = downMsg.TrackHoldTime;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1784,7 +1799,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						NewTrackStopBarSetMsg downMsg = new NewTrackStopBarSetMsg();
-						_sensor.Settings.NewTrackStopBar = downMsg.NewTrackStopBar = 
+						downMsg.NewTrackStopBar = 
 							_stopBarNewTrack.Checked;
 						downMsg.Communicate();
 
@@ -1802,6 +1817,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.NewTrackStopBar = downMsg.NewTrackStopBar;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1817,7 +1833,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						ChannelInactiveSetMsg downMsg = new ChannelInactiveSetMsg();
-						_sensor.Settings.ChannelInactiveFailsafe = downMsg.ChannelInactive = 
+						downMsg.ChannelInactive = 
 							_channelInactiveCheckBox.Checked;
 						downMsg.Communicate();
 
@@ -1835,6 +1851,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.ChannelInactiveFailsafe = downMsg.ChannelInactive;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1850,9 +1867,9 @@ namespace VelroVan
 						Cursor.Current = Cursors.WaitCursor;
 						ChannelInactiveSetMsg downMsg = new ChannelInactiveSetMsg();
 						ChannelInactiveSettings cinact = new ChannelInactiveSettings();
-						_sensor.Settings.ChannelInactiveTime = cinact.InactiveTime = _channelInactiveTime.FieldValues[0];
-						_sensor.Settings.MinDetectionInactiveTime = cinact.MinDetectionTime = _minDetectionTimeChannelInactive.FieldFloatValues[0];
-						_sensor.Settings.ChannelInactiveFailsafe = downMsg.ChannelInactive = _channelInactiveCheckBox.Checked;
+						cinact.InactiveTime = _channelInactiveTime.FieldValues[0];
+						cinact.MinDetectionTime = _minDetectionTimeChannelInactive.FieldFloatValues[0];
+						downMsg.ChannelInactive = _channelInactiveCheckBox.Checked;
 						downMsg.Settings = cinact;
 						downMsg.Communicate();
 
@@ -1870,6 +1887,9 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.ChannelInactiveTime = cinact.InactiveTime;
+							_sensor.Settings.MinDetectionInactiveTime = cinact.MinDetectionTime;
+							_sensor.Settings.ChannelInactiveFailsafe = downMsg.ChannelInactive;
 							accepted = true;
 							setDesc = false;
 						}
@@ -1886,7 +1906,7 @@ namespace VelroVan
 
 						Cursor.Current = Cursors.WaitCursor;
 						DiagnosticPushSetMsg downMsg = new DiagnosticPushSetMsg();
-						_sensor.Settings.DiagnosticPush = downMsg.DiagnosticPush = port;
+						downMsg.DiagnosticPush = port;
 						downMsg.Communicate();
 
 						Cursor.Current = Cursors.Default;
@@ -1903,6 +1923,7 @@ namespace VelroVan
 						}
 						else
 						{
+							_sensor.Settings.DiagnosticPush = downMsg.DiagnosticPush;
 							accepted = true;
 							setDesc = false;
 						}
