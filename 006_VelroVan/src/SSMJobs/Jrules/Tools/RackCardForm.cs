@@ -1058,6 +1058,7 @@ namespace VelroVan
             SearchBtnClick(null, null);            
             while (_searchThreadKilled == false)
             {
+               Application.DoEvents();
                Thread.Sleep(300);
             }
          }
