@@ -276,15 +276,18 @@ namespace VelroVan
 						{
 							case Channel.ChannelState.Permissive:
 							case Channel.ChannelState.PedOnly_Locked:
+								_listView.Columns[1]._strings[j] = SSMMatrixStrings.STR("C");
 								_listView.Columns[4]._strings[j] = "--";
 								_listView.Columns[5]._strings[j] = "--";
 								break;
 							case Channel.ChannelState.Pulsed:
 							case Channel.ChannelState.Pulsed_Interupt:
+								_listView.Columns[1]._strings[j] = SSMMatrixStrings.STR("P");
 								_listView.Columns[4]._strings[j] = _channels[i].Delay.ToString("0.0");
 								_listView.Columns[5]._strings[j] = "--";
 								break;
 							default:
+								_listView.Columns[1]._strings[j] = (_channels[i].State == Channel.ChannelState.Nonpermissive || _channels[i].State == Channel.ChannelState.PedOnly_Unlocked) ? SSMMatrixStrings.STR("N") : "?";
 								_listView.Columns[4]._strings[j] = _channels[i].Delay.ToString("0.0");
 								_listView.Columns[5]._strings[j] = _channels[i].Extend.ToString("0.0");
 								break;
