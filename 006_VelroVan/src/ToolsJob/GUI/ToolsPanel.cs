@@ -149,7 +149,7 @@ namespace VelroVan
 				_connectionStatus = value;
 				if(_connectionStatus == CommStatus.Connected)
 				{
-					for(int count = 0; count < 4; count++)
+					for(int count = 0; count < 5; count++)
 					{
 						if(Images != null && Images.Count > count)
 						{
@@ -157,6 +157,10 @@ namespace VelroVan
 							if(ipi.Name.Contains("Portal"))
 							{
 								ipi.State = ItemState.MouseUp;
+								if(TelreRio.CommunicationType == CommType.NETWORK && ipi.Name == "Portal10")//All-Call
+								{
+									ipi.State = ItemState.Disabled;
+								}
 								Images[count] = ipi;
 							}
 						}
