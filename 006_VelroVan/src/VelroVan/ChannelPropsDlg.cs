@@ -214,6 +214,74 @@ namespace VelroVan
 			{
 				_channel = value;
 				this.Title = "Channel " + (_channel.ID + 1);
+
+				switch (_channel.State)
+				{
+					case Channel.ChannelState.NC_FREE: case Channel.ChannelState.NC_LOCKED:
+						_channelTypeDataLbl.Text = SSMMatrixStrings.STR("Normal");
+						break;
+					case Channel.ChannelState.COUNT: case Channel.ChannelState.COUNT_XTENDED:
+						_channelTypeDataLbl.Text = SSMMatrixStrings.STR("Counting");
+						break;
+					case Channel.ChannelState.NC_PULSE: case Channel.ChannelState.NC_XTENDED:
+						_channelTypeDataLbl.Text = SSMMatrixStrings.STR("Pulse");
+						break;
+					default:
+						_channelTypeDataLbl.Text = "";
+						break;
+				}
+
+				switch(_channel.State)
+				{
+					case Channel.ChannelState.COUNT:
+					case Channel.ChannelState.COUNT_XTENDED:
+						_delayDataLbl.Text = "--";
+						break;
+					default:
+						_delayDataLbl.Text = _channel.Delay.ToString("0.0") + " seconds";
+						break;
+				}
+
+				switch(_channel.State)
+				{
+					case Channel.ChannelState.COUNT:
+					case Channel.ChannelState.COUNT_XTENDED:
+					case Channel.ChannelState.NC_PULSE:
+					case Channel.ChannelState.NC_XTENDED:
+						_extendDataLbl.Text = "--";
+						break;
+					default:
+						_extendDataLbl.Text = _channel.Extend.ToString("0.0") + " seconds";
+						break;
+				}
+
+				if(_channel.DetectorInput == 0)
+					_diDataLbl.Text = "--";
+				else
+					_diDataLbl.Text = _channel.DetectorInput.ToString();
+
+				if(_channel.Phase == 0)
+					_phaseDataLbl.Text = "--";
+				else
+					_phaseDataLbl.Text = _channel.Phase.ToString();
+
+				string logicString = SSMMatrixStrings.STR("OR");
+				if (_channel.Logic == 1)
+					logicString = SSMMatrixStrings.STR("AND");
+				_logicLbl.Text = SSMMatrixStrings.STR("Logic Applied") + ": " + logicString;
+
+				string zonesString = "";
+				for(int i = 0; i < _channel.MappedZones.Length; i++)
+				{
+					if(_channel.MappedZones[i])
+						zonesString += "Z" + (i + 1) + ", ";
+				}
+				if(zonesString == "")
+					zonesString = "None";
+				else if(zonesString.EndsWith(", "))
+					zonesString = zonesString.Substring(0, zonesString.Length - 2);
+				_zonesDataLbl.Text = zonesString;
+
 				Invalidate();
 			}
 		}
