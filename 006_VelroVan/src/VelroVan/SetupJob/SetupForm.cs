@@ -292,7 +292,7 @@ namespace VelroVan
             if (ThresholdThreadIsAlive)
             {
                 CancelThresholdThread();
-                try { _thresholdsThread.Join(); }
+                try { while (!_thresholdsThread.Join(50)) { Application.DoEvents(); } }
                 catch { }
             }
 
