@@ -197,7 +197,7 @@ namespace VelroVan
         private bool TemplateChanged()
         {
             if (_originalDefaultCheck == _defaultCheckBox.Checked &&
-                _orignalTitle == _filenameItem.Text &&
+                (_orignalTitle == _titleDlg.Text || _zoneInfoList.Count == 0) &&
                 _origianlInfoList.Count == _zoneInfoList.Count)
             {
                 foreach (ZoneInfoUC newInfoUC in _zoneInfoList)
