@@ -798,7 +798,7 @@ namespace VelroVan
 									lane, zoneInfo.DistFromStop, zoneInfo.ZoneLength);
 
 								// we don't want to count or presence detect outside the beam
-								bool ok = true;
+								bool ok = (zone.Count >= 4);
 								foreach (FPoint pt in zone)
 									if (!this.IsPointInBeamSensorCoordinates(pt))
 									{ ok = false; break; }
