@@ -41,9 +41,8 @@ namespace SSMXProtocol
                 if(filename != "")
                 {
                    _fileStream = new FileStream(filename, FileMode.Create);
+                   _textWriter = new StreamWriter(_fileStream, Encoding.ASCII);
                 }
-
-                _textWriter = new StreamWriter(_fileStream, Encoding.ASCII);
 
                 _numFrames = 0;
                 _numStateFrames = 0;
@@ -52,9 +51,9 @@ namespace SSMXProtocol
 
                 _stateStream = new System.IO.MemoryStream(80000);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw new Exception(ex.Message);
+                throw;
             }
         }
 
@@ -336,9 +335,9 @@ namespace SSMXProtocol
                     numBytes++;
                     _fileWriter.Write((byte)c.Phase);
                     numBytes++;
-                    _fileWriter.Write((byte)((int)c.Delay * convertExtendDelay));
+                    _fileWriter.Write((byte)Math.Round(c.Delay * convertExtendDelay));
                     numBytes++;
-                    _fileWriter.Write((byte)((int)c.Extend * convertExtendDelay));
+                    _fileWriter.Write((byte)Math.Round(c.Extend * convertExtendDelay));
                     numBytes++;
                     _fileWriter.Write((byte)c.State);
                     numBytes++;
