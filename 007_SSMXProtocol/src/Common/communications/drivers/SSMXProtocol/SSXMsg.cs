@@ -520,8 +520,8 @@ namespace SSMXProtocol
                 length = buffer.Length - bufferOffset;
             for (int i = bufferOffset; i < bufferOffset + length; i++)
             {
-                if ((i + stringOffset) < val.Length)
-                    buffer[i] = (byte)val[i + stringOffset];
+                if ((i - bufferOffset + stringOffset) < val.Length)
+                    buffer[i] = (byte)val[i - bufferOffset + stringOffset];
                 else
                     buffer[i] = 0;
             }
@@ -568,7 +568,7 @@ namespace SSMXProtocol
 
             if ((buffer[bufferOffset] & 0x80) != 0)// check for negative number , 2's complement
             {
-                val |= -65536;
+                val |= (int)(-1L << (length * 8));
             }
             return ((float)val / 64);
         }
