@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace SSMXProtocol
 {
     /// <summary>
@@ -27,6 +29,11 @@ namespace SSMXProtocol
             {
                 // return 1 (true) if the packet data is 1 (new FPAA).
                 // otherwise, return false.
+                if ( this.ResponsePacket == null || this.ResponsePacket.Payload == null ||
+                     this.ResponsePacket.Payload.Data == null || !this.ResponsePacket.Payload.Data.Any() )
+                {
+                    return false;
+                }
                 return ( this.ResponsePacket.Payload.Data[0] == 1 );
             }
         }
