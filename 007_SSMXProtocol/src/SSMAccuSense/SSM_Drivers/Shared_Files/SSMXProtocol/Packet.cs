@@ -145,10 +145,8 @@ namespace SSMXProtocol {
 					int i = 0;
 					if (_header == null)
 						_header = new Header(Proto);
-					while (i < value.Length) {
-						if (i < _header.Length) {
-							_header.Buffer[i] = value[i];
-						}
+					while (i < value.Length && i < _header.Length) {
+						_header.Buffer[i] = value[i];
 						i++;
 					}
 					if (value.Length > _header.Length) {
@@ -159,11 +157,11 @@ namespace SSMXProtocol {
 					}
 					int j = 0;
 					if (value.Length > _header.Length + 1) {
-						for (i = _header.Length + 1; i < value.Length && i < _header.Length + _payload.HeaderLength; i++) {
-							if (i < _header.Length) {
-								_payload.Header[j++] = value[i];
-							}
+						byte[] payloadHeader = _payload.Header;
+						for (i = _header.Length + 1; i < value.Length && i < _header.Length + 1 + _payload.HeaderLength; i++) {
+							payloadHeader[j++] = value[i];
 						}
+						_payload.Header = payloadHeader;
 					}
 					if (value.Length > _header.Length + 1 + _payload.HeaderLength + 1) {
 						j = 0;
