@@ -243,7 +243,7 @@ namespace SSMXProtocol {
 			else {
 				j = index - _headerLen;
 				if (_data == null || _data.Length <= j) {
-					_data = new byte[j + 1];
+					Array.Resize(ref _data, j + 1);
 				}
 				_data[j] = value;
 			}
@@ -259,6 +259,8 @@ namespace SSMXProtocol {
 			if (_buffer != null) {
 				int bufSz = _buffer.Length;
 				if (bufSz >= _headerLen) {
+					if (_header == null || _header.Length < _headerLen)
+						_header = new byte[_headerLen];
 					for (int i=0; i < _headerLen; i++)
 						_header[i] = _buffer[i];
 					_data = null;
