@@ -55,7 +55,7 @@ namespace SSMXProtocol
         {
             get
             {
-                if (this.TestState == SelfTestState.notApplicable || this.ResponsePacket.Payload.Data.Length < 2)
+                if (this.TestState == SelfTestState.notApplicable || this.TestState == SelfTestState.unknown || this.ResponsePacket.Payload.Data.Length < 2)
                     return false;
                 if (this.ResponsePacket.Payload.Data[1] == 0)
                     return true;
