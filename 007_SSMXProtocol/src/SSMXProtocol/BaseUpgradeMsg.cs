@@ -312,7 +312,7 @@ namespace SSMXProtocol
 
                     if (numPackets == 1)
                     {
-                        RequestPacket.Payload.MsgSubID = (int)UploadSubIds.startAndOnlyUncompressedPacket;
+                        RequestPacket.Payload.MsgSubID = (byte)(useCompressedFile ? UploadSubIds.startAndOnlyCompressedPacket : UploadSubIds.startAndOnlyUncompressedPacket);
                         AddedTimeout = 2000;
                         msgBytes = new byte[_dataArr.Length];
                         _dataArr.CopyTo(msgBytes, 0);
