@@ -362,6 +362,8 @@ namespace SSMXProtocol
                     if (_firstTime && StartLogging && Logger != null)
                     {
                         SSXDriver.SuspendHeartbeat = true;
+                        try
+                        {
                         _firstTime = false; // only do this once
                         int totalSteps = 0;
                         int currentStep = 0;
@@ -540,7 +542,11 @@ namespace SSMXProtocol
                             ThrowIfCancelRequest();
                             StateProgress((int)(((double)currentStep / (double)totalSteps) * 100.0));
                         }
-                        SSXDriver.SuspendHeartbeat = false;
+                        }
+                        finally
+                        {
+                            SSXDriver.SuspendHeartbeat = false;
+                        }
                     }
                     // regular delay in between message grabs
                     int delay = _interval;
