@@ -213,6 +213,10 @@ namespace SSMXProtocol
                                 }
                                 _msg.Mode = SSXMsg.MsgMode.normal;
                             }
+                            else if (!_multiPart) {
+                                if (_msgResult)
+                                    _dataList.Add(_msg.ResponsePacket);
+                            }
                             else {
                                 _msgResult = false;
                             }
