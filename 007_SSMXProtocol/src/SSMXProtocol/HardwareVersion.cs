@@ -83,11 +83,13 @@ namespace SSMXProtocol
 
         public static bool operator !=(VersionInfoStruct version1, VersionInfoStruct version2)
         {
+            if (ReferenceEquals(version1, null)) return !ReferenceEquals(version2, null);
             return version1.CompareTo(version2) != 0;
         }
 
         public static bool operator ==(VersionInfoStruct version1, VersionInfoStruct version2)
         {
+            if (ReferenceEquals(version1, null)) return ReferenceEquals(version2, null);
             return version1.CompareTo(version2) == 0;
         }
 
@@ -192,11 +194,13 @@ namespace SSMXProtocol
 
         public static bool operator ==(SensorVersion version1, SensorVersion version2)
         {
+            if (ReferenceEquals(version1, null)) return ReferenceEquals(version2, null);
             return version1.CompareTo(version2) == 0;
         }
 
         public static bool operator !=(SensorVersion version1, SensorVersion version2)
         {
+            if (ReferenceEquals(version1, null)) return !ReferenceEquals(version2, null);
             return version1.CompareTo(version2) != 0;
         }        
     }
