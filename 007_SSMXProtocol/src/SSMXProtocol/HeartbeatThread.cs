@@ -146,6 +146,10 @@ namespace SSMXProtocol
                                                     StatusUpdate(false);
                                                 }
                                             }
+                                            else
+                                            {
+                                                StatusUpdate(false);
+                                            }
                                         }
                                     }
                                 }
@@ -162,13 +166,16 @@ namespace SSMXProtocol
                                 {
                                     if (!_stopPushOnly)
                                     {
-                                        if (slowRequest.Communicate())
+                                        lock (SSXDriver._commLock)
                                         {
-                                            StatusUpdate(true);
-                                        }
-                                        else
-                                        {
-                                            StatusUpdate(false);
+                                            if (slowRequest.Communicate())
+                                            {
+                                                StatusUpdate(true);
+                                            }
+                                            else
+                                            {
+                                                StatusUpdate(false);
+                                            }
                                         }
                                     }
                                 }
@@ -234,7 +241,15 @@ namespace SSMXProtocol
                     {
                         if (duration > 0)
                         {
-                            CheckPause();
+                            Monitor.Exit(SSXDriver._commLock);
+                            try
+                            {
+                                CheckPause();
+                            }
+                            finally
+                            {
+                                Monitor.Enter(SSXDriver._commLock);
+                            }
                             ThrowIfCancelRequest();
                         }
 
