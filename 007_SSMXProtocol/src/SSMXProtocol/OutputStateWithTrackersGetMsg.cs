@@ -170,7 +170,7 @@ namespace SSMXProtocol
 				if (centerPointBytes+numBytes > 244)
 				{
 					bufferSize++;
-					centerPointBytes = 0;
+					centerPointBytes = numBytes;
 				}
 				else
 				{
@@ -205,9 +205,9 @@ namespace SSMXProtocol
 				if (centerPointBytes + numBytes > 244)
 				{
 					numBuffersNeeded++;
-					centerPointBytes = 0;
 					if (bufferSize == 0) bufferSize = centerPointBytes;
-					if (numTrackers == 0) numTrackers = i + 1;
+					centerPointBytes = numBytes;
+					if (numTrackers == 0) numTrackers = i;
 				}
 				else
 				{
