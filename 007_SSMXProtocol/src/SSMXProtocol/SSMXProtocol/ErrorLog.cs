@@ -115,6 +115,11 @@ namespace SSMXProtocol
                         _entryArr[start] = tempArr[start];
                     }
                 }
+                else
+                {
+                    _entryArr = new ErrorLogEntry[value];
+                    _maxSz = value;
+                }
             }
         }
 
