@@ -532,7 +532,6 @@ namespace SSMXProtocol
 								if (intersections.Count > 1)
 								{
 									index1 = index2;
-									intersections.Insert(0, intersections[1]);
 								}
 							}
 							while (numBetween > 0)
@@ -603,6 +602,7 @@ namespace SSMXProtocol
 									_autoLaneCfg.RemoveAt(index);
 								}
 								index = -1;
+								break;
 							}
 						}
 					}
@@ -2505,7 +2505,7 @@ namespace SSMXProtocol
                 msg.RequestPacket.Payload.Data = new byte[1];
                 if (this.VirtualSensor != null)
                 {
-                    msg.UseConstrainedTrackers = this.VirtualSensor.Settings.BlindSensor;
+                    msg.UseConstrainedTrackers = this.VirtualSensor.Settings.UseConstrainedTracks;
                 }
                 else
                 {
@@ -2519,7 +2519,7 @@ namespace SSMXProtocol
                 getMsg.ResponsePacket = request;
                 if (this.VirtualSensor != null)
                 {
-                    this.VirtualSensor.Settings.BlindSensor = getMsg.UseConstrainedTrackers;
+                    this.VirtualSensor.Settings.UseConstrainedTracks = getMsg.UseConstrainedTrackers;
                 }
                 UseConstrainedTrackersSetMsg msg = new UseConstrainedTrackersSetMsg();
                 msg.RequestPacket = request;
