@@ -668,6 +668,7 @@ namespace SSMXProtocol
                                 buffer2.CopyTo(buffer, 2);
                                 break;
                             }
+                            _commErrors.LastError = 0x236;
                         }
                         else
                         {
@@ -845,6 +846,7 @@ namespace SSMXProtocol
         public static void ClearSensors()
         {
             _sensorList.Clear();
+            _sensorIndex = 0;
         }
 
         public static void StartHeartBeat()
