@@ -149,9 +149,9 @@ namespace SSMXProtocol
 				if (centerPointBytes + numBytes > 244)
 				{
 					numBuffersNeeded++;
-					centerPointBytes = 0;
 					if (bufferSize == 0) bufferSize = centerPointBytes;
-					if (numTrackers == 0) numTrackers = i + 1;
+					centerPointBytes = numBytes;
+					if (numTrackers == 0) numTrackers = i;
 				}
 				else
 				{
