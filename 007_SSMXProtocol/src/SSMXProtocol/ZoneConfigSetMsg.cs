@@ -44,11 +44,11 @@ namespace SSMXProtocol
 
                 if (RequestPacket.Payload.Data[0] != 0)
                 {
-                    ReturnVal.State = (Zone.ZoneState)(ResponsePacket.Payload.Data[offset++]);
+                    ReturnVal.State = (Zone.ZoneState)(RequestPacket.Payload.Data[offset++]);
                     if (_supportsExtendDelay)
                     {
-                        ReturnVal.Extend = ResponsePacket.Payload.Data[offset++] / 10f;
-                        ReturnVal.Delay = ResponsePacket.Payload.Data[offset++] / 10f;
+                        ReturnVal.Extend = RequestPacket.Payload.Data[offset++] / 10f;
+                        ReturnVal.Delay = RequestPacket.Payload.Data[offset++] / 10f;
                     }
 
                     FPoint[] NewPoints = new FPoint[4];
