@@ -133,7 +133,7 @@ namespace SSMXProtocol
         {
             get
             {
-                return (new Polygon(_polygon)).Top;
+                return (new Polygon(_polygon)).Bottom;
             }
         }
         /// <summary>
