@@ -16,7 +16,7 @@ namespace SSMXProtocol
 
         public byte[] Output
         {
-            get { return new byte[2] { RequestPacket.Payload.Data[2], RequestPacket.Payload.Data[1] };}
+            get { return new byte[2] { RequestPacket.Payload.Data[1], RequestPacket.Payload.Data[2] };}
             set 
             { 
                 RequestPacket.Payload.Data[1] = value[0];
