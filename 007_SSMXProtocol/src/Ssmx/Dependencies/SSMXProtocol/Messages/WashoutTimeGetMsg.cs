@@ -43,7 +43,7 @@ namespace SSMXProtocol
             {
                 if (ResponsePacket.Payload == null || ResponsePacket.Payload.Data == null || ResponsePacket.Payload.Data.Length < 1)
                     return 0;
-                if (_supports2ByteWashout)
+                if (_supports2ByteWashout && ResponsePacket.Payload.Data.Length > 1)
                     return (ResponsePacket.Payload.Data[0] << 8) + ResponsePacket.Payload.Data[1];
                 else
                     return ResponsePacket.Payload.Data[0];
