@@ -54,7 +54,7 @@ namespace SSMXProtocol
                 if (ResponsePacket.Payload.Data[0] != 0)
                 {
                     z.State = (Zone.ZoneState)ResponsePacket.Payload.Data[offset++];
-                    if (_supportsExtendDelay)
+                    if (_supportsExtendDelay && ResponsePacket.Payload.Data.Length == 27)
                     {
                         z.Extend = (float)ResponsePacket.Payload.Data[offset++]/10;
                         z.Delay = (float)ResponsePacket.Payload.Data[offset++]/10;
