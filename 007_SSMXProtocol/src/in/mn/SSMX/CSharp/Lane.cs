@@ -180,11 +180,9 @@ namespace SSMXProtocol
 				for (int i = 0; i < perimeterPolygons.Length; i++)
 				{
 					invalidationRects[rectSet++] = new Rectangle((int)perimeterPolygons[i].Left-5, 
-						(int)perimeterPolygons[i].Top+5, 
-						(int)perimeterPolygons[i].Right-(int)perimeterPolygons[i].Left+((int)perimeterPolygons[i].Right - 
-						(int)perimeterPolygons[i].Left)+10, 
-						(int)perimeterPolygons[i].Top-(int)perimeterPolygons[i].Bottom+((int)perimeterPolygons[i].Top - 
-						(int)perimeterPolygons[i].Bottom)-10);
+						(int)perimeterPolygons[i].Bottom-5, 
+						(int)perimeterPolygons[i].Right-(int)perimeterPolygons[i].Left+10, 
+						(int)perimeterPolygons[i].Top-(int)perimeterPolygons[i].Bottom+10);
 
 				}
 				return invalidationRects;
