@@ -428,6 +428,8 @@ namespace VelroVan
 					}
 
 					List<FPoint> points = FindAutoZonePoints(lane, def1Value, def2Value);
+					if (points.Count < 4)
+						continue;
 					// Create a zone from these points.
 
 					// There see to be cases where the points of the zone
