@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
 using System.Windows.Forms;
 using SSMCommon;
 using LorvoRa;
@@ -14,987 +12,520 @@ namespace VelroVan
 {
     public partial class SetupForm : BaseForm
     {
-        #region NewFunction
+        private readonly object  _killThresholdLocker = new object ();
+        private List<int[]>[] _smallZoneNodes    = new List<int[]>[16];
+        private float  _minThresh          = 63;
 
-        /// <exclude/>
-        private bool IsPointInBeamP(FPoint lPt)
+        public SetupForm(ref Form parent, Point pos, Boolean startIcon, Boolean taskbar, Boolean sip)
+                                                           : base(ref parent, pos, startIcon, taskbar, sip)
         {
-            FPoint sensorPt = ScreenToSensor(lPt);
-            if (sensorPt.X < 0.0 || sensorPt.Y < 0.0)
-                return false;
-            double detection = Math.Sqrt(Math.Pow(sensorPt.Point.X, 2.0) + Math.Pow(sensorPt.Point.Y, 2.0));
-            if (detection <= 140.0 && detection >= 0.0)
-                return true;
-            return false;
-        }
+            System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 
-        /// <exclude/>
-        private bool IsPointInBeamSensorCoordinates(FPoint pt)
-        {
-            if (Math.Sqrt(Math.Pow(pt.X, 2) + Math.Pow(pt.Y, 2)) < 140 && pt.X > 0 && pt.Y > 0)
-            {
-                return true;
-            }
+            _parentForm = parent;
 
-            if (pt.Y == 0.0)
-            {
-                return true;
-            }
+            this.KeyPreview = true;
+            this.KeyDown += new KeyEventHandler(KeyboardDown);
 
-            return false;
-        }
+            SSXDriver.SuspendHeartbeat = true;
 
-        /// <exclude/>
-        private bool IsPointInZone(FPoint lPt)
-        {
-            Polygon p = new Polygon(_zoneBounds[ZoneNumber].FPoints);
-            if (p.Contains(lPt))
-                return true;
-            return false;
-        }
-
-        /// <exclude/>
-        private bool IsPointInBeam(FPoint lPt, bool convert)
-        {
-            FPoint sensorPt = lPt;
-            if (convert)
-            {
-                sensorPt = ScreenToSensor(lPt);
-            }
-
-            if (sensorPt.X < 0.0 || sensorPt.Y < 0.0)
-                return false;
-            double detection = Math.Sqrt(Math.Pow(sensorPt.Point.X, 2.0) + Math.Pow(sensorPt.Point.Y, 2.0));
-            if (detection <= 140.0 && detection >= 0.0)
-                return true;
-            return false;
-        }
-
-        /// <summary>
-        /// Checks to see if any trackers are fading and need to be repainted and then repaints them appropriately.
-        /// This method invalidates the paint area. False is returned from this method if no areas are invalidated.
-        /// </summary>
-        private bool InvalidateFadingTrackers()
-        {
-            bool invalidate = false;
-            int[] trackerIDs;
-
-            if (_tracks != null)
-            {
-                if (CurrentTab == 1 || CurrentTab == 2)
-                {
-                    if (_newTrackers != null)
-                    {
-                        trackerIDs = new int[_newTrackers.Length];
-                    }
-                    else
-                    {
-                        trackerIDs = new int[0];
-                    }
-
-                    for (int i = 0; i < trackerIDs.Length; i++)
-                    {
-                        trackerIDs[i] = _newTrackers[i].ID;
-                    }
-
-                    for (int i = _tracks.Count - 1; i >= 0; i--)
-                    {
-                        FPoint fpoint = ((Tracks) _tracks[i])._point;
-                        Rectangle rect = new Rectangle(fpoint.Point.X, fpoint.Point.Y,
-                            ((Tracks) _tracks[i])._size + 1, ((Tracks) _tracks[i])._size + 1);
-
-                        if (((Tracks) _tracks[i]).FadeTrackers(trackerIDs))
-                        {
-                            _tracks.RemoveAt(i);
-                        }
-
-                        Invalidate(rect.Zoom());
-                        invalidate = true;
-                    }
-                }
-            }
-            return invalidate;
-        }
-
-        /// <summary>
-        /// Checks to see if any channels have changed and repaints appropriately if so.
-        /// This method invalidates the paint area. False is returned from this method if no areas are invalidated.
-        /// </summary>
-        /// <param name="channels">An array of boolean values indicating the state of all the channels.</param>
-        private bool InvalidateHighlightedChannels(bool[] channels)
-        {
-            bool invalidate = false;
-            bool[] channelState = new bool[channels.Length];
-
-            for (int i = 0; i < channels.Length; i++)
-            {
-                if (_channelCfg[i].State == Channel.ChannelState.CountSetup
-                    || _channelCfg[i].State == Channel.ChannelState.NoCountSetup
-                    || _channelCfg[i].State == Channel.ChannelState.ManualNoCountSetup)
-                {
-                    if (channels[i])
-                    {
-                        channelState[i] = true;
-                    }
-
-                    if (_channelStateOn[i] != channelState[i])
-                    {
-                        if (_verifyChannelsDlg != null)
-                        {
-                            _verifyChannelsDlg.UpdateChannel(i, channelState[i]);
-                        }
-
-                        Invalidate(_channelRects[i].MultiAdjust(true, true, true));
-                        invalidate = true;
-                    }
-                }
-                else
-                {
-                    if (_verifyChannelsDlg != null && _verifyChannelsDlg.ManualMode && _verifyChannelsDlg != null)
-                    {
-                        _verifyChannelsDlg.UpdateChannel(i, channels[i]);
-                    }
-                }
-            }
-
-            _channelStateOn = channelState;
-            return invalidate;
-        }
-
-        /// <summary>
-        /// Checks to see if any trackers have changed and repaints them appropriately if so.
-        /// This method invalidates the paint area. False is returned from this method if no areas are invalidated.
-        /// </summary>
-        /// <param name="trackers">An array of trackers containing the new locations of the trackers</param>
-        private bool InvalidateTrackers(Tracker[] trackers)
-        {
-            bool invalidate = false;
-            if (_oldTrackers != null)
-            {
-                // Deal with trackers out of the beam
-                for (int i = 0; i < _oldTrackers.Length; i++)
-                {
-                    if (_oldTrackers[i].Points.Length == 1)
-                    {
-                        // Tracker out of beam
-                        FPoint pt = TransformLocation(_oldTrackers[i].Location,
-                            Tracker.TRACKER_SIZE_PIXELS);
-                        Invalidate(BaseGlobals.Zoom(pt.Point.X, pt.Point.Y, Tracker.TRACKER_SIZE_PIXELS + 1,
-                            Tracker.TRACKER_SIZE_PIXELS + 1));
-                        invalidate = true;
-                    }
-                    else
-                    {
-                        InvalidateTracker(_oldTrackers[i]);
-                        invalidate = true;
-                    }
-                }
-            }
-
-            _newTrackers = new Tracker[trackers != null ? trackers.Length : 0];
-
-            if (trackers != null)
-            {
-                // Deal with new trackers in the beam
-                for (int i = 0; i < trackers.Length; i++)
-                {
-                    if (trackers[i].Points.Length == 1)
-                    {
-                        // Tracker out of beam
-                        FPoint pt = TransformLocation(trackers[i].Location, Tracker.TRACKER_SIZE_PIXELS);
-                        _newTrackers[i] = trackers[i].Copy();
-                        Invalidate(BaseGlobals.Zoom(pt.Point.X, pt.Point.Y, Tracker.TRACKER_SIZE_PIXELS + 1,
-                            Tracker.TRACKER_SIZE_PIXELS + 1));
-                        invalidate = true;
-                    }
-                    else
-                    {
-                        _newTrackers[i] = trackers[i].Copy();
-                        InvalidateTracker(trackers[i]);
-                        invalidate = true;
-                    }
-                }
-            }
-            return invalidate;
-        }
-
-        /// <summary>
-        /// Checks to see if any zones are highlighted and repaints them appropriately if so.
-        /// This method invalidates the paint area. False is returned from this method if no areas are invalidated.
-        /// </summary>
-        /// <param name="zones">An array of boolean values indicating the state of all the zones.</param>
-        private bool InvalidateHighlightedZones(bool[] zones)
-        {
-            bool invalidate = false;
-            bool[] zoneState = new bool[zones.Length];
-
-            for (int i = 0; i < zones.Length; i++)
-            {
-                if (_zoneCfg[i].State != Zone.ZoneState.NoCount)
-                {
-                    if (zones[i])
-                    {
-                        zoneState[i] = true;
-                    }
-
-                    Polygon polygon = new Polygon(TransformLocation(_zoneCfg[i].Polygon));
-                    polygon = new Polygon(polygon.FPoints.MultiAdjust(true, true, false));
-
-                    if (_zoneHighlight[i] != zoneState[i])
-                    {
-                        Invalidate(new Rectangle((int) (polygon.Left - 5), (int) (polygon.Bottom - 5),
-                            (int) (polygon.Right - polygon.Left + 10), (int) (polygon.Top - polygon.Bottom + 10)));
-                        invalidate = true;
-                    }
-                }
-            }
-
-            _zoneHighlight = zoneState;
-            return invalidate;
-        }
-
-        /// <summary>
-        /// Checks to see if a lane was clicked on and displays a lane options dialog.
-        /// Calling this method will close the current options dialog if it in not a lane options dialog.
-        /// This method also invalidates the paint area of the form.  True is returned from this method 
-        /// unless a popup was just closed.
-        /// </summary>
-        private bool LaneClicked(FPoint pt)
-        {
-            int newLaneNumber = -1;
-            LaneOptionsDlg.Mode mode = LaneOptionsDlg.Mode.beam;
-
-            if (CurrentTab == 1 && IsPointInBeam(pt))
-            {
-                Lane[] lanes = _editLaneList.Lanes;
-                int laneNumber = _editLaneList.SelectedLaneIndex;
-
-                if (OverlaySavedCfg)
-                {
-                    lanes = _savedLaneList.Lanes;
-                    laneNumber = _savedLaneList.SelectedLaneIndex;
-                    mode = LaneOptionsDlg.Mode.saved;
-                }
-                else if (OverlayAutoCfg)
-                {
-                    lanes = _autoLaneList.Lanes;
-                    laneNumber = _autoLaneList.SelectedLaneIndex;
-                    mode = LaneOptionsDlg.Mode.auto;
-                }
-
-                for (int i = 0; i < lanes.Length; i++)
-                {
-                    // Find out if our click is within 2 nodes of the lane
-                    if (lanes[i].State != Lane.LaneState.Noncount
-                        && (int) (lanes[i].State) < 7
-                        && lanes[i].Contains(ScreenToSensor(pt))
-                        && lanes[i].Contains(
-                            ScreenToSensor(new FPoint(_mouseDownX, _mouseDownY))))
-                    {
-                        newLaneNumber = i;
-                        break;
-                    }
-                }
-
-                if (mode == LaneOptionsDlg.Mode.beam)
-                {
-                    try
-                    {
-                        if (lanes[newLaneNumber].State != Lane.LaneState.Bidirectional)
-                        {
-                            if (lanes[newLaneNumber].StopbarStatus == Lane.StopbarState.Exists)
-                                mode = LaneOptionsDlg.Mode
-                                    .editUniDirectionalLaneStopbarDefined;
-                            else
-                                mode = LaneOptionsDlg.Mode.editUniDirectionalLaneStopbarNotDefined;
-                        }
-                        else
-                        {
-                            mode = LaneOptionsDlg.Mode.editBiDirectionalLane;
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
-
-                if (newLaneNumber == -1 && !OverlayAutoCfg && !OverlaySavedCfg)
-                {
-                    mode = LaneOptionsDlg.Mode.beam;
-                    if (_editLaneList.SelectedLaneIndex >= 0)
-                    {
-                        // Lane has been deselected 
-                        Lane lane = _editLaneList.SelectedLane;
-                        _editLaneList.SelectedLaneIndex = -1;
-                        InvalidateLane(lane);
-                    }
-                }
-
-                if (_popupClosed && mode == LaneOptionsDlg.Mode.beam)
-                {
-                    // popup was just closed
-                    return false;
-                }
-
-                if (mode == LaneOptionsDlg.Mode.beam || newLaneNumber == laneNumber && !_laneMoved)
-                {
-                    if (_laneOptionsDlg == null)
-                    {
-                        _laneOptionsDlg = new LaneOptionsDlg(mode);
-                        _laneOptionsDlg.Width = _laneOptionsDlg.Width.Zoom();
-                        _laneOptionsDlg.Height = _laneOptionsDlg.Height.Zoom();
-                        _laneOptionsDlg.ButtonClicked += LaneOptionsButtonClicked;
-                        CreatePopup(_laneOptionsDlg, SSMMatrixStrings.STR("Lane Popup"), false);
-
-                        if (BaseGlobals.FullFramework)
-                        {
-                            BaseFormPopup.Closed += BaseFormPopupClosed;
-                        }
-                        else
-                        {
-                            _laneOptionsDlg.DlgBoxEventNotice += DlgBoxEventNotice;
-                        }
-                    }
-                    else
-                    {
-                        _laneOptionsDlg.ChangeMode = mode;
-                        if (BaseGlobals.FullFramework)
-                        {
-                            BaseFormPopup.Height = _laneOptionsDlg.Height;
-                        }
-                    }
-
-                    _drawClickMark = true;
-                    _clickPoint = new Point((int) (pt.X / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor)),
-                        (int) (pt.Point.Y / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor)));
-                }
-
-                if (newLaneNumber != -1)
-                {
-                    if (OverlaySavedCfg)
-                    {
-                        if (_savedLaneList.SelectedLane != null)
-                        {
-                            InvalidateLane(_savedLaneList.SelectedLane);
-                        }
-
-                        _savedLaneList.SelectedLaneIndex = newLaneNumber;
-                        InvalidateLane(_savedLaneList.SelectedLane);
-                    }
-                    else if (OverlayAutoCfg)
-                    {
-                        if (_autoLaneList.SelectedLane != null)
-                        {
-                            InvalidateLane(_autoLaneList.SelectedLane);
-                        }
-
-                        _autoLaneList.SelectedLaneIndex = newLaneNumber;
-                        InvalidateLane(_autoLaneList.SelectedLane);
-                    }
-                    else
-                    {
-                        Lane oldLane = null;
-
-                        if (_editLaneList.SelectedLane != null)
-                        {
-                            oldLane = _editLaneList.SelectedLane;
-                        }
-
-                        _editLaneList.SelectedLaneIndex = newLaneNumber;
-                        InvalidateLane(oldLane);
-                        InvalidateLane(_editLaneList.SelectedLane);
-                    }
-
-                    Update();
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Constrains a lane so it is within the beam area.
-        /// </summary>
-        private Lane ConstrainAutoLane(Lane lane)
-        {
-            Node[] nodes = lane.Nodes;
-            ArrayList list = new ArrayList();
-            for (int i = 0; i < nodes.Length; i++)
-            {
-                bool inBeam = true;
-                if (nodes[i].Location.X < 0.0 || nodes[i].Location.Y < 0.0)
-                    inBeam = false;
-                int detection = (int) Math.Sqrt(Math.Pow(nodes[i].Location.Point.X, 2.0) +
-                                                Math.Pow(nodes[i].Location.Point.Y, 2.0));
-                if (detection > 140 || detection < 0)
-                    inBeam = false;
-
-                if (!inBeam)
-                {
-                    // This node is out of the beam area, so find where the lane
-                    // intersects the edge of the beam itself
-                    if (i == (nodes.Length - 1))
-                    {
-                        // This is the last node in our lane
-                        Line actualLine = new Line(nodes[i - 1].Location, nodes[i].Location);
-                        FPoint[] intersections = new FPoint[0];
-                        if (_beamPoly.Intersection(actualLine, ref intersections) > 0)
-                        {
-                            // Find the closest intersection
-                            int intersection = 0;
-                            if (intersections.Length > 1)
-                            {
-                                double closestLine = 280.0;
-                                for (int k = 0; k < intersections.Length; k++)
-                                {
-                                    Line tempLine = new Line(nodes[i].Location, intersections[k]);
-                                    if (closestLine > tempLine.Length)
-                                    {
-                                        closestLine = tempLine.Length;
-                                        intersection = k;
-                                    }
-                                }
-                            }
-
-                            // Make sure the new node isn't too near the previous node
-                            // before we accept this change
-                            if (!NodesAreTooNear(intersections[intersection], nodes[i - 1].Location))
-                            {
-                                nodes[i].Location = intersections[intersection];
-                                list.Add(nodes[i]);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        // This is any node but the last node
-                        Line actualLine = new Line(nodes[i].Location, nodes[i + 1].Location);
-                        FPoint[] intersections = new FPoint[0];
-                        if (_beamPoly.Intersection(actualLine, ref intersections) > 0)
-                        {
-                            // Find the closest intersection
-                            int intersection = 0;
-                            if (intersections.Length > 1)
-                            {
-                                double closestLine = 280.0;
-                                for (int k = 0; k < intersections.Length; k++)
-                                {
-                                    Line tempLine = new Line(nodes[i].Location, intersections[k]);
-                                    if (closestLine > tempLine.Length)
-                                    {
-                                        closestLine = tempLine.Length;
-                                        intersection = k;
-                                    }
-                                }
-                            }
-
-                            // Make sure the new node isn't too near the next node
-                            if (!NodesAreTooNear(intersections[intersection], nodes[i + 1].Location))
-                            {
-                                nodes[i].Location = intersections[intersection];
-                                list.Add(nodes[i]);
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    // Just add the node - it's can't hurt to over write it as it should already be there from 
-                    // the previous intialization
-                    list.Add(nodes[i]);
-                }
-            }
-
-            if (list.Count >= 2)
-            {
-                // Add our nodes to the lane if our new lane is stable
-                nodes = new Node[list.Count];
-                for (int i = 0; i < nodes.Length; i++)
-                {
-                    nodes[i] = (Node) list[i];
-                }
-
-                // Apply lane changes
-                lane.Nodes = nodes; // This causes the secondary lines to be recalculated
-
-                // delete our stopbars but only if there is no stopbar polygon defined
-                if (lane.StopbarPolygon.Length == 0)
-                {
-                    lane.StopbarStatus = Lane.StopbarState.DoesntExist;
-                }
-            }
-            else
-            {
-                // if our nodecount was less than two then our node is out of 
-                // the beam and it needs to be deleted so set it to null 
-                lane = null;
-            }
-            return lane;
-        }
-
-        /// <summary>
-        /// This method figures out how to change the lane after it has been moved by the mouse.
-        /// It constrains the nodes to the beam, or offers to delete the lane if that is not possible.
-        /// </summary>
-        private void LaneMoved()
-        {
-            Lane[] lanes = _editLaneList.Lanes;
-            Node[] nodes = lanes[_editLaneList.SelectedLaneIndex].Nodes;
-
-            // Find out how many will be left in the list, so we can call constrain on the nodes
-            // If all of the nodes remain in the list truncate the node list.  
-            ArrayList list = new ArrayList();
-            for (int i = 0; i < nodes.Length; i++)
-            {
-                if (!IsPointInBeam(nodes[i].Location, false))
-                {
-                    // This node is out of the beam area, so find where the lane
-                    // intersects the edge of the beam itself
-                    if (i == (nodes.Length - 1))
-                    {
-                        // This is the last node in our lane
-                        Line actualLine = new Line(nodes[i - 1].Location, nodes[i].Location);
-                        FPoint[] intersections = new FPoint[0];
-                        if (_beamPoly.Intersection(actualLine, ref intersections) > 0)
-                        {
-                            // Find the closest intersection
-                            int intersection = 0;
-                            if (intersections.Length > 1)
-                            {
-                                double closestLine = 280.0;
-                                for (int k = 0; k < intersections.Length; k++)
-                                {
-                                    Line tempLine = new Line(nodes[i].Location, intersections[k]);
-                                    if (closestLine > tempLine.Length)
-                                    {
-                                        closestLine = tempLine.Length;
-                                        intersection = k;
-                                    }
-                                }
-                            }
-
-                            // Make sure the new node isn't too near the previous node
-                            // before we accept this change
-                            if (!NodesAreTooNear(intersections[intersection], nodes[i - 1].Location))
-                            {
-                                nodes[i].Location = intersections[intersection];
-                                list.Add(nodes[i]);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        // This is any node but the last node
-                        Line actualLine = new Line(nodes[i].Location, nodes[i + 1].Location);
-                        FPoint[] intersections = new FPoint[0];
-                        if (_beamPoly.Intersection(actualLine, ref intersections) > 0)
-                        {
-                            // Find the closest intersection
-                            int intersection = 0;
-                            if (intersections.Length > 1)
-                            {
-                                double closestLine = 280.0;
-                                for (int k = 0; k < intersections.Length; k++)
-                                {
-                                    Line tempLine = new Line(nodes[i].Location, intersections[k]);
-                                    if (closestLine > tempLine.Length)
-                                    {
-                                        closestLine = tempLine.Length;
-                                        intersection = k;
-                                    }
-                                }
-                            }
-
-                            // Make sure the new node isn't too near the next node
-                            if (!NodesAreTooNear(intersections[intersection], nodes[i + 1].Location))
-                            {
-                                nodes[i].Location = intersections[intersection];
-                                list.Add(nodes[i]);
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    // Just add the node - it's can't hurt to over write it as it should already be there from 
-                    // the previous intialization
-                    list.Add(nodes[i]);
-                }
-            }
-
-            if (list.Count >= 2)
-            {
-                // Add our nodes to the lane if our new lane is stable
-                nodes = new Node[list.Count];
-                for (int i = 0; i < nodes.Length; i++)
-                {
-                    nodes[i] = (Node) list[i];
-                }
-
-                // Apply lane changes
-                lanes[_editLaneList.SelectedLaneIndex].Nodes = nodes; // This causes the secondary lines to be recalculated
-
-                // delete our stopbars but only if there is no stopbar polygon defined
-                if (lanes[_editLaneList.SelectedLaneIndex].StopbarPolygon.Length == 0)
-                {
-                    lanes[_editLaneList.SelectedLaneIndex].StopbarStatus =
-                        Lane.StopbarState.DoesntExist;
-                }
-
-                _editLaneList.Lanes = lanes;
-            }
-            else
-            {
-                Rectangle parentRect = new Rectangle(ActualLocation.X, ActualLocation.Y, this.Width, this.Height);
-                MessageDlg message = new MessageDlg(SSMMatrixStrings.STR("A lane has been moved to an invalid location. Delete lane?"),
-                    MessageDlg.ButtonTypes.YesNo, true, parentRect, 0, 190, 100) {Text = SSMMatrixStrings.STR("Invalid location!"), Icon = this.Icon};
-                if (message.ShowDialog() == DialogResult.Yes)
-                {
-                    // the lane doesn't have enough nodes left in the beam to be a lane,
-                    // so restore it and delete it
-                    int currentLane = _editLaneList.SelectedLaneIndex;
-                    _editLaneList.CopyList(_undoLaneList);
-
-                    _editLaneList.SelectedLaneIndex = currentLane;
-                    DeleteLane();
-                }
-                else
-                {
-                    // restore original lanes
-                    _editLaneList.CopyList(_undoLaneList);
-
-                    // just in case we were able to hit undo before we reached this error
-                    _undoBtn.Enabled = false;
-                    _undoBtn.IconIndex = 2;
-                }
-            }
-
-            Refresh();
-        }
-
-        /// <summary>
-        /// Adds a line to the invalid rectangle for repainting
-        /// </summary>
-        /// <param name="lane">The lane to invlidate</param>
-        private void InvalidateLane(Lane lane)
-        {
-            if (lane != null)
-            {
-                Polygon[] polygons = lane.PerimeterPolygons;
-                for (int i = 0; i < polygons.Length; i++)
-                {
-                    Polygon basePoly = new Polygon(TransformLocation(lane.Perimeter.FPoints).MultiAdjust(true, true, false));
-                    int widthSize = 10.MultiAdjust(true, true);
-                    int bigSize = NON_COUNTING_ZONE_WIDTH.MultiAdjust(true, true);
-                    Rectangle rect = new Rectangle((int) (basePoly.Left - widthSize),
-                        (int) (basePoly.Top + widthSize), (int) (basePoly.Right - basePoly.Left + bigSize),
-                        (int) (basePoly.Bottom - basePoly.Top - bigSize));
-                    Invalidate(rect);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Adds a tracker to the invalid rectangle for repainting
-        /// </summary>
-        /// <param name="tracker">The tracker to invlidate</param>
-        private void InvalidateTracker(Tracker tracker)
-        {
-            if (tracker != null)
-            {
-                Rectangle[] rects = tracker.PerimeterEllipses;
-                Polygon[] polygons = tracker.PerimeterPolygons;
-                for (int i = 0; i < rects.Length; i++)
-                {
-                    FPoint pt = TransformLocation(new FPoint(rects[i].X, rects[i].Y),
-                        rects[i].Width + 4);
-                    Rectangle rect = new Rectangle((int) pt.X, (int) pt.Y, rects[i].Width + 4,
-                        rects[i].Height + 4).MultiAdjust(true, true, false);
-                    Invalidate(rect);
-                }
-
-                for (int i = 0; i < polygons.Length; i++)
-                {
-                    Polygon basePoly =
-                        new Polygon(TransformLocation(polygons[i].FPoints).MultiAdjust(true, true, false));
-                    int widthSize = 10.MultiAdjust(true, true);
-                    int bigSize = NON_COUNTING_ZONE_WIDTH.MultiAdjust(true, true);
-                    Rectangle rect = new Rectangle((int) (basePoly.Left - widthSize),
-                        (int) (basePoly.Top + widthSize), (int) (basePoly.Right - basePoly.Left + bigSize),
-                        (int) (basePoly.Bottom - basePoly.Top - bigSize));
-                    Invalidate(rect);
-                }
-            }
-        }
-
-        /// <summary>
-        ///  Checks to see what button raised the event and handles it, and then closes the options dialog.
-        ///  The options dialog that calls this event is the "Lane Options Display".
-        /// </summary>
-        private void LaneOptionsButtonClicked(object sender, int result, LaneOptionsDlg.Mode mode)
-        {
-            BaseFormPopup.Close();
-            _laneOptionsDlg = null;
-
-            if (mode == LaneOptionsDlg.Mode.beam)
-            {
-                if (result == 0)
-                {
-                    AddLaneClick();
-                }
-                else if (result == 1)
-                {
-                    UndoBtnClick(sender);
-                }
-                else if (result == 2)
-                {
-                    EraseBtnClick(sender);
-                }
-            }
-            else if (mode == LaneOptionsDlg.Mode.auto)
-            {
-                if (result == 0)
-                {
-                    CaptureLane(_autoLaneList.SelectedLane);
-                }
-                else if (result == 1)
-                {
-                    CaptureLanes(_autoLaneList.Lanes);
-                }
-            }
-            else if (mode == LaneOptionsDlg.Mode.editUniDirectionalLaneStopbarNotDefined 
-                || mode == LaneOptionsDlg.Mode.editUniDirectionalLaneStopbarDefined 
-                || mode == LaneOptionsDlg.Mode.editBiDirectionalLane)
-            {
-                if (result == 0)
-                {
-                    DeleteLane();
-                }
-                else if (result == 1)
-                {
-                    if (_editLaneList.SelectedLane.NodeCount == 6)
-                    {
-                        Rectangle parentRect =
-                            new Rectangle(ActualLocation.X, ActualLocation.Y, this.Width, this.Height);
-                        MessageDlg message = new MessageDlg(
-                            SSMMatrixStrings.STR("A lane can only have six nodes."),
-                            MessageDlg.ButtonTypes.OK, true, parentRect) {Text = SSMMatrixStrings.STR("Too many nodes!"), Icon = this.Icon};
-                        message.ShowDialog();
-                        return;
-                    }
-
-                    InsertNode();
-                }
-                else if (result == 2)
-                {
-                    if (_editLaneList.SelectedLane.StopbarStatus == Lane.StopbarState.DoesntExist)
-                    {
-                        InsertStopbar();
-                    }
-                    else if (_editLaneList.SelectedLane.StopbarStatus == Lane.StopbarState.Exists)
-                    {
-                        DeleteStopbar();
-                    }
-                }
-                else if (result == 3)
-                {
-                    Node[] source = _editLaneList.SelectedLaneNodes;
-                    Node[] destination = new Node[source.Length];
-                    for (int i = 0, j = source.Length - 1; i < source.Length; i++, j--)
-                    {
-                        destination[j] = source[i];
-                    }
-
-                    _editLaneList.SelectedLaneNodes = destination;
-                    InvalidateLane(_editLaneList.SelectedLane);
-                }
-                else if (result == 4 && SSXDriver.CurrentSensor.Supports.PhaseMap)
-                {
-                    ClosePopups(_phaseMapDlg);
-                    if (_phaseMapDlg == null)
-                    {
-                        _phaseMapDlg = new PhaseMappingDlg(_editLaneList);
-                        _phaseMapDlg.Width = _phaseMapDlg.Width.Zoom();
-                        _phaseMapDlg.Height = _phaseMapDlg.Height.Zoom();
-                        CreatePopup(_phaseMapDlg, SSMMatrixStrings.STR("Phase Map Settings"), false);
-                        BaseFormPopup.Closed += BaseFormPopupClosed;
-                        _phaseMapDlg.LaneUpdate += _phaseMapDlg_LaneUpdate;
-                    }
-                    else
-                    {
-                        BaseFormPopup.BringToFront();
-                    }
-                }
-            }
-            else if (mode == LaneOptionsDlg.Mode.saved)
-            {
-                if (result == 0)
-                {
-                    CaptureLane(_savedLaneList.SelectedLane);
-                }
-                else if (result == 1)
-                {
-                    CaptureLanes(_savedLaneList.Lanes);
-                }
-            }
-        }
-
-        /// <summary>
-        /// This function pops up the zone Template dialog
-        /// </summary>
-        private void ZoneTemplatePopup(List<ZoneInfo> list, FileNameItem filename)
-        {
-            ClosePopups(_zoneTemplateDlg);
-
-            if (_zoneTemplateDlg == null)
-            {
-                if (list == null)
-                {
-                    _zoneTemplateDlg = new ZoneTemplateDlg(filename);
-                }
-                else
-                {
-                    BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
-                    string templateName = registry.GetString(
-                        0x80000001,
-                        SSXDriver.RegistryBaseKeyName + "Setup", "DefaultTemplateName");
-                    registry.GetString(
-                        0x80000001,
-                        SSXDriver.RegistryBaseKeyName + "Setup", "DefaultTemplateLocation");
-                    bool defaultFile = false;
-                    if (templateName == filename.Text)
-                    {
-                        defaultFile = true;
-                    }
-
-                    _zoneTemplateDlg = new ZoneTemplateDlg(filename, list, defaultFile);
-                }
-
-                _zoneTemplateDlg.Width = _zoneTemplateDlg.Width.Zoom();
-                _zoneTemplateDlg.Height = _zoneTemplateDlg.Height.Zoom();
-                _zoneTemplateDlg.ParentForm = this;
-                _zoneTemplateDlg.EventNotice += ZoneTemplateEventNotice;
-                _zoneTemplateDlg.ApplyFilename += _autoZonesDlg_ApplyZone;
-
-                CreatePopup(_zoneTemplateDlg, SSMMatrixStrings.STR("Zone Template Dialog"), false);
-                BaseFormPopup.Closed += BaseFormPopupClosed;
-            }
-            else
-            {
-                BaseFormPopup.BringToFront();
-            }
-        }
-
-        private void ZoneTemplateEventNotice(object sender, BaseDlgBox.DlgBoxResult result)
-        {
+            _prevHeartbeatInterval = SSXDriver.HeartbeatInterval;
+            SSXDriver.HeartbeatInterval = 1000;
             
-        }
+            System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+            System.IO.Stream myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.redNode.ico");
+            _redNodeIcon = new Icon(myStream, 9, 9);
 
-        /// <summary>
-        /// This function is used to update the UI and internal clients for the settings after the list has been changed.  
-        /// Specifically since we aren't saving our settings out until the setup form is escaped, anything that degenerates out of the UI 
-        /// in relation to the lanelist settings has to be automatically updated in this function.
-        /// </summary>
-        /// <param name="list">A new LaneList object that the phase mapping dlg box sends over</param>
-        private void _phaseMapDlg_LaneUpdate(LaneList list)
-        {
-            _editLaneList = list;
-            Invalidate();
-        }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.redNodeSmall.ico");
+            _redNodeIconSmall = new Icon(myStream, 7, 7);
 
-        /// <summary>
-        /// Event handler for the mouse down timer.  Counts the ticks while the mouse is held down, redraws the rings
-        /// on the rings tab, and after a few ticks repaints the form and stops the timer.
-        /// </summary>
-        private void MouseDownTimerTick(object sender, EventArgs e)
-        {
-            _timerTicks++;
-            _mouseDownTimer.Interval = 100;
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.blueNode.ico");
+            _blueNodeIcon = new Icon(myStream, 9, 9);
 
-            if (_currentTab == 3)
-            {
-                DrawRings(_mouseDownX, _mouseDownY, false);
-            }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.blueNodeSmall.ico");
+            _blueNodeIconSmall = new Icon(myStream, 7, 7);
+            
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.setupT.ico");
+            Icon SetupIconT= new Icon(myStream, 32,32);
+            this.Icon = SetupIconT;
 
-            if (_timerTicks > 3)
-            {
-                _timerTicks = -2;
-                Invalidate();
-            }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.setup.ico");
+            base.IconCE = new Icon(myStream, 
+                             BaseGlobals.MultiAdjust(16, true, true), BaseGlobals.MultiAdjust(16, true, true));
+            
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.clickMark.ico");
+            _clickMark = new Icon(myStream, 13, 13);
 
-            if (_timerTicks < 0)
-            {
-                _timerTicks = 0;
-                _mouseDownTimer.Enabled = false;
-                if (_currentTab == 3 && _channelLedClick > -1)
-                    ShowChannelPropsDlg();
-                if (_currentTab == 1)
-                    _dragAllowed = true;
-            }
-        }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.blueFlag.ico");
+            _blueFlagIcon = new Icon(myStream, 10, 10);
 
-        /// <summary>
-        /// Sets a variable to cause the sensor to move and re-paints the form.
-        /// </summary>
-        private void MoveSensorBtnClick(object sender)
-        {
-            _regionRect = new Rectangle(0, 0, 0, 0);
-            _mouseDownX = _mouseDownY = _mouseMoveX = _mouseMoveY = -1;
-            _drawClickMark = false;
-            SensorLocation++;
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.redFlag.ico");
+            _redFlagIcon = new Icon(myStream, 10, 10);
 
-            // Only clear our trackers when sensor changes. Allows the sensor to be moved repeatedly
-            // without clearing the tracks.
-            _tracks.Clear();
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.ruler.ico");
+            _rulerIcon = new Icon(myStream, 32, 10);
 
-            if (_nodeOptionsDlg != null)
-            {
-                _nodeOptionsDlg.ChangeLocation = _sensorLocation;
-            }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.rulerOn.ico");
+            _rulerOnIcon = new Icon(myStream, 32, 15);
 
-            Refresh();
-        }
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.measurementFlag.ico");
+            _measurementFlagIcon = new Icon(myStream, 10, 10);
 
-        /// <summary>
-        /// Checks to see if one of the 3 flags is clicked. Red, blue, or measurement.
-        /// </summary>
-        /// <param name="pt">The location to check on.</param>
-        private int FlagClick(Point pt)
-        {
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.expandApproach.ico");
+            _expandApproachIcon = new Icon(myStream, 10, 8);
+
+            myStream = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.laneBikeSmall.ico");
+            _laneBikeIcon = new Icon(myStream, 18, 12);
+        
+            this.Text = SSMMatrixStrings.STR("Sensor Setup");
+            this.BackColor = MatrixColors._ContainerBackground;
+            this.Width = 240;
+            this.Height = 320;
+            this.ShowTitleBar = true;
+            
+            //--- Create zone and channel objects
+            _zoneCfg = new Zone[16];
+            for (int i = 0; i < _zoneCfg.Length; i++)
+                _zoneCfg[i] = new Zone();
+            
+            _channelCfg = new Channel[16];
+            for (int i = 0; i < _channelCfg.Length; i++)
+                _channelCfg[i] = new Channel();
+
+            _thresholdCfg = new ArrayList(16);
+            for (int i = 0; i < _thresholdCfg.Count; i++)
+                _thresholdCfg.Add(new int[80]);
+            
+            _zonePoint = -1;
+            _zoneNumber = -1;
             _flagClick = -1;
+            
+            _thresholdSelection = new ArrayList();
+            
+            System.IO.Stream BackIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.back.ico");
+            Icon[] localSetupIcons = { new Icon(BackIcon, 16, 16) };
+            _backBtn = new IconButton(localSetupIcons, null);
+            _backBtn.Location = BaseGlobals.RefPtAdjust(16, 270);
+            _backBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(BackBtnClick);
+            this.Controls.Add(_backBtn);
+
+            System.IO.Stream saveIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.save.ico");
+            Icon[] saveIcons = { new Icon(saveIcon, 16, 16) };
+            _saveBtn = new IconButton(saveIcons, null);
+            _saveBtn.Location = BaseGlobals.RefPtAdjust(40, 270);
+            _saveBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(SaveBtnClick);
+            this.Controls.Add(_saveBtn);
+
+            System.IO.Stream UndoIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.undo.ico");
+            System.IO.Stream RedoIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.redo.ico");
+            System.IO.Stream UndoInactiveIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.inactiveUndo.ico");
+            Icon[] undoIcons = { new Icon(UndoIcon, 16, 16), new Icon(RedoIcon, 16, 16), 
+                                 new Icon(UndoInactiveIcon, 16, 16) };
+            _undoBtn = new IconButton(undoIcons, null);
+            _undoBtn.Location = BaseGlobals.RefPtAdjust(64, 270);
+            _undoBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(UndoBtnClick);
+            this.Controls.Add(_undoBtn);
+
+            System.IO.Stream eraseIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.erase.ico");
+            Icon[] eraseIcons = { new Icon(eraseIcon, 16, 16) };
+            _eraseBtn = new IconButton(eraseIcons, null);
+            _eraseBtn.Location = BaseGlobals.RefPtAdjust(88, 270);
+            _eraseBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(EraseBtnClick);
+            this.Controls.Add(_eraseBtn);
+
+            System.IO.Stream move1Icon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.blbeam.ico");
+            System.IO.Stream move2Icon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.tlbeam.ico");
+            System.IO.Stream move3Icon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.trbeam.ico");
+            System.IO.Stream move4Icon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.brbeam.ico");
+            Icon[] move1Icons = { new Icon(move1Icon, 18, 18), new Icon(move2Icon, 18, 18),
+                                  new Icon(move3Icon, 18, 18), new Icon(move4Icon, 18, 18) };
+            _moveSensorBtn = new IconButton(move1Icons, null);
+            _moveSensorBtn.CycleIcons = true;
+            _moveSensorBtn.Location = BaseGlobals.RefPtAdjust(112, 270);
+            _moveSensorBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(MoveSensorBtnClick);
+            this.Controls.Add(_moveSensorBtn);
+
+            System.IO.Stream restartIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.restart.ico");
+            Icon[] restartIcons = { new Icon(restartIcon, 18, 18) };
+            _restartBtn = new IconButton(restartIcons, null);
+            _restartBtn.Location = BaseGlobals.RefPtAdjust(136, 270);
+            _restartBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(RestartBtnClick);
+            this.Controls.Add(_restartBtn);
+
+            System.IO.Stream threshIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.thresholds.ico");
+            System.IO.Stream threshIcon2 = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.normalBeam.ico");
+            Icon[] threshIcons = { new Icon(threshIcon, 18, 18), new Icon(threshIcon2, 18, 18) };
+            _thresholdsBtn = new IconButton(threshIcons, null);
+            _thresholdsBtn.Location = BaseGlobals.RefPtAdjust(160, 270);
+            _thresholdsBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ThresholdsBtnClick);
+            this.Controls.Add(_thresholdsBtn);
+
+            System.IO.Stream pauseIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.pause.ico");
+            System.IO.Stream playIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.play.ico");
+            Icon[] pausePlayIcons = { new Icon(pauseIcon, 18, 18), new Icon(playIcon, 18, 18) };
+            _pausePlayBtn = new IconButton(pausePlayIcons, null);
+            _pausePlayBtn.CycleIcons = true;
+            _pausePlayBtn.Location = BaseGlobals.RefPtAdjust(184, 270);
+            _pausePlayBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(PausePlayBtnClick);
+            this.Controls.Add(_pausePlayBtn);
+
+            System.IO.Stream placeAutoZonesIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.autoZone.ico");
+            Icon[] placeAutoZonesIcons = { new Icon(placeAutoZonesIcon, 18, 18)};
+            _placeAutoZonesBtn = new IconButton(placeAutoZonesIcons, null);
+            _placeAutoZonesBtn.CycleIcons = true;
+            _placeAutoZonesBtn.Location = BaseGlobals.RefPtAdjust(184, 270);
+            _placeAutoZonesBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(PlaceAutoZonesBtnClick);
+            this.Controls.Add(_placeAutoZonesBtn);
+
+            System.IO.Stream expandIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.expand.ico");
+            System.IO.Stream contractIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.contract.ico");
+            Icon[] expandIcons = {new Icon(expandIcon, 10, 12), new Icon(contractIcon, 10, 12)};
+            _expandContractBtn = new IconButton(expandIcons, null);
+            _expandContractBtn.Width = BaseGlobals.MultiAdjust(12, true, true);
+            _expandContractBtn.Height = BaseGlobals.MultiAdjust(14, true, true);
+            _expandContractBtn.CycleIcons = true;
+	        _expandContractBtn.Location = BaseGlobals.RefPtAdjust(208, 274);
+            _expandContractBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ExpandContractBtnClick);
+            _expandContractBtn.ButtonClickAbort += new LorvoRa.IconButton.ButtonEvent(ExpandContractBtnClickAbort);
+            this.Controls.Add(_expandContractBtn);
+
+            _shiftTopBarBtn1 = new IconButton(expandIcons, null);
+            _shiftTopBarBtn1.Width = BaseGlobals.MultiAdjust(12, true, true);
+            _shiftTopBarBtn1.Height = BaseGlobals.MultiAdjust(14, true, true);
+            _shiftTopBarBtn1.CycleIcons = true;
+            _shiftTopBarBtn1.Location = BaseGlobals.RefPtAdjust(17, 22);
+            _shiftTopBarBtn1.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ShiftTopBarBtnClick);
+            _shiftTopBarBtn1.IconIndex = 1;
+            _shiftTopBarBtn1.Visible = false;
+            this.Controls.Add(_shiftTopBarBtn1);
+
+            _shiftTopBarBtn2 = new IconButton(expandIcons, null);
+            _shiftTopBarBtn2.Width = BaseGlobals.MultiAdjust(12, true, true);
+            _shiftTopBarBtn2.Height = BaseGlobals.MultiAdjust(14, true, true);
+            _shiftTopBarBtn2.CycleIcons = true;
+            _shiftTopBarBtn2.Location = BaseGlobals.RefPtAdjust(17, 22);
+            _shiftTopBarBtn2.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ShiftTopBarBtnClick);
+            _shiftTopBarBtn2.IconIndex = 1;
+            _shiftTopBarBtn2.Visible = false;
+            this.Controls.Add(_shiftTopBarBtn2);
+
+            string[] strings = new string[SSXDriver.CurrentSensor.Zones.Count];
+            for (int i = 0; i < strings.Length; i++)
+            {
+                string zero = "";
+                if (i < 9)
+                    zero = SSMMatrixStrings.STR("Z");
+
+                strings[i] = zero + (i + 1);
+            }
+            _zoneBtn = new IconButton(null, strings);
+            _zoneBtn.UseStrings = true;
+            _zoneBtn.CycleStrings = true;
+            _zoneBtn.StringsColor = Color.Green;
+            _zoneBtn.Location = BaseGlobals.RefPtAdjust(74, 270);
+            _zoneBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ZoneBtnClick);
+            this.Controls.Add(_zoneBtn);
+
+            System.IO.Stream channelsIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.channelMap.ico");
+            Icon[] channelsIcons = { new Icon(channelsIcon, 18, 18)};
+            _channelsBtn = new IconButton(channelsIcons, null);
+            _channelsBtn.Location = BaseGlobals.RefPtAdjust(98, 270);
+            _channelsBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ChannelsBtnClick);
+            this.Controls.Add(_channelsBtn);
+
+            strings = new string[16];
+            for (int i = 0; i < strings.Length; i++)
+            {
+                string zero = "";
+                if (i < 9)
+                    zero = SSMMatrixStrings.STR("C");
+
+                strings[i] = zero + (i + 1);
+            }
+            _channelBtn = new IconButton(null, strings);
+            _channelBtn.Location = BaseGlobals.RefPtAdjust(122, 270);
+            _channelBtn.UseStrings = true;
+            _channelBtn.CycleStrings = true;
+            _channelBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(ChannelBtnClick);
+            this.Controls.Add(_channelBtn);
+
+            System.IO.Stream outSetIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.outputSettings.ico");
+            Icon[] outSetIcons = {new Icon(outSetIcon, 18, 18)};
+            _outputSettingsBtn = new IconButton(outSetIcons, null);
+            _outputSettingsBtn.Location = BaseGlobals.RefPtAdjust(146, 270);
+            _outputSettingsBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(OutputSettingsBtnClick);
+            this.Controls.Add(_outputSettingsBtn);
+
+            _verifyChannelsBtn = new IconButton(outSetIcons, null);
+            _verifyChannelsBtn.Location = BaseGlobals.RefPtAdjust(160, 270);
+            _verifyChannelsBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(VerifyChannelsBtnClick);
+            this.Controls.Add(_verifyChannelsBtn);
+
+            System.IO.Stream helpIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.help.ico");
+            Icon[] helpIcons = {new Icon(helpIcon, 8, 13)};
+            _helpBtn = new IconButton(helpIcons, null);
+            _helpBtn.Location = BaseGlobals.RefPtAdjust(30, 270);
+            _helpBtn.ButtonClick += new LorvoRa.IconButton.ButtonEvent(HelpBtnClick);
+            this.Controls.Add(_helpBtn);
+
+            System.IO.Stream sensorDiagsIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.sensorDiagnostics.ico");
+            System.IO.Stream sensorDiagsDisabledIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.sensorDiagnosticsDisabled.ico");
+            Icon[] sensorDiagsIcons = {new Icon(sensorDiagsIcon, 8, 13), new Icon(sensorDiagsDisabledIcon, 8, 13)};
+            System.IO.Stream expandOverIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.expandOverlay.ico");
+            _expandOverlayIcon = new Icon(expandOverIcon, 8, 10);
+
+            System.IO.Stream contractOverIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.contractOverlay.ico");
+            _contractOverlayIcon = new Icon(contractOverIcon, 8, 10);
+
+            _selectedChannel    = new bool[16];
+            _channelRects     = new Rectangle[16];
+            _channelStateOn     = new bool[16];
+            _zoneHighlight      = new bool[16];
+            _prevLaneRect     = new Rectangle(0, 0, 1, 1);
+
+            System.IO.Stream myChannelOffIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.mdGrayLED.ico");
+            _channelOffIcon = new Icon(myChannelOffIcon, 18, 18);
+            
+            System.IO.Stream myChannelOnIcon = myAssembly.GetManifestResourceStream("VelroVan.SetupJob.Graphics.mdRedLED.ico");
+            _channelOnIcon = new Icon(myChannelOnIcon, 18, 18);
+
+            _changesMade = false;
+
+            _overlayAutoCfg = true;
+            _overlaySavedCfg = false;
+
+            _clickXOffset = new int[5];
+            _clickYOffset = new int[5];
+            _clickXOffset[0] = _clickYOffset[0] = 999;
+            
+            this.ActualLocation = pos;
+            _regionRect = new Rectangle(0, 0, 0, 0);
+            _clientRect = new Rectangle(this.ClientRectangle.X + 5, this.ClientRectangle.Y + 19, 
+                                        this.ClientRectangle.Width - 10, this.ClientRectangle.Height - 25);
+
+            _savedOverlayRect = BaseGlobals.Zoom(BaseGlobals.RefPtAdjust(6, 35, 63, 13));                                       
+            _autoOverlayRect = BaseGlobals.Zoom(BaseGlobals.RefPtAdjust(170, 35, 59, 13));                            
+            
+            _mouseDownTimer = new Timer();
+            _mouseDownTimer.Interval = 100;  // 100 is the default
+            _mouseDownTimer.Tick += new EventHandler(MouseDownTimerTick);
+            _mouseDownTimer.Enabled = false;
+
+            _trackerTimer = new Timer();
+            _trackerTimer.Interval = 60;
+            _trackerTimer.Tick += new EventHandler(TrackerTimerTick);
+            _trackerTimer.Enabled = false;
+
+            _channelTimer = new Timer();
+            _channelTimer.Interval = 40;
+            _channelTimer.Tick += new EventHandler(ChannelTimerTick);
+            _channelTimer.Enabled = false;
+            
+            _nodeMouseOffset = new FPoint(0, 0);
+
+            _loadFailure = false;
+            if (SSXDriver.CurrentSensor.Version._major <= 1 && SSXDriver.CurrentSensor.Version._minor < 1)
+            {
+                _loadFailure = true;
+                Rectangle rect = new Rectangle(base.ActualLocation.X, base.ActualLocation.Y, base.Width, base.Height);
+                MessageDlg aMD = new MessageDlg(SSMMatrixStrings.STR("Cannot open sensor setup because sensor's firmware is earlier than version 1.1.0"), MessageDlg.Buttons.OK, true, 
+                               rect, 0, 180, 115);
+                aMD.Text = SSMMatrixStrings.STR("Query failed!");
+                aMD.Icon = this.Icon;
+                aMD.ShowDialog();
+                SSXDriver.SuspendHeartbeat = false;
+                return;
+            }
+
+            if (!SSXDriver.CurrentSensor.ConfigurationReceived)
+            {
+                if (!SSXDriver.CurrentSensor.GetConfig())
+                {
+                    _loadFailure = true;
+
+                    System.Windows.Forms.Cursor.Current = Cursors.Default;
+                    Rectangle loc = new Rectangle(base.ActualLocation.X, base.ActualLocation.Y, base.Width,
+                                   base.Height);
+                    MessageDlg dlg = new MessageDlg(SSMMatrixStrings.STR("Failed to retrieve configuration!"),
+                        MessageDlg.Buttons.OK, true, loc, 0, 180, 100);
+                    dlg.Text = SSMMatrixStrings.STR("Query failed!");
+                    dlg.Icon = this.Icon;
+                    dlg.ShowDialog();
+                    System.Windows.Forms.Cursor.Current = Cursors.Default;
+
+                    SSXDriver.HeartbeatInterval = _prevHeartbeatInterval;
+                    SSXDriver.SuspendHeartbeat = false;
+                    return;
+                }
+            }
+
+            for (int i = 0; i < SSXDriver.CurrentSensor.Channels.Count; i++)
+            {
+                if (SSXDriver.CurrentSensor.Channels[i].State == Channel.ChannelState.ON ||
+                    SSXDriver.CurrentSensor.Channels[i].State == Channel.ChannelState.OFF_PRESENCE ||
+                    SSXDriver.CurrentSensor.Channels[i].State == Channel.ChannelState.OFF_LANE_TRACKING)
+                {
+                    _selectedChannel[i] = true;
+                }
+            }
+
+            FetchChannelConfig();
+            FetchLaneConfig();
+            FetchSensorHeight();
+            FetchZoneConfig();
+            SensorLocation = 0;
+            InitZonesArray();
+            _autoLaneList = new LaneList(new Lane[0], LaneList.ListType.auto);
+            FetchPrefsFromRegistry();
+            _initPaused = false;
+
+            _contextMenu = new ContextMenu();
+            _refreshBackgroundCMenu = new MenuItem();
+            _refreshBackgroundCMenu.Text = "&" + SSMMatrixStrings.STR("Refresh Background");
+            _refreshBackgroundCMenu.Click += new EventHandler(this.RefreshBackground);
+            _refreshBackgroundCMenu.Enabled = true;
+            _contextMenu.MenuItems.Add(_refreshBackgroundCMenu);
+            
+            _resetBackgroundCMenu = new MenuItem();
+            _resetBackgroundCMenu.Text = "&" + SSMMatrixStrings.STR("Reset Background");
+            _resetBackgroundCMenu.Click += new EventHandler(this.ResetBackground);
+            _resetBackgroundCMenu.Enabled = true;
+            _contextMenu.MenuItems.Add(_resetBackgroundCMenu);
+
+            _backgroundCMenu = new MenuItem();
+            _backgroundCMenu.Text = "&" + SSMMatrixStrings.STR("Show Background");
+            _backgroundCMenu.Click += new EventHandler(this.ShowHideBackground);
+            _backgroundCMenu.Enabled = true;
+            _contextMenu.MenuItems.Add(_backgroundCMenu);
+            _contextMenu.MenuItems.Add("-");
+
+            _zoneLabelsCMenu = new MenuItem();
+            if (_showZoneLabels)
+                _zoneLabelsCMenu.Text = "&" + SSMMatrixStrings.STR("Hide zone labels");
+            else
+                _zoneLabelsCMenu.Text = "&" + SSMMatrixStrings.STR("Show zone labels");
+            _zoneLabelsCMenu.Click += new EventHandler(this.ShowHideZoneLabels);
+            _zoneLabelsCMenu.Enabled = true;
+            _contextMenu.MenuItems.Add(_zoneLabelsCMenu);
+
+            if (_currentTab != 2)
+            {
+                FetchTrackers(true);
+                _paused = false;
+                _zoneLabelsCMenu.Enabled = false;
+            }
+            else
+            {
+                _pausePlayBtn.IconIndex = 1;
+                _paused = true;
+            }
+
+            IconButtonsSwitch();
+
+            _undoFlag = false;
+            _undoBtn.Enabled = false;
+            _undoBtn.IconIndex = 2;
+
+            System.Windows.Forms.Cursor.Current = Cursors.Default;
+
+            AdjustForActiveZones();
+            _saveOnClose = true;
+            
+            // Fonts are defined up here even for Tab 3 because it uses them below
+            Font TahomaBold8 = new Font("Tahoma", 8, FontStyle.Bold);
+            Font TahomaBold7 = new Font("Tahoma", 7, FontStyle.Bold);
+
+            _parkedZoneLabel = new SSMBaseLabel(new Rectangle(1, 6, 25, 14));
+            _parkedZoneLabel.TextFont = TahomaBold8;
+            _parkedZoneLabel.TextColor = MatrixColors._ZoneBorder;
+            _parkedZoneLabel.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _parkedZoneLabel.Text = SSMMatrixStrings.STR("Z");
+            _parkedZoneLabel.ShowDots = false;
+
+            _savedCfgLbl = new SSMBaseLabel(new Rectangle(6, 34, 53, 14));
+            _savedCfgLbl.TextFont = TahomaBold7;
+            _savedCfgLbl.TextColor = Color.White;
+            _savedCfgLbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _savedCfgLbl.Text = SSMMatrixStrings.STR("Saved Cfg");
+
+            _autoCfgLbl = new SSMBaseLabel(new Rectangle(168, 34, 51, 14));
+            _autoCfgLbl.TextFont = TahomaBold7;
+            _autoCfgLbl.TextColor = Color.White;
+            _autoCfgLbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _autoCfgLbl.Text = SSMMatrixStrings.STR("Auto Cfg");
+
+            _clearTracksLbl = new SSMBaseLabel(new Rectangle(88, 35, 61, 14));
+            _clearTracksLbl.TextFont = new Font("Tahoma", 7, FontStyle.Regular);
+            _clearTracksLbl.TextColor = Color.Black;
+            _clearTracksLbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _clearTracksLbl.Text = SSMMatrixStrings.STR("Clear Tracks");
+
+            _tab1Lbl =  new SSMBaseLabel(new Rectangle(5, 7, 129, 14));
+            _tab1Lbl.TextFont = TahomaBold8;
+            _tab1Lbl.TextColor = MatrixColors._SetupTabText;
+            _tab1Lbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _tab1Lbl.Text = SSMMatrixStrings.STR("1-Lanes & Stop Bars");
+
+            _tab2Lbl =  new SSMBaseLabel(new Rectangle(53, 7, 129, 14));
+            _tab2Lbl.TextFont = TahomaBold8;
+            _tab2Lbl.TextColor = MatrixColors._SetupTabText;
+            _tab2Lbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _tab2Lbl.Text = SSMMatrixStrings.STR("2-Zones & Channels");
+
+            _tab3Lbl =  new SSMBaseLabel(new Rectangle(100, 7, 129, 14));
+            _tab3Lbl.TextFont = TahomaBold8;
+            _tab3Lbl.TextColor = MatrixColors._SetupTabText;
+            _tab3Lbl.TextAlign = SSMBaseLabel.Alignment.CENTER_CENTER;
+            _tab3Lbl.Text = SSMMatrixStrings.STR("3-Verification");
+
+            _unitsLbl = new SSMBaseLabel(new Rectangle(120, 43, 40, 14), false);
+            if (SSXDriver.MetricUnits)
+                _unitsLbl.Text = "(" + SSMMatrixStrings.STR("m") + ")";
+            else
+                _unitsLbl.Text = "(" + SSMMatrixStrings.STR("ft") + ")";
+            _unitsLbl.TextFont = TahomaBold7;
+            _unitsLbl.TextColor = MatrixColors._SetupUnitsText;
+            _unitsLbl.TextAlign = SSMBaseLabel.Alignment.CENTER_RIGHT;
+
+            if (CurrentTab == 1)
+            {
+                base.AddLabel(_tab1Lbl);
+                base.AddLabel(_clearTracksLbl);
+                base.AddLabel(_autoCfgLbl);
+                base.AddLabel(_savedCfgLbl);
+            }
+
             if (CurrentTab == 2)
             {
-                for (int i = 0; i < _zoneCfg.Length; i++)
-                {
-                    if (_zoneCfg[i].State != Zone.ZoneState.NoCount && ZoneNumber == i)
-                    {
-                        if (_redFlagRect.Contains(pt))
-                        {
-                            _flagClick = 0;
-                            _zonePoint = -1;
-                            return _flagClick;
-                        }
-                        else if (_blueFlagRect.Contains(pt))
-                        {
-                            _flagClick = 1;
-                            _zonePoint = -1;
-                            return _flagClick;
-                        }
-                    }
-                }
-
-                for (int i = 0; i < _measurementFlagRect.Length; i++)
-                {
-                    if (_measurementFlagRect[i].MultiAdjust(true, true, true).Contains(pt))
-                    {
-                        _flagClick = 2 + i; // starts at index 2;
-                        _zonePoint = -1;
-                        return _flagClick;
-                    }
-                }
+                base.AddLabel(_tab2Lbl);
+                _autoZoneTimer = new Timer();
+                _autoZoneTimer.Interval = 200;  // 100 is the default
+                _autoZoneTimer.Tick += new EventHandler(AutoZoneTimerTick);
+                _autoZoneTimer.Enabled = true;
+                base.AddLabel(_unitsLbl);
             }
-            return _flagClick;
+
+            if (CurrentTab == 3)
+            {
+                base.AddLabel(_tab3Lbl);
+            }
+
+            _measurementFlagRect = new Rectangle[] {new Rectangle(72, 24, 10, 10),
+                                                    new Rectangle(84, 24, 10, 10)};
+
+             _timer = new Timer();
+            _timer.Interval = 4000;
+            _timer.Enabled = false;
+            _timer.Tick += new EventHandler(TimerTick);
+            
+            System.Windows.Forms.Cursor.Current = Cursors.Default;
+            
+            _histMode = new float[16][];
+            for (int i = 0; i < 16; i++)
+                _histMode[i] = new float[80];
+                
+            SSXDriver.SuspendHeartbeat = false;
         }
 
-        #endregion
-    }
+    }    
+
 }
