@@ -13,7 +13,7 @@ using static Tests.TestSupport;
 namespace Tests
 {
 	/// <summary>
-	/// The Rack Card Tools (J32, the Tools tile when no sensor is connected) on the rack-card
+	/// The Rack Card Tools (the Tools tile when no sensor is connected) on the rack-card
 	/// stand-in (stubs/rackcard) over TCP, driven through the form's own click handlers.
 	/// Needs a display: run under xvfb-run.
 	/// </summary>

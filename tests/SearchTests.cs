@@ -12,8 +12,8 @@ using static Tests.TestSupport;
 namespace Tests
 {
 	/// <summary>
-	/// The connect menu's network search (J3) through the sensor stand-in playing two sensors
-	/// on one link, both on the same radar channel, and the conflict resolution it offers (J4).
+	/// The connect menu's network search through the sensor stand-in playing two sensors
+	/// on one link, both on the same radar channel, and the conflict resolution it offers.
 	/// Run under xvfb-run.
 	/// </summary>
 	public class SearchTests

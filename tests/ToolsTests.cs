@@ -13,7 +13,7 @@ using static Tests.TestSupport;
 namespace Tests
 {
 	/// <summary>
-	/// The tool jobs (J27-J31) on a connected virtual sensor, driven as a user's clicks drive them:
+	/// The tool jobs on a connected virtual sensor, driven as a user's clicks drive them:
 	/// the job opens its form, the form's own click handlers run, and a timer answers the dialogs
 	/// (the category popup's OK, MessageDlg's Yes/OK). Needs a display: run under xvfb-run.
 	/// </summary>
