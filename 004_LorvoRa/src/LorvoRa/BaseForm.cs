@@ -403,15 +403,15 @@ namespace LorvoRa
 
                 for (int i = 0; i < gradientheight; i++)
                 {
-                    byte rred = (byte)(titleBarForeColor.R - (byte)(color_fade * i));
-                    if (rred > titleBarForeColor.R) rred = 0x00;
-                    byte bblue = (byte)(titleBarForeColor.G - (byte)(color_fade * i));
-                    if (bblue > titleBarForeColor.G) bblue = 0x00;
-                    byte ggreen = (byte)(titleBarForeColor.B - (byte)(color_fade * i));
-                    if (ggreen > titleBarForeColor.B) ggreen = 0x00;
+                    byte red = (byte)(titleBarForeColor.R - (byte)(color_fade * i));
+                    if (red > titleBarForeColor.R) red = 0x00;
+                    byte green = (byte)(titleBarForeColor.G - (byte)(color_fade * i));
+                    if (green > titleBarForeColor.G) green = 0x00;
+                    byte blue = (byte)(titleBarForeColor.B - (byte)(color_fade * i));
+                    if (blue > titleBarForeColor.B) blue = 0x00;
 
                     BaseGlobals.DrawLine(e.Graphics,
-                        Color.FromArgb(rred, bblue, ggreen),
+                        Color.FromArgb(red, green, blue),
                         TitleBarRect.X,
                         (TitleBarRect.Bottom - gradientheight) + i,
                         TitleBarRect.Right,

@@ -291,9 +291,9 @@ namespace LorvoRa
 
                 SizeF sf = gr.MeasureString(displayText, BaseGlobals.MultiAdjust(Font));
 
-                int columnOffsetHeight = header.Width;
+                int textAreaWidth = header.Width;
                 if (_sorting)
-                    columnOffsetHeight -= 20;
+                    textAreaWidth -= 20;
 
                 int columnHeight = (int)(Height - sf.Height);
 
@@ -304,19 +304,19 @@ namespace LorvoRa
                 {
                     case HorizontalAlignment.Center:
                         {
-                            rect = new Rectangle((int)(columnOffsetHeight - sf.Width) / 2 + scrollX,
+                            rect = new Rectangle((int)(textAreaWidth - sf.Width) / 2 + scrollX,
                             columnHeight / 2 + 1, (int)sf.Width, (int)sf.Height);
                         }
                         break;
                     case HorizontalAlignment.Left:
                         {
                             rect = new Rectangle(scrollX + 4, columnHeight / 2 + 1,
-                                columnOffsetHeight - margin, (int)sf.Height);
+                                textAreaWidth - margin, (int)sf.Height);
                         }
                         break;
                     case HorizontalAlignment.Right:
                         {
-                            rect = new Rectangle((int)(columnOffsetHeight - ((columnOffsetHeight - sf.Width))) + scrollX,
+                            rect = new Rectangle((int)(textAreaWidth - ((textAreaWidth - sf.Width))) + scrollX,
                                 columnHeight / 2 + 1, (int)sf.Width, (int)sf.Height);
                         }
                         break;
@@ -586,13 +586,13 @@ namespace LorvoRa
       
         private void PrepareArrowpoints(int xPos, bool arrowDown)
         {
-            int sixPX = BaseGlobals.MultiAdjust(1);
-            int sixTH = BaseGlobals.MultiAdjust(2);
+            int onePx = BaseGlobals.MultiAdjust(1);
+            int twoPx = BaseGlobals.MultiAdjust(2);
 
             if (arrowDown)
             {
                 _arrowPoints[0].X = xPos - _dropArrowSize.Width - 4;
-                _arrowPoints[0].Y = (Height - _dropArrowSize.Height + sixPX) / 2 - sixTH +
+                _arrowPoints[0].Y = (Height - _dropArrowSize.Height + onePx) / 2 - twoPx +
                     (int)BaseGlobals.MultiAdjust(Font).Size / 2;
 
                 _arrowPoints[1].X = _arrowPoints[0].X + _dropArrowSize.Width;
@@ -604,14 +604,14 @@ namespace LorvoRa
             else
             {
                 _arrowPoints[0].X = xPos - _dropArrowSize.Width - 4;
-                _arrowPoints[0].Y = (Height - _dropArrowSize.Height + sixPX) / 2 + sixTH +
+                _arrowPoints[0].Y = (Height - _dropArrowSize.Height + onePx) / 2 + twoPx +
                     (int)BaseGlobals.MultiAdjust(Font).Size / 2;
 
-                _arrowPoints[1].X = _arrowPoints[0].X + _dropArrowSize.Width + sixTH;
+                _arrowPoints[1].X = _arrowPoints[0].X + _dropArrowSize.Width + twoPx;
                 _arrowPoints[1].Y = _arrowPoints[0].Y;
 
-                _arrowPoints[2].X = _arrowPoints[0].X + _dropArrowSize.Width / 2 + sixPX;
-                _arrowPoints[2].Y = _arrowPoints[0].Y - _dropArrowSize.Height - sixPX;
+                _arrowPoints[2].X = _arrowPoints[0].X + _dropArrowSize.Width / 2 + onePx;
+                _arrowPoints[2].Y = _arrowPoints[0].Y - _dropArrowSize.Height - onePx;
             }
         }
         

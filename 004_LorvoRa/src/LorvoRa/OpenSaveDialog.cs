@@ -432,13 +432,13 @@ namespace LorvoRa
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			
-			Graphics flaG = Graphics.FromImage(_bitmap);
+			Graphics g = Graphics.FromImage(_bitmap);
 
 			// call the base draw procedures to set up form backgound, icon and text
-			PaintEventArgs pea = new PaintEventArgs(flaG, e.ClipRectangle);
+			PaintEventArgs pea = new PaintEventArgs(g, e.ClipRectangle);
 
 			// Draw background
-			flaG.Clear(this.BackColor);
+			g.Clear(this.BackColor);
 			base.OnPaintBackground(pea); 
 
 			// draw base form with title, icon and signal bar
@@ -447,26 +447,26 @@ namespace LorvoRa
 			// Draw up and New Folder icon
 			if (_upFolderClick)
 			{
-				BaseGlobals.DrawIcon(flaG, _upFolderIcon, 188, 2, true);
+				BaseGlobals.DrawIcon(g, _upFolderIcon, 188, 2, true);
 			}
 			else
 			{
-				BaseGlobals.DrawIcon(flaG, _upFolderIcon, 187, 1, true);
+				BaseGlobals.DrawIcon(g, _upFolderIcon, 187, 1, true);
 			}
 			if (_newFolderClick)
 			{
-				BaseGlobals.DrawIcon(flaG, _newFolderIcon, 209, 2, true);
+				BaseGlobals.DrawIcon(g, _newFolderIcon, 209, 2, true);
 			}
 			else
 			{
-				BaseGlobals.DrawIcon(flaG, _newFolderIcon, 208, 1, true);
+				BaseGlobals.DrawIcon(g, _newFolderIcon, 208, 1, true);
 			}
 
-			_lookInLbl.OnDraw(flaG, true);
+			_lookInLbl.OnDraw(g, true);
 
-			_fileLbl.OnDraw(flaG, true);
+			_fileLbl.OnDraw(g, true);
 
-			flaG.Dispose();
+			g.Dispose();
 
 			// always draw to screen
 			e.Graphics.DrawImage(_bitmap, 0, 0);
@@ -494,13 +494,13 @@ namespace LorvoRa
 				_bitmap = new Bitmap(this.Width, this.Height);
 			}
 
-			Graphics flaG = Graphics.FromImage(_bitmap);
+			Graphics g = Graphics.FromImage(_bitmap);
 			
-			PaintEventArgs pea = new PaintEventArgs(flaG, e.ClipRectangle);
+			PaintEventArgs pea = new PaintEventArgs(g, e.ClipRectangle);
 
 			base.OnPaintBackground(pea); 
 
-			flaG.Dispose();
+			g.Dispose();
 		} // OnPaintBackround()
 
 
@@ -623,25 +623,25 @@ namespace LorvoRa
 		private void OkBtnClick(object sender, System.EventArgs e)
 		{
 			_result = true;
-			Rectangle smf = new Rectangle(ActualLocation.X, ActualLocation.Y, this.Width, this.Height);
+			Rectangle dialogBounds = new Rectangle(ActualLocation.X, ActualLocation.Y, this.Width, this.Height);
 
 			if ((_fileName.Text == "") && (_folderSelection == false))
 			{
-				new MessageDlg(BaseStrings.STR("Please select or enter a filename."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				new MessageDlg(BaseStrings.STR("Please select or enter a filename."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 			}
 			else if ((_fileName.TextLength + _folderCombo.Text.Length + 1) >= 260)
 			{
-				new MessageDlg(BaseStrings.STR("Please enter a directory path and filename that is less than 260 characters."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				new MessageDlg(BaseStrings.STR("Please enter a directory path and filename that is less than 260 characters."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 			}
 			else if (_folderCombo.Text == "\\")
 			{
-				new MessageDlg(BaseStrings.STR("The current directory is not writable."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				new MessageDlg(BaseStrings.STR("The current directory is not writable."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 			}
 				// can't write a file to unmounted SD card...device pops error dialog/page fault
 				// must screen first
 			else if (Directory.Exists(_folderCombo.Text) == false)
 			{
-				new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 			}
 			else
 			{
@@ -663,7 +663,7 @@ namespace LorvoRa
 					}
 					catch (Exception)
 					{
-						new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+						new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 						return;
 					} // Try/Catch
 				} // if folder selection
@@ -777,8 +777,8 @@ namespace LorvoRa
 					if (_onStartup == false)
 					{
 						BaseGlobals.CurrentDirectory = _folderCombo.Text;
-						Rectangle smf = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
-						new MessageDlg(BaseStrings.STR("Access violation!"), MessageDlgButtons.OK, true, smf) { Text = BaseStrings.STR("Access violation!"), Icon = this.Icon }.ShowDialog();
+						Rectangle dialogBounds = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
+						new MessageDlg(BaseStrings.STR("Access violation!"), MessageDlgButtons.OK, true, dialogBounds) { Text = BaseStrings.STR("Access violation!"), Icon = this.Icon }.ShowDialog();
 					}
 					else
 					{
@@ -1028,8 +1028,8 @@ namespace LorvoRa
 			{
 				if (name == ((ListViewItem)_fileView.Items[i]).Text)
 				{
-					Rectangle smf = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
-					new MessageDlg(BaseStrings.STR("Folder already exists"), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+					Rectangle dialogBounds = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
+					new MessageDlg(BaseStrings.STR("Folder already exists"), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 					_newFolder.Focus();
 					_newFolder.SelectAll();
 					return;
@@ -1054,8 +1054,8 @@ namespace LorvoRa
 			}
 			catch (Exception)
 			{
-				Rectangle smf = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
-				new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, smf) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
+				Rectangle dialogBounds = new Rectangle(this.ActualLocation.X, this.ActualLocation.Y, this.Width, this.Height);
+				new MessageDlg(BaseStrings.STR("The current path is invalid."), MessageDlgButtons.OK, true, dialogBounds) { Icon = this.Icon, Text = BaseStrings.STR("Input Error") }.ShowDialog();
 				_newFolder.Focus();
 				_newFolder.SelectAll();
 				return;

@@ -217,10 +217,10 @@ namespace LorvoRa
 			if (_mouseDown == true)
 			{
         int y = BaseGlobals.MultiAdjust(10, true, true);
-        int multiHalfThirty = BaseGlobals.MultiAdjust(20, true, true);
+        int markerWidth = BaseGlobals.MultiAdjust(20, true, true);
 
         _mouseDown = false;
-        Invalidate(new Rectangle(_markerPt.X - y, _markerPt.Y, multiHalfThirty, y));
+        Invalidate(new Rectangle(_markerPt.X - y, _markerPt.Y, markerWidth, y));
 				Update();
 			}
     }
@@ -264,19 +264,19 @@ namespace LorvoRa
             for (int i = 0; i < length; i++)
             {
               string val = _valsArr[i].ToString();
-              int doublelinex = mult * i + 8;
+              int labelX = mult * i + 8;
               float padding = g.MeasureString(val, font).Width / 2+0.5f;
-              doublelinex -= (int)(padding);
+              labelX -= (int)(padding);
               int shift = -1;
               if (BaseGlobals.FullFramework)
                 shift = 0;
 
-              BaseGlobals.DrawString(g, val, font, Color.Black, doublelinex + 1, shift);
+              BaseGlobals.DrawString(g, val, font, Color.Black, labelX + 1, shift);
 
               if (i < length - 1)
               {
-                doublelinex = mult * i + 8 + (mult / 2);
-                BaseGlobals.DrawLine(g, Color.Black, doublelinex, shift + 4, doublelinex, shift + 8);
+                labelX = mult * i + 8 + (mult / 2);
+                BaseGlobals.DrawLine(g, Color.Black, labelX, shift + 4, labelX, shift + 8);
               }
             }
           }

@@ -150,7 +150,7 @@ namespace LorvoRa
             }
 
             blackPen = new Pen(SystemColors.ControlDarkDark);
-            Brush darkdark = new SolidBrush(SystemColors.ControlDarkDark);
+            Brush arrowBrush = new SolidBrush(SystemColors.ControlDarkDark);
 
             if (_upPressed == false)
             {
@@ -185,11 +185,11 @@ namespace LorvoRa
             }
             
             blackPen = new Pen(SystemColors.ControlText);
-            darkdark = new SolidBrush(SystemColors.ControlText);
+            arrowBrush = new SolidBrush(SystemColors.ControlText);
             if (!this.Enabled)
             {
                 blackPen = new Pen(SystemColors.GrayText);
-                darkdark = new SolidBrush(SystemColors.GrayText);
+                arrowBrush = new SolidBrush(SystemColors.GrayText);
             }
 
             if (!BaseGlobals.FullFramework)
@@ -214,7 +214,7 @@ namespace LorvoRa
             if (_upPressed == false)
             {
                 graphics.DrawPolygon(blackPen,upArrow);
-                graphics.FillPolygon(darkdark,upArrow);
+                graphics.FillPolygon(arrowBrush,upArrow);
             }
             else
             {
@@ -225,14 +225,14 @@ namespace LorvoRa
             if (_downPressed == false)
             {
                 graphics.DrawPolygon(blackPen,downArrow);
-                graphics.FillPolygon(darkdark,downArrow);
+                graphics.FillPolygon(arrowBrush,downArrow);
             }
             else
             {
                 blackPen = new Pen(Color.White);
-                darkdark = new SolidBrush(Color.White);
+                arrowBrush = new SolidBrush(Color.White);
                 graphics.DrawPolygon(blackPen,downArrow);
-                graphics.FillPolygon(darkdark,downArrow);
+                graphics.FillPolygon(arrowBrush,downArrow);
             }
 
             e.Graphics.DrawImage(_bitmap,0,0);
