@@ -527,8 +527,8 @@ namespace VelroVan
 																polyPoints [i].Y = polyPoints [i].Y + midpoint.Y;
 											}
 
-											Line domActBin = new Line (nodes [0].Location, nodes [1].Location);
-											if (IsPointInBeam (FindPointOnLine (domActBin, 8), false))
+											Line endSegment = new Line (nodes [0].Location, nodes [1].Location);
+											if (IsPointInBeam (FindPointOnLine (endSegment, 8), false))
 																BaseGlobals.FillPolygon (g, front, polyPoints, false);
 
 											lanePerimeter = new Line (TransformLocation (nodes [nodes.Length - 1].Location), TransformLocation (nodes [nodes.Length - 2].Location));
@@ -551,8 +551,8 @@ namespace VelroVan
 																polyPoints [i].Y = polyPoints [i].Y + midpoint.Y;
 											}
 
-											domActBin = new Line (nodes [nodes.Length - 1].Location, nodes [nodes.Length - 2].Location);
-											if (IsPointInBeam (FindPointOnLine (domActBin, 8), false))
+											endSegment = new Line (nodes [nodes.Length - 1].Location, nodes [nodes.Length - 2].Location);
+											if (IsPointInBeam (FindPointOnLine (endSegment, 8), false))
 																BaseGlobals.FillPolygon (g, back, polyPoints, false);
 
 											return;

@@ -1127,10 +1127,10 @@ namespace VelroVan
 						SSXDriver.RxUserDelay < int.Parse( _port2DelayBox.InputString ) )
 					{
 						Rectangle rect = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-            MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Setting a Response Delay that exceeds the timeout may cause communcation issues. Save anyway?"), Buttons.YesNo, true, rect, 0, 180, 120 );
-						ping.Text = SSMMatrixStrings.STR("Warning!");
-						ping.Icon = Icon;
-						if( ping.ShowDialog() == DialogResult.No )
+            MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Setting a Response Delay that exceeds the timeout may cause communcation issues. Save anyway?"), Buttons.YesNo, true, rect, 0, 180, 120 );
+						messageDlg.Text = SSMMatrixStrings.STR("Warning!");
+						messageDlg.Icon = Icon;
+						if( messageDlg.ShowDialog() == DialogResult.No )
 							return;
 					}
 				}
@@ -1210,8 +1210,8 @@ namespace VelroVan
 			if( int.Parse( _port1DelayBox.InputString ) < 10 || int.Parse( _port2DelayBox.InputString ) < 10 )
 			{
 				Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-				MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Minimum Response Delay settings are 10"), Buttons.Ok, true, bouds );
-				ping.ShowDialog();
+				MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Minimum Response Delay settings are 10"), Buttons.Ok, true, bouds );
+				messageDlg.ShowDialog();
 				if( int.Parse( _port1DelayBox.InputString ) < 10 )
 				{
 					_port1DelayBox.Focus();
@@ -1245,8 +1245,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1284,8 +1284,8 @@ namespace VelroVan
 					if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1329,8 +1329,8 @@ namespace VelroVan
 					if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1381,8 +1381,8 @@ namespace VelroVan
 					if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1417,8 +1417,8 @@ namespace VelroVan
 					if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1465,8 +1465,8 @@ namespace VelroVan
 					if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1511,8 +1511,8 @@ namespace VelroVan
 					if( !unitsMsg.ValidResponse || unitsMsg.MessageResult != 0 )
 					{
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setUnits = false;
 							return setUnits;
@@ -1547,8 +1547,8 @@ namespace VelroVan
 						// restore original value
 						_sensor.Settings.WashoutTime = washout;
 						Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-						MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-						if( ping.ShowDialog() != DialogResult.Yes )
+						MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+						if( messageDlg.ShowDialog() != DialogResult.Yes )
 						{
 							setDesc = false;
 							return setDesc;
@@ -1583,8 +1583,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1621,8 +1621,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1660,8 +1660,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1698,8 +1698,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1736,8 +1736,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1774,8 +1774,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1808,8 +1808,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1842,8 +1842,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1878,8 +1878,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1914,8 +1914,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;
@@ -1951,8 +1951,8 @@ namespace VelroVan
 						if( !downMsg.ValidResponse || downMsg.MessageResult != 0 )
 						{
 							Rectangle bouds = new Rectangle( ActualLocation.X, ActualLocation.Y, Width, Height );
-							MessageDlg ping = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
-							if( ping.ShowDialog() != DialogResult.Yes )
+							MessageDlg messageDlg = new MessageDlg( SSMMatrixStrings.STR("Failed to save!"), Buttons.RetryCancel, true, bouds );
+							if( messageDlg.ShowDialog() != DialogResult.Yes )
 							{
 								setDesc = false;
 								return setDesc;

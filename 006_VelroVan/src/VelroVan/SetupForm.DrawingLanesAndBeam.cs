@@ -354,7 +354,7 @@ namespace VelroVan
 				if(BeamContainsAPoint(lane.StopbarPolygon, false) == true)
 				{
 					FPoint[]				stopbar = lane.StopbarPolygon;
-					System.Collections.ArrayList	forseg = new System.Collections.ArrayList();
+					System.Collections.ArrayList	stopbarPoints = new System.Collections.ArrayList();
 
 					if(stopbar.Length != 0)
 					{
@@ -366,14 +366,14 @@ namespace VelroVan
 							FPoint	pt1 = new FPoint(stopbar[i].X, stopbar[i].Y);
 							FPoint	pt2 = new FPoint(stopbar[j].X, stopbar[j].Y);
 
-							forseg.Add(pt1);
-							forseg.Add(pt2);
+							stopbarPoints.Add(pt1);
+							stopbarPoints.Add(pt2);
 						}
 						
-						stopbar = new FPoint[forseg.Count];
+						stopbar = new FPoint[stopbarPoints.Count];
 
-						for(int i = 0; i < forseg.Count; i++)
-						{ stopbar[i] = (FPoint)forseg[i]; }
+						for(int i = 0; i < stopbarPoints.Count; i++)
+						{ stopbar[i] = (FPoint)stopbarPoints[i]; }
 						
 						stopbar = TransformLocation(stopbar);
 						if(_editLaneList.StopbarSelected == true &&
@@ -605,11 +605,11 @@ namespace VelroVan
 			{
 				if(_zoneBounds[ZoneNumber] != null)
 				{
-					Polygon		Zonez = new Polygon(UnadjustLocation(_zoneBounds[ZoneNumber].FPoints));
+					Polygon		zonePoly = new Polygon(UnadjustLocation(_zoneBounds[ZoneNumber].FPoints));
 					string		zoneStr = "Z" + (ZoneNumber + 1).ToString();
-					double		stringLeft = Zonez.Left;
+					double		stringLeft = zonePoly.Left;
 					double		stringTop = 9999;
-					Polygon		refer = new Polygon(Zonez.FPoints);
+					Polygon		outline = new Polygon(zonePoly.FPoints);
 
 					for(int i = 0; i < _zoneBounds[ZoneNumber].Points.Length; i++)
 					{
@@ -620,18 +620,18 @@ namespace VelroVan
 						}
 					}
 
-					if(refer.Points != null && refer.Points.Length != 0)
+					if(outline.Points != null && outline.Points.Length != 0)
 					{
-						FPoint[]	Cordn = new FPoint[refer.Points.Length];
-						for(int i = 0; i < Cordn.Length; i++)
+						FPoint[]	shadowPoints = new FPoint[outline.Points.Length];
+						for(int i = 0; i < shadowPoints.Length; i++)
 						{
-							Cordn[i] = new FPoint(refer.FPoints[i].X + 1, refer.FPoints[i].Y + 1);
+							shadowPoints[i] = new FPoint(outline.FPoints[i].X + 1, outline.FPoints[i].Y + 1);
 						}
-						BaseGlobals.DrawPolygon(g, backBrush, Cordn, false);
-						BaseGlobals.DrawPolygon(g, borderBrush, refer.FPoints, false);
+						BaseGlobals.DrawPolygon(g, backBrush, shadowPoints, false);
+						BaseGlobals.DrawPolygon(g, borderBrush, outline.FPoints, false);
 					}
 
-					FPoint		textCenter = FindCenterOfPolygon(refer);
+					FPoint		textCenter = FindCenterOfPolygon(outline);
 					stringLeft = textCenter.X - 7;
 					stringTop = textCenter.Y - 5;
 					if(_showZoneLabels == true)

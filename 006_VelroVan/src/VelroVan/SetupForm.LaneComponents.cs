@@ -706,10 +706,10 @@ namespace VelroVan
                 ptA = new FPoint(moveLane.X + coordinateX1, moveLane.Y + coordinateY1);
                 ptA.X = -ptA.X;
 
-                double lenToLeith = Math.Sqrt(ptA.X * ptA.X + ptA.Y * ptA.Y);
-                double leithToAngle = Math.Atan2(ptA.Y, ptA.X);
-                ptA.X = lenToLeith * Math.Cos(leithToAngle + lineAngle);
-                ptA.Y = lenToLeith * Math.Sin(leithToAngle + lineAngle);
+                double radius = Math.Sqrt(ptA.X * ptA.X + ptA.Y * ptA.Y);
+                double angle = Math.Atan2(ptA.Y, ptA.X);
+                ptA.X = radius * Math.Cos(angle + lineAngle);
+                ptA.Y = radius * Math.Sin(angle + lineAngle);
 
                 ptA.X += ptD.X;
                 ptA.Y += ptD.Y;

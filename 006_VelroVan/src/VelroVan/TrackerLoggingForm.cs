@@ -661,7 +661,7 @@ namespace VelroVan
 
     private bool InvalidateTrackers( Tracker[] trackers )
     {
-      bool pixelPerfect = false;
+      bool invalidated = false;
       if ( _oldTrackers != null )
       {
         for ( int count = 0 ; count < _oldTrackers.Length ; ++count )
@@ -670,12 +670,12 @@ namespace VelroVan
           {
             FPoint loc = this.TransformLocation( _oldTrackers[ count ].Location, Tracker.TRACKER_SIZE_PIXELS );
             this.Invalidate( BaseGlobals.Zoom( loc.Point.X, loc.Point.Y, Tracker.TRACKER_SIZE_PIXELS + 1, Tracker.TRACKER_SIZE_PIXELS + 1 ) );
-            pixelPerfect = true;
+            invalidated = true;
           }
           else
           {
             InvalidateTracker( _oldTrackers[ count ] );
-            pixelPerfect = true;
+            invalidated = true;
           }
         }
       }
@@ -689,17 +689,17 @@ namespace VelroVan
             FPoint loc = this.TransformLocation( trackers[ count ].Location, Tracker.TRACKER_SIZE_PIXELS );
             _newTrackers[ count ] = trackers[ count ].Copy();
             this.Invalidate( BaseGlobals.Zoom( loc.Point.X, loc.Point.Y, Tracker.TRACKER_SIZE_PIXELS + 1, Tracker.TRACKER_SIZE_PIXELS + 1 ) );
-            pixelPerfect = true;
+            invalidated = true;
           }
           else
           {
             _newTrackers[ count ] = trackers[ count ].Copy();
             InvalidateTracker( trackers[ count ] );
-            pixelPerfect = true;
+            invalidated = true;
           }
         }
       }
-      return pixelPerfect;
+      return invalidated;
     }
 
     private void InvalidateTracker( Tracker tracker )
