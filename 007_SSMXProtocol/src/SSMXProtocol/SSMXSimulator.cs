@@ -1012,8 +1012,8 @@ namespace SSMXProtocol
 				}
 				TimeSpan ts = TimeSpan.FromTicks(_channelTimes[i].Ticks);
 				TimeSpan endtime = TimeSpan.FromTicks(DateTime.Now.Ticks);
-				TimeSpan pulsards = TimeSpan.FromTicks(_channelPulseTimer[i].Ticks);
-				TimeSpan pulsedtime = endtime.Subtract(pulsards);
+				TimeSpan pulseStart = TimeSpan.FromTicks(_channelPulseTimer[i].Ticks);
+				TimeSpan pulsedtime = endtime.Subtract(pulseStart);
 				channelTimers[i] = false;
                 switch (channel.State)
 				{

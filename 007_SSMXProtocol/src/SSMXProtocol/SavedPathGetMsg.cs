@@ -26,18 +26,18 @@ namespace SSMXProtocol
                 lane.StopbarStatus = (Lane.StopbarState)this.ResponsePacket.Payload.Data[ptr++]; 
                 ptr += 2; 
                 ptr += 2;  
-                FPoint Node = new FPoint();
+                FPoint location = new FPoint();
                 int numNodes = this.ResponsePacket.Payload.Data[ptr++]; 
                 Node[] nodes = new Node[numNodes]; 
                 for (int i = 0; i < numNodes; i++)
                 {
                     nodes[i] = new Node();
-                    Node = new FPoint();
-                    Node.X = CreateFloatFrom10Dot6(this.ResponsePacket.Payload.Data, ptr, 2);
+                    location = new FPoint();
+                    location.X = CreateFloatFrom10Dot6(this.ResponsePacket.Payload.Data, ptr, 2);
                     ptr += 2;
-                    Node.Y = CreateFloatFrom10Dot6(this.ResponsePacket.Payload.Data, ptr, 2);
+                    location.Y = CreateFloatFrom10Dot6(this.ResponsePacket.Payload.Data, ptr, 2);
                     ptr += 2;
-                    nodes[i].Location = Node; 
+                    nodes[i].Location = location; 
                     nodes[i].Width = CreateFloatFrom10Dot6(this.ResponsePacket.Payload.Data, ptr, 2);
                     ptr += 2;
                     nodes[i].AttachedPaths[0] = this.ResponsePacket.Payload.Data[ptr++]; 

@@ -23,16 +23,16 @@ namespace SSMXProtocol
                  lane.State = (Lane.LaneState)this.RequestPacket.Payload.Data[0];
                  lane.StopbarStatus = (Lane.StopbarState)this.RequestPacket.Payload.Data[1];
 
-                FPoint Node = new FPoint();
+                FPoint location = new FPoint();
                 int numNodes = this.RequestPacket.Payload.Data[6]; 
                 Node[] nodes = new Node[numNodes]; 
                 for (int i = 0; i < numNodes; i++)
                 {
                     nodes[i] = new Node();
-                    Node = new FPoint();
-                    Node.X = CreateFloatFrom10Dot6(this.RequestPacket.Payload.Data, 7 + i * 8, 2);
-                    Node.Y = CreateFloatFrom10Dot6(this.RequestPacket.Payload.Data, 9 + i * 8, 2);
-                    nodes[i].Location = Node; 
+                    location = new FPoint();
+                    location.X = CreateFloatFrom10Dot6(this.RequestPacket.Payload.Data, 7 + i * 8, 2);
+                    location.Y = CreateFloatFrom10Dot6(this.RequestPacket.Payload.Data, 9 + i * 8, 2);
+                    nodes[i].Location = location; 
                     nodes[i].Width = CreateFloatFrom10Dot6(this.RequestPacket.Payload.Data, 11 + i * 8, 2);
                     nodes[i].AttachedPaths[0] = this.RequestPacket.Payload.Data[13 + i * 8];
                     nodes[i].AttachedPaths[1] = this.RequestPacket.Payload.Data[14 + i * 8];  

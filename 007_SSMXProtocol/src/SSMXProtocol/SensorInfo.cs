@@ -1175,21 +1175,21 @@ namespace SSMXProtocol
             /*
              * SYSTEM PULSE WIDTH
              */
-            SystemPulseWidthGetMsg swkTime = new SystemPulseWidthGetMsg();
-            swkTime.ChangeCommID = ID;
-            swkTime.PulseType = SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH;
-            if (swkTime.Communicate())
+            SystemPulseWidthGetMsg pulseWidthMsg = new SystemPulseWidthGetMsg();
+            pulseWidthMsg.ChangeCommID = ID;
+            pulseWidthMsg.PulseType = SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH;
+            if (pulseWidthMsg.Communicate())
             {
-                Settings.MinChannelWidth = swkTime.PulseWidth;
+                Settings.MinChannelWidth = pulseWidthMsg.PulseWidth;
             }
             else
             {
                 success = false;
             }
-            swkTime.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
-            if (swkTime.Communicate())
+            pulseWidthMsg.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
+            if (pulseWidthMsg.Communicate())
             {
-                Settings.MinPulseWidth = swkTime.PulseWidth;
+                Settings.MinPulseWidth = pulseWidthMsg.PulseWidth;
             }
             else
             {
@@ -1710,11 +1710,11 @@ namespace SSMXProtocol
                 success = false;
             }
 
-            SystemPulseWidthSetMsg swkTime = new SystemPulseWidthSetMsg();
-            swkTime.ChangeCommID = ID;
-            swkTime.PulseWidth = sensorRestore.Settings.MinChannelWidth;
-            swkTime.PulseType = SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH;
-            if (swkTime.Communicate())
+            SystemPulseWidthSetMsg pulseWidthMsg = new SystemPulseWidthSetMsg();
+            pulseWidthMsg.ChangeCommID = ID;
+            pulseWidthMsg.PulseWidth = sensorRestore.Settings.MinChannelWidth;
+            pulseWidthMsg.PulseType = SSXMsg.SystemPulseWidthSubIds.MIN_PULSE_WIDTH;
+            if (pulseWidthMsg.Communicate())
             {
                 Settings.MinChannelWidth = sensorRestore.Settings.MinChannelWidth;
             }
@@ -1723,9 +1723,9 @@ namespace SSMXProtocol
                 success = false;
             }
 
-            swkTime.PulseWidth = sensorRestore.Settings.MinPulseWidth;
-            swkTime.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
-            if (swkTime.Communicate())
+            pulseWidthMsg.PulseWidth = sensorRestore.Settings.MinPulseWidth;
+            pulseWidthMsg.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
+            if (pulseWidthMsg.Communicate())
             {
                 Settings.MinPulseWidth = sensorRestore.Settings.MinPulseWidth;
             }
@@ -2084,33 +2084,33 @@ namespace SSMXProtocol
                 }
                 Settings.Height = sensorHeight.SensorHeight;
 
-                SystemPulseWidthSetMsg swkTime = new SystemPulseWidthSetMsg();
-                swkTime.ChangeCommID = ID;
-                swkTime.PulseWidth = double.Parse(loadLog.GetStringData("Channel.MinimumDuration", ref _restoreCategories[0]));
-                if (swkTime.PulseWidth < minPulseChannelWidth || swkTime.PulseWidth > maxPulseChannelWidth)
+                SystemPulseWidthSetMsg pulseWidthMsg = new SystemPulseWidthSetMsg();
+                pulseWidthMsg.ChangeCommID = ID;
+                pulseWidthMsg.PulseWidth = double.Parse(loadLog.GetStringData("Channel.MinimumDuration", ref _restoreCategories[0]));
+                if (pulseWidthMsg.PulseWidth < minPulseChannelWidth || pulseWidthMsg.PulseWidth > maxPulseChannelWidth)
                 {
                     Settings.MinChannelWidth = defaultPulseChannelWidth;
                 }
                 else
                 {
-                    Settings.MinChannelWidth = swkTime.PulseWidth;
+                    Settings.MinChannelWidth = pulseWidthMsg.PulseWidth;
                 }
-                if (!swkTime.Communicate())
+                if (!pulseWidthMsg.Communicate())
                 {
                     return false;
                 }
 
-                swkTime.PulseWidth = loadLog.GetStringData("Channel.PulsedChannelPulseWidth", (float)defaultPulseChannelWidth, ref temp);
-                if (swkTime.PulseWidth < minPulseChannelWidth || swkTime.PulseWidth > maxPulseChannelWidth)
+                pulseWidthMsg.PulseWidth = loadLog.GetStringData("Channel.PulsedChannelPulseWidth", (float)defaultPulseChannelWidth, ref temp);
+                if (pulseWidthMsg.PulseWidth < minPulseChannelWidth || pulseWidthMsg.PulseWidth > maxPulseChannelWidth)
                 {
                     Settings.MinPulseWidth = defaultPulseChannelWidth;
                 }
                 else
                 {
-                    Settings.MinPulseWidth = swkTime.PulseWidth;
+                    Settings.MinPulseWidth = pulseWidthMsg.PulseWidth;
                 }
-                swkTime.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
-                if (!swkTime.Communicate())
+                pulseWidthMsg.PulseType = SSXMsg.SystemPulseWidthSubIds.PULSED_CHANNEL_PULSE_WIDTH;
+                if (!pulseWidthMsg.Communicate())
                 {
                     return false;
                 }
