@@ -43,7 +43,7 @@ namespace TelreRio
 			this.BackColor = Color.White;
 
 			int startWindowSize = 130;
-			Font tahomaFeb = new Font("Tahoma", 8.0f, FontStyle.Bold);
+			Font tahomaBold8 = new Font("Tahoma", 8.0f, FontStyle.Bold);
 
 			//
 			//	Filename: textbox
@@ -51,14 +51,14 @@ namespace TelreRio
 			_filenameText = new SSMBaseTextBox();
 			_filenameText.MaxLength = 32;
 			_filenameText.Bounds = BaseGlobals.MultiAdjust(70, 25, 100, 17, true, true, false);
-			_filenameText.Font = BaseGlobals.MultiAdjust(tahomaFeb,true,true);
+			_filenameText.Font = BaseGlobals.MultiAdjust(tahomaBold8,true,true);
 			Controls.Add(_filenameText);
 
 			//
 			//	Tracker log file browser
 			//
 			_trackerFileBrowser = new BrowseCtrl(false);
-			_trackerFileBrowser.Font = BaseGlobals.MultiAdjust(tahomaFeb,true,true);
+			_trackerFileBrowser.Font = BaseGlobals.MultiAdjust(tahomaBold8,true,true);
 			_trackerFileBrowser.ReadOnly = true;
 			_trackerFileBrowser.SaveFile = true;
 
@@ -84,7 +84,7 @@ namespace TelreRio
 			//
 			_okBtn = new Button();
 			_okBtn.BackColor = SystemColors.Control;
-			_okBtn.Font = BaseGlobals.MultiAdjust(tahomaFeb, true, false);
+			_okBtn.Font = BaseGlobals.MultiAdjust(tahomaBold8, true, false);
 			_okBtn.Text = SSMMatrixStrings.STR("OK");
 			_okBtn.Click += new EventHandler(OkBtnClick);
 			_okBtn.Bounds = BaseGlobals.MultiAdjust(25, 106, 65, 17, true, true, false);
@@ -96,7 +96,7 @@ namespace TelreRio
 			//
 			_cancelBtn = new Button();
 			_cancelBtn.BackColor = SystemColors.Control;
-			_cancelBtn.Font = BaseGlobals.MultiAdjust(tahomaFeb, true, false);
+			_cancelBtn.Font = BaseGlobals.MultiAdjust(tahomaBold8, true, false);
 			_cancelBtn.Text = SSMMatrixStrings.STR("Cancel");
 			_cancelBtn.Click += new EventHandler(CancelBtnClick);
 			_cancelBtn.Bounds = BaseGlobals.MultiAdjust(105, 106, 65, 17, true, true, false);
