@@ -65,8 +65,6 @@ namespace RackCardStandIn
 
 	public class Program
 	{
-		private const int BROADCAST_ID = 0x00FFFFFF;
-
 		private static Card[] _cards = new Card[]
 		{
 			new Card(5001, "Click! 114 Rack Card", "4 channel contact closure", "Cabinet slot 1", "V1.04.2"),
@@ -132,7 +130,7 @@ namespace RackCardStandIn
 							}
 							foreach (Card card in _cards)
 							{
-								if (request.Header.DestID == card._id || request.Header.DestID == BROADCAST_ID)
+								if (request.Header.DestID == card._id || request.Header.DestID == (int)SSXMsg.PacketAddress.AnySensor)
 								{
 									Answer(stream, proto, request, card);
 								}

@@ -279,7 +279,7 @@ namespace WxCommunication
 
 			if( null != _networkPort )
 			{
-				UInt32 flushed = _networkPort.FlushRx;
+				_ = _networkPort.FlushRx;
 			}
 		}
 

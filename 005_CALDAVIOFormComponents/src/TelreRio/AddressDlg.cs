@@ -141,9 +141,8 @@ namespace TelreRio
 
 		private void OkBtnClick(object sender, EventArgs e)
 		{
-			ushort port;
 			// a whole-number port only: the home page connects to an entry with Convert.ToInt32 of it
-			if (_ipPortText != null && !ushort.TryParse(_ipPortText.Text.Trim(), out port))
+			if (_ipPortText != null && !ushort.TryParse(_ipPortText.Text.Trim(), out _))
 			{
 				_ipPortText.Focus();
 				_ipPortText.SelectAll();

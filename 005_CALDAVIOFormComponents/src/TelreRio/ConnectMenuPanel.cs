@@ -1563,7 +1563,7 @@ namespace TelreRio {
                 }
                 if (!isSearch) {
                     _ipAddrBox.Text = item.IP_Address;
-                    _tcpPortBox.Text = item.IP_Port.ToString ();
+                    _tcpPortBox.Text = item.IP_Port;
                 }
             }
         }

@@ -10,8 +10,8 @@ namespace SSMXProtocol
             : base(Protocol.Z3)
         {
             // Assign Request Packet Specific Parameters
-            this.RequestPacket.Payload.MsgID = (byte)196;
-            this.RequestPacket.Payload.MsgSubID = (byte)255;
+            this.RequestPacket.Payload.MsgID = 196;
+            this.RequestPacket.Payload.MsgSubID = 255;
             this.RequestPacket.Payload.Access = AccessType.read;
         }
 

@@ -9,8 +9,8 @@ namespace SSMXProtocol
             : base(Protocol.Z3)
         {
             // Assign Request Packet Specific Parameters
-            this.RequestPacket.Payload.MsgID = (byte)241;
-            this.RequestPacket.Payload.MsgSubID = (byte)0;
+            this.RequestPacket.Payload.MsgID = 241;
+            this.RequestPacket.Payload.MsgSubID = 0;
             this.RequestPacket.Payload.Access = AccessType.read;
         }
         public PushCfg DiagnosticPush

@@ -7,8 +7,8 @@ namespace SSMXProtocol
         public DiagnosticPushSetMsg() : base(Protocol.Z3)
         {
             // Assign Request Packet Specific Parameters
-            this.RequestPacket.Payload.MsgID = (byte)241;
-            this.RequestPacket.Payload.MsgSubID = (byte)0;
+            this.RequestPacket.Payload.MsgID = 241;
+            this.RequestPacket.Payload.MsgSubID = 0;
             this.RequestPacket.Payload.Access = AccessType.write;
             this.RequestPacket.Payload.Data = new byte[1];
         }

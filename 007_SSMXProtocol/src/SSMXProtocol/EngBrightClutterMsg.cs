@@ -9,7 +9,7 @@ namespace SSMXProtocol
         {
             // Assign Request Packet Specific Parameters
             this.RequestPacket.Payload.MsgID = 230;
-            this.RequestPacket.Payload.MsgSubID = (byte)0;
+            this.RequestPacket.Payload.MsgSubID = 0;
             this.RequestPacket.Payload.Access = AccessType.read;
 
             AddedTimeout = 200;

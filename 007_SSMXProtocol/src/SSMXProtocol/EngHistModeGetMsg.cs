@@ -10,7 +10,7 @@ namespace SSMXProtocol
         {
             // Assign Request Packet Specific Parameters
             this.RequestPacket.Payload.MsgID = 232;
-            this.RequestPacket.Payload.MsgSubID = (byte)0;
+            this.RequestPacket.Payload.MsgSubID = 0;
             this.RequestPacket.Payload.Access = AccessType.read;
             AddedTimeout = 200;
         }

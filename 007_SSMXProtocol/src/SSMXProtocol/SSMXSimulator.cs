@@ -1885,7 +1885,7 @@ namespace SSMXProtocol
 
                 foreach (string text in new string[] { settings.Location, settings.Description, settings.Approach })
                 {
-                    data.AddRange(System.Text.Encoding.ASCII.GetBytes(Convert.ToString(text).TrimEnd((char)0)));
+                    data.AddRange(System.Text.Encoding.ASCII.GetBytes(text.TrimEnd((char)0)));
                     data.Add(0);
                 }
                 AddConfigInt(data, settings.Orientation, 4);
@@ -2533,9 +2533,9 @@ namespace SSMXProtocol
             {
                 PhaseMapSetMsg msg = new PhaseMapSetMsg();
                 msg.RequestPacket = request;
-                msg.RequestPacket.Payload.Data = new byte[20];	// a read request carries no data: room for the ten lanes' phase pairs
-                int[] protectedPhases = new int[10];
-                int[] permissivePhases = new int[10];
+                msg.RequestPacket.Payload.Data = new byte[2 * SensorInfo.MAX_LANES];	// a read request carries no data: room for the ten lanes' phase pairs
+                int[] protectedPhases = new int[SensorInfo.MAX_LANES];
+                int[] permissivePhases = new int[SensorInfo.MAX_LANES];
                 for (int i = 0; i < protectedPhases.Length; i++)
                 {
                     protectedPhases[i] = -1;
@@ -3180,7 +3180,7 @@ namespace SSMXProtocol
         private Packet RangeBins(Packet request)
         {
             Packet response = new Packet(request.Proto, request.Buffer);
-            response.Payload.Data = new byte[80 * 2 + 3];
+            response.Payload.Data = new byte[SensorInfo.NumRangeBins * 2 + 3];
             if (request.Payload.MsgID == 0xE9 && request.Payload.MsgSubID == 0x10)
             {
                 response.Payload.MsgSubID = 1;
@@ -3205,10 +3205,10 @@ namespace SSMXProtocol
                 if (_trackers != null)
                 {
                     _trackersMutex.WaitOne();
-                    for (int i = 0; i < 16; i++)
+                    for (int i = 0; i < SensorInfo.MAX_CHANNELS; i++)
                     {
                         channels |= _channelZoneOutput[i] ? (1 << i) : 0;
-                        zones |= _channelZoneOutput[i + 16] ? (1 << i) : 0;
+                        zones |= _channelZoneOutput[i + SensorInfo.MAX_CHANNELS] ? (1 << i) : 0;
                     }
                     foreach (FileTracker tracker in _trackers)
                     {
