@@ -186,6 +186,9 @@ namespace Tests
 					if (typed != null)
 						name.Text = typed;
 					ok.PerformClick();
+					// refused: its message box answered meanwhile, the dialog cancelled
+					if (osd.Visible)
+						FindButton(osd, "Cancel").PerformClick();
 					return;
 				}
 			};
@@ -277,8 +280,18 @@ namespace Tests
 					closeByX.Stop();
 					Assert.Equal(new List<string> { "Cannot open address book file!" }, closed);
 
-					// an import by the book's name that cannot be opened, "Replace" answered Yes: the book keeps its entries
+					// an import by the book's name that is a folder there: the dialog checks the name in the
+					// folder it shows, not in the working folder, and refuses it
 					Directory.CreateDirectory(Path.Combine(outDir, book + ".abf"));
+					closed.Clear();
+					closeByX = CloseMessageByX(closed);
+					AnswerFileDialog(Path.Combine(outDir, book + ".abf"), null);
+					ClickIcon(form, 178, 18);
+					closeByX.Stop();
+					Assert.Equal(new List<string> { "The current path is invalid." }, closed);
+
+					// an import by the book's name that cannot be opened, "Replace" answered Yes: the book keeps its entries
+					Directory.Delete(Path.Combine(outDir, book + ".abf"));
 					System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer();
 					yes.Interval = 200;
 					yes.Tick += delegate(object sender, EventArgs e)

@@ -655,10 +655,10 @@ namespace LorvoRa
 					}
 					try
 					{
-						if (File.Exists(_fileName.Text) == false)
+						if (File.Exists(FileName) == false)
 						{
-							File.OpenWrite(_fileName.Text).Close();
-							File.Delete(_fileName.Text);
+							File.OpenWrite(FileName).Close();
+							File.Delete(FileName);
 						}
 					}
 					catch (Exception)
