@@ -311,6 +311,41 @@ namespace Tests
 					yes.Stop();
 					Assert.Equal(3, ((System.Collections.Hashtable)Get<System.Collections.ArrayList>(form, "_addressBookInfo")[books.SelectedIndex]).Count);
 
+					// a folder picked in the dialog's folder list is the one it lists
+					string workingFolder = Environment.CurrentDirectory;
+					Directory.CreateDirectory(Path.Combine(dir, "Desktop"));
+					File.Copy(Path.Combine(_dataDir, "Imported.abf"), Path.Combine(dir, "Desktop", "Desk.abf"));
+					Environment.CurrentDirectory = dir;
+					List<string> listed = new List<string>();
+					System.Windows.Forms.Timer pick = new System.Windows.Forms.Timer();
+					pick.Interval = 100;
+					pick.Tick += delegate(object sender, EventArgs e)
+					{
+						foreach (Form open in Application.OpenForms)
+						{
+							OpenSaveDialog osd = open as OpenSaveDialog;
+							if (osd == null || FindButton(osd, "Cancel") == null)
+								continue;
+							pick.Stop();
+							SSMBaseComboBox folders = Get<SSMBaseComboBox>(osd, "_folderCombo");
+							folders.SelectedIndex = folders.Items.IndexOf("Desktop");
+							foreach (ListViewItem item in Get<ListCtrl>(osd, "_fileView").Items)
+								listed.Add(item.Text);
+							FindButton(osd, "Cancel").PerformClick();
+							return;
+						}
+					};
+					pick.Start();
+					try
+					{
+						ClickIcon(form, 178, 18);
+					}
+					finally
+					{
+						Environment.CurrentDirectory = workingFolder;
+					}
+					Assert.Equal(new List<string> { "Desk.abf" }, listed);
+
 					// export: the icon, then the dialog set to a folder, the file name typed, OK
 					AnswerFileDialog(outDir, "Exported.abf");
 					ClickIcon(form, 198, 18);

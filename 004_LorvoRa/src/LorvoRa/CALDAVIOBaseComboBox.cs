@@ -187,13 +187,13 @@ namespace LorvoRa
 
         private void MySelectedIndexChanged(object sender, System.EventArgs e)
         {
+            _textBox.Text=_comboBox.Text;
+            _comboBox.Text="";
+
             if (SelectedIndexChanged != null)
             {
                 SelectedIndexChanged(sender, e);
             }
-
-            _textBox.Text=_comboBox.Text;
-            _comboBox.Text="";
         }
 
         public void ScrollToEnd()
