@@ -17,7 +17,9 @@
  * (see ioctl below), so that the serial link can run over socat.
  *
  * The signatures follow the DllImport declarations of the project, not the
- * Windows headers (handles are 32-bit, unused pointers are passed as int).
+ * Windows headers (unused pointers are passed as int).  Registry handles are
+ * pointer-sized, as on Windows; the stand-in's handles and the root keys fit
+ * in their low 32 bits, which is all it reads of hKey.
  *
  * The registry is kept in one text file, ~/.ssm-winapi-registry:
  *   [HKEY_CURRENT_USER\Software\Key]     one line per key
@@ -334,7 +336,7 @@ static const char *child_key(const char *path, int index)
 /* ------------------------------------------------------------- Advapi32 */
 
 int RegCreateKeyExA(uint32_t hKey, const char *lpSubKey, int reserved, char *keyClass, int ulOptions,
-	int samDesired, void *securityAttributes, uint32_t *phkResult, uint32_t *disposition)
+	int samDesired, void *securityAttributes, uintptr_t *phkResult, uint32_t *disposition)
 {
 	const char *parent;
 	char *path, *p;
@@ -369,7 +371,7 @@ int RegCreateKeyExA(uint32_t hKey, const char *lpSubKey, int reserved, char *key
 	return ret;
 }
 
-int RegOpenKeyExA(uint32_t hKey, const char *lpSubKey, int ulOptions, int samDesired, uint32_t *phkResult)
+int RegOpenKeyExA(uint32_t hKey, const char *lpSubKey, int ulOptions, int samDesired, uintptr_t *phkResult)
 {
 	const char *parent;
 	char *path;

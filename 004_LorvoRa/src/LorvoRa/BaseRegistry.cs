@@ -42,67 +42,67 @@ namespace LorvoRa
     public const uint ERROR_SUCCESS = 0;
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegCreateKeyEx(uint hKey, string lpSubKey,
+    public static extern int RegCreateKeyEx(IntPtr hKey, string lpSubKey,
       int reserved, StringBuilder keyClass, int ulOptions, int samDesired,
-      IntPtr securityAttributes, ref uint phkResult, ref uint disposition);
+      IntPtr securityAttributes, ref IntPtr phkResult, ref uint disposition);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegDeleteKey(uint hKey, string subKeyName);
+    public static extern int RegDeleteKey(IntPtr hKey, string subKeyName);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegOpenKeyEx(uint hKey, string lpSubKey, Int32 ulOptions, Int32 samDesired, ref uint phkResult);
+    public static extern int RegOpenKeyEx(IntPtr hKey, string lpSubKey, Int32 ulOptions, Int32 samDesired, ref IntPtr phkResult);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegCloseKey(uint hKey);
+    public static extern int RegCloseKey(IntPtr hKey);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegQueryValueEx(uint hKey, string lpValueName,
+    public static extern int RegQueryValueEx(IntPtr hKey, string lpValueName,
       int lpReserved, out Int32 lpType, byte[] lpData, ref int lpcbData);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegSetValueEx(uint hKey, string lpValueName, uint Reserved,
+    public static extern int RegSetValueEx(IntPtr hKey, string lpValueName, uint Reserved,
       uint dwType, byte[] lpData, uint cbData);
 
     [DllImport("coredll.dll", SetLastError = true)]
-    public static extern int RegDeleteValue(uint hKey, string valueName);
+    public static extern int RegDeleteValue(IntPtr hKey, string valueName);
 
 
     [DllImport("Advapi32.dll", EntryPoint = "RegCreateKeyEx", SetLastError = true)]
-    public static extern int FullRegCreateKeyEx(uint hKey, string lpSubKey,
+    public static extern int FullRegCreateKeyEx(IntPtr hKey, string lpSubKey,
       int reserved, StringBuilder keyClass, int ulOptions, int samDesired,
-      IntPtr securityAttributes, ref uint phkResult, ref uint disposition);
+      IntPtr securityAttributes, ref IntPtr phkResult, ref uint disposition);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegDeleteKey", SetLastError = true)]
-    public static extern int FullRegDeleteKey(uint hKey, string subKeyName);
+    public static extern int FullRegDeleteKey(IntPtr hKey, string subKeyName);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegOpenKeyEx", SetLastError = true)]
-    public static extern int FullRegOpenKeyEx(uint hKey, string lpSubKey, Int32 ulOptions, Int32 samDesired, ref uint phkResult);
+    public static extern int FullRegOpenKeyEx(IntPtr hKey, string lpSubKey, Int32 ulOptions, Int32 samDesired, ref IntPtr phkResult);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegCloseKey", SetLastError = true)]
-    public static extern int FullRegCloseKey(uint hKey);
+    public static extern int FullRegCloseKey(IntPtr hKey);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegQueryValueEx", SetLastError = true)]
-    public static extern int FullRegQueryValueEx(uint hKey, string lpValueName,
+    public static extern int FullRegQueryValueEx(IntPtr hKey, string lpValueName,
       int lpReserved, out Int32 lpType, byte[] lpData, ref int lpcbData);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegSetValueEx", SetLastError = true)]
-    public static extern int FullRegSetValueEx(uint hKey, string lpValueName, uint Reserved,
+    public static extern int FullRegSetValueEx(IntPtr hKey, string lpValueName, uint Reserved,
       uint dwType, byte[] lpData, uint cbData);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegDeleteValue", SetLastError = true)]
-    public static extern int FullRegDeleteValue(uint hKey, string valueName);
+    public static extern int FullRegDeleteValue(IntPtr hKey, string valueName);
 
     [DllImport("Advapi32.dll", EntryPoint = "RegEnumKeyEx", SetLastError = true)]
-    public static extern int FullRegEnumKeyEx(Int32 hKey, int dwIndex, StringBuilder lpName, ref int lpcName, int lpReserved, int lpClass, int lpcbClass, int lpftLastWriteTime);
+    public static extern int FullRegEnumKeyEx(IntPtr hKey, int dwIndex, StringBuilder lpName, ref int lpcName, int lpReserved, int lpClass, int lpcbClass, int lpftLastWriteTime);
 
     [DllImport("coredll.dll")]
-    public static extern int RegEnumKeyEx(Int32 hKey, int dwIndex, StringBuilder lpName, ref int lpcName, int lpReserved, int lpClass, int lpcbClass, int lpftLastWriteTime);
+    public static extern int RegEnumKeyEx(IntPtr hKey, int dwIndex, StringBuilder lpName, ref int lpcName, int lpReserved, int lpClass, int lpcbClass, int lpftLastWriteTime);
 
     [DllImport("advapi32.dll", EntryPoint = "RegEnumValue")]
-    public static extern int FullRegEnumValue(Int32 hKey, int dwIndex, StringBuilder lpValueName, ref int lpcbValueName, int lpReserved, ref int lpType, byte lpData, int lpcbData);
+    public static extern int FullRegEnumValue(IntPtr hKey, int dwIndex, StringBuilder lpValueName, ref int lpcbValueName, int lpReserved, ref int lpType, byte lpData, int lpcbData);
 
     [DllImport("coredll.dll")]
-    public static extern int RegEnumValue(Int32 hKey, int dwIndex, StringBuilder lpValueName, ref int lpcbValueName, int lpReserved, ref int lpType, Byte lpData, int lpcbData);
+    public static extern int RegEnumValue(IntPtr hKey, int dwIndex, StringBuilder lpValueName, ref int lpcbValueName, int lpReserved, ref int lpType, Byte lpData, int lpcbData);
 
     private bool _fullFramework;
     private int _access;
@@ -133,14 +133,14 @@ namespace LorvoRa
     public uint OpenKey(uint rootKey, string keyName)
     //==============================================================================
     {
-      uint key = 0;
+      IntPtr key = IntPtr.Zero;
       int ret = -1;
       if (_fullFramework)
-        ret = FullRegOpenKeyEx(rootKey, keyName, 0, _access, ref key);
+        ret = FullRegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, _access, ref key);
       else
-        ret = RegOpenKeyEx(rootKey, keyName, 0, 0, ref key);
+        ret = RegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, 0, ref key);
       if (ret == ERROR_SUCCESS)
-        return key;
+        return (uint)key.ToInt64();
       return 0;
     }
 
@@ -151,9 +151,9 @@ namespace LorvoRa
       if (hKey != 0)
       {
         if (_fullFramework)
-          FullRegCloseKey(hKey);
+          FullRegCloseKey((IntPtr)(int)hKey);
         else
-          RegCloseKey(hKey);
+          RegCloseKey((IntPtr)(int)hKey);
       }
     }
 
@@ -162,9 +162,9 @@ namespace LorvoRa
     //==============================================================================
     {
       if (_fullFramework)
-        return FullRegDeleteKey(hKey, subKeyName);
+        return FullRegDeleteKey((IntPtr)(int)hKey, subKeyName);
       else
-        return RegDeleteKey(hKey, subKeyName);
+        return RegDeleteKey((IntPtr)(int)hKey, subKeyName);
     }
     //==============================================================================
     public string GetString(uint rootKey, string keyName, string valueName)
@@ -213,14 +213,14 @@ namespace LorvoRa
     //==============================================================================
     {
       byte[] retByteArr = null;
-      uint key = 0;
+      IntPtr key = IntPtr.Zero;
       int ret = -1;
       try
       {
         if (_fullFramework)
-          ret = FullRegOpenKeyEx(rootKey, keyName, 0, _access, ref key);
+          ret = FullRegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, _access, ref key);
         else
-          ret = RegOpenKeyEx(rootKey, keyName, 0, 0, ref key);
+          ret = RegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, 0, ref key);
         if (ret == ERROR_SUCCESS)
         {
           //get arr size
@@ -241,7 +241,7 @@ namespace LorvoRa
       }
       finally
       {
-        if (key != 0)
+        if (key != IntPtr.Zero)
         {
           if (_fullFramework)
             FullRegCloseKey(key);
@@ -256,14 +256,14 @@ namespace LorvoRa
     public int DeleteValue(uint rootKey, string keyName, string valueName)
     //==============================================================================
     {
-      uint key = 0;
+      IntPtr key = IntPtr.Zero;
       int ret = -1;
       try
       {
         if (_fullFramework)
-          ret = FullRegOpenKeyEx(rootKey, keyName, 0, (int)KEY_ALL_ACCESS, ref key);
+          ret = FullRegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, (int)KEY_ALL_ACCESS, ref key);
         else
-          ret = RegOpenKeyEx(rootKey, keyName, 0, 0, ref key);
+          ret = RegOpenKeyEx((IntPtr)(int)rootKey, keyName, 0, 0, ref key);
         if (ret == ERROR_SUCCESS)
         {
           if (_fullFramework)
@@ -275,7 +275,7 @@ namespace LorvoRa
       }
       finally
       {
-        if (key != 0)
+        if (key != IntPtr.Zero)
         {
           if (_fullFramework)
             FullRegCloseKey(key);
@@ -289,14 +289,15 @@ namespace LorvoRa
     public void SetString(uint rootKey, string keyName, string valueName, string val)
     //==============================================================================
     {
-      uint key = 0, disp = 0;
+      IntPtr key = IntPtr.Zero;
+      uint disp = 0;
       int ret = -1;
       try
       {
         if (_fullFramework)
-          ret = FullRegCreateKeyEx(rootKey, keyName, 0, null, 0, (int)KEY_ALL_ACCESS, IntPtr.Zero, ref key, ref disp);
+          ret = FullRegCreateKeyEx((IntPtr)(int)rootKey, keyName, 0, null, 0, (int)KEY_ALL_ACCESS, IntPtr.Zero, ref key, ref disp);
         else
-          ret = RegCreateKeyEx(rootKey, keyName, 0, null, 0, 0, IntPtr.Zero, ref key, ref disp);
+          ret = RegCreateKeyEx((IntPtr)(int)rootKey, keyName, 0, null, 0, 0, IntPtr.Zero, ref key, ref disp);
         if (ret == ERROR_SUCCESS)
         {
           if (disp == REG_CREATED_NEW_KEY || disp == REG_OPENED_EXISTING_KEY)
@@ -315,7 +316,7 @@ namespace LorvoRa
       }
       finally
       {
-        if (key != 0)
+        if (key != IntPtr.Zero)
         {
           if (_fullFramework)
             FullRegCloseKey(key);
@@ -329,14 +330,15 @@ namespace LorvoRa
     public void SetInt(uint rootKey, string keyName, string valueName, int val)
     //==============================================================================
     {
-      uint key = 0, disp = 0;
+      IntPtr key = IntPtr.Zero;
+      uint disp = 0;
       int ret = -1;
       try
       {
         if (_fullFramework)
-          ret = FullRegCreateKeyEx(rootKey, keyName, 0, null, 0, (int)KEY_ALL_ACCESS, IntPtr.Zero, ref key, ref disp);
+          ret = FullRegCreateKeyEx((IntPtr)(int)rootKey, keyName, 0, null, 0, (int)KEY_ALL_ACCESS, IntPtr.Zero, ref key, ref disp);
         else
-          ret = RegCreateKeyEx(rootKey, keyName, 0, null, 0, 0, IntPtr.Zero, ref key, ref disp);
+          ret = RegCreateKeyEx((IntPtr)(int)rootKey, keyName, 0, null, 0, 0, IntPtr.Zero, ref key, ref disp);
         if (ret == ERROR_SUCCESS)
         {
           if (disp == REG_CREATED_NEW_KEY || disp == REG_OPENED_EXISTING_KEY)
@@ -351,7 +353,7 @@ namespace LorvoRa
       }
       finally
       {
-        if (key != 0)
+        if (key != IntPtr.Zero)
         {
           if (_fullFramework)
             FullRegCloseKey(key);
@@ -376,9 +378,9 @@ namespace LorvoRa
       do
       {
         if (_fullFramework)
-          retVal = FullRegEnumValue(key, index, sb, ref size, 0, ref type, 0, 0);
+          retVal = FullRegEnumValue((IntPtr)key, index, sb, ref size, 0, ref type, 0, 0);
         else
-          retVal = RegEnumValue(key, index, sb, ref size, 0, ref type, 0, 0);
+          retVal = RegEnumValue((IntPtr)key, index, sb, ref size, 0, ref type, 0, 0);
         if (retVal == 0) // SUCCESS
         {
           index++;
@@ -403,9 +405,9 @@ namespace LorvoRa
       do
       {
         if (_fullFramework)
-          retVal = FullRegEnumKeyEx(key, index, sb, ref size, 0, 0, 0, 0);
+          retVal = FullRegEnumKeyEx((IntPtr)key, index, sb, ref size, 0, 0, 0, 0);
         else
-          retVal = RegEnumKeyEx(key, index, sb, ref size, 0, 0, 0, 0);
+          retVal = RegEnumKeyEx((IntPtr)key, index, sb, ref size, 0, 0, 0, 0);
         if (retVal == 0) // SUCCESS
         {
           index++;
