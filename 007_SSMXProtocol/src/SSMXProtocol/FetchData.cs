@@ -563,6 +563,8 @@ namespace SSMXProtocol
             }
             catch (SystemException)  // Thread aborted
             {
+                if (!KillDataThread)
+                    throw;
                 Thread.Sleep(1);   // give the sucker a chance to die (it will soon enough)
             }
         }  
