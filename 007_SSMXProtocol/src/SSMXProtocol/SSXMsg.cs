@@ -382,7 +382,8 @@ namespace SSMXProtocol
                 }
                 val = (float)(v);
                 val += (float)(buffer[bufferOffset + 2]) / 256;
-
+                if ((buffer[bufferOffset] & 0x40) != 0)  //->negative
+                    val = -val;
             }
             else
             {
