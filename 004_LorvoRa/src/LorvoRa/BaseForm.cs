@@ -23,7 +23,7 @@ namespace LorvoRa
             return a;
         }
 
-        public void ToRectangle(Rectangle r)
+        public void ToRectangle(ref Rectangle r)
         {
             r.X = left;
             r.Y = top;
